@@ -1,0 +1,11 @@
+namespace GalriTro.Input
+{
+    public enum InputState
+    {
+        IsReleased,
+        Pressed,
+        IsPressed,
+        Released,
+        Delay
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalriTro
+{
+    public enum Mode
+    {
+        LastManStanding,
+        Deathmatch,
+        NoChill,
+    }
+}

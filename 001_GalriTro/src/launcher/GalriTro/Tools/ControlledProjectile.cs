@@ -1,0 +1,195 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using System;
+using GalriTro.Input;
+using GalriTro.Manager;
+using GalriTro.Time;
+
+namespace GalriTro.Tools
+{
+	// Token: 0x02000176 RID: 374
+	internal class ControlledProjectile : Projectile
+	{
+		// Token: 0x06000746 RID: 1862 RVA: 0x00066A58 File Offset: 0x00064C58
+		public ControlledProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId, Color color, int controllerIndex) : base("Bullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, color)
+		{
+			this.controllerIndex = controllerIndex;
+			this.ID = 39;
+			this.destroyTimer = new Timer(5000.0);
+			this.destroyTimer.Start();
+		}
+
+		// Token: 0x06000747 RID: 1863 RVA: 0x00012DF0 File Offset: 0x00010FF0
+		public override void Update(GameTime gameTime)
+		{
+			base.Update(gameTime);
+			if (this.destroyTimer.Elapsed)
+			{
+				this.IsActive = false;
+				this.DropBullet();
+				this.HitAnimation();
+			}
+			if (Game1.Input[this.controllerIndex].ButtonStates["action_ability"] == InputState.Pressed || Game1.Input[this.controllerIndex].ButtonStates["action_ability"] == InputState.IsPressed)
+			{
+				if ((Math.Abs(Game1.Input[this.controllerIndex].XAxis) > 0.8f && Game1.Input[this.controllerIndex].XAxis != 0f))
+				{
+					this.Velocity = new Vector2(10 * Math.Sign(Game1.Input[this.controllerIndex].XAxis), 0f);
+					this.ChangedDirection?.Invoke(this.Position, this.Velocity);
+				}
+				if ((Math.Abs(Game1.Input[this.controllerIndex].YAxis) > 0.8f && Game1.Input[this.controllerIndex].YAxis != 0f))
+				{
+					this.Velocity = new Vector2(0f, 10 * Math.Sign(Game1.Input[this.controllerIndex].YAxis));
+					this.ChangedDirection?.Invoke(this.Position, this.Velocity);
+				}
+			}
+		}
+
+		// Token: 0x06000748 RID: 1864 RVA: 0x00066B2C File Offset: 0x00064D2C
+		public override void EntityCollision(Entity entity)
+		{
+			if (entity.ID == 0x00 || entity.ID == 0x2D)
+			{
+				if (!GameController.SlowMotion)
+				{
+					Player victim = (Player)entity;
+					Player attacker = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
+
+					if (attacker != null && GameSettings.Gamemode != Mode.Normal && victim.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
+					{
+						attacker.VelocityMax += new Vector2(0.25f, 0f);
+					}
+
+					if (victim.PlayerState != Player.State.Dashing)
+					{
+						attacker.Kills++;
+						victim.SwitchState(Player.State.Knockback);
+						victim.GotKilled?.Invoke(attacker);
+					}
+				}
+			}
+			if (entity.ID == 0x02)
+			{
+				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
+				base.Velocity *= -1f;
+				base.VxNew = (int)((float)base.VxNew * -1.0);
+				base.VyNew = (int)((float)base.VyNew * -1.0);
+				SoundEffectManager.PlaySound("Reflect");
+				Color = shieldUser.PlayerColor;
+				CreatorId = entity.CreatorId;
+				return;
+			}
+			if (entity.ID == 0x3D)
+			{
+				Portal portalEnter = (Portal)entity;
+				if (!portalEnter.disapear)
+				{
+					foreach (Portal portalExit in EntityManager.GetEntitiesWithId(0x3D))
+					{
+						if (portalExit != null && portalExit.CreatorId == entity.CreatorId && portalExit != entity && !portalExit.disapear)
+						{
+							if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
+							{
+								this.Velocity *= -1f;
+								base.VxNew = (int)((float)base.VxNew * -1.0);
+								base.VyNew = (int)((float)base.VyNew * -1.0);
+							}
+
+							this.Position.X = portalExit.CollisionRectangle.X;
+							this.Position.Y = portalExit.CollisionRectangle.Y + 8;
+
+							portalExit.disapear = true;
+							portalEnter.disapear = true;
+
+							if (GameSettings.LimitedAbilities)
+							{
+								Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
+
+								if (GameSettings.LimitedAbilities)
+								{
+									projectileCreator.PlayerAbility = Player.Ability.None; 
+									projectileCreator.AbilityIndex = -1;
+								}
+							}
+						}
+					}
+				}
+			}
+			else
+			{
+				base.EntityCollision(entity);
+			}
+		}
+
+		// Token: 0x06000749 RID: 1865 RVA: 0x00012E4B File Offset: 0x0001104B
+		public override void TileCollision(Extras tile)
+		{
+			base.TileCollision(tile);
+			if (this.tileCollision)
+			{
+				if (tile.ricochet && tile.realAlpha > 0f)
+				{
+					this.HitAnimation();
+					this.Velocity *= -1f;
+					base.VxNew = (int)((float)base.VxNew * -1.0);
+					base.VyNew = (int)((float)base.VyNew * -1.0);
+					SoundEffectManager.PlaySound("Reflect");
+					return;
+				}
+				if (tile.fragile)
+				{
+					ExtraTiles fragileTile = (ExtraTiles)tile;
+					fragileTile.StartFragile((Player)EntityManager.GetEntityWithUniqueId(CreatorId));
+					if (tile.solid)
+					{
+						this.DropBullet();
+						this.HitAnimation();
+						base.VxNew = 0;
+						base.VyNew = 0;
+						this.Velocity = Vector2.Zero;
+						this.IsActive = false;
+						return;
+					}
+				}
+
+				else
+				{
+					this.DropBullet();
+					this.HitAnimation();
+					base.VxNew = 0;
+					base.VyNew = 0;
+					this.Velocity = Vector2.Zero;
+					this.IsActive = false;
+				}
+			}
+		}
+
+		// Token: 0x0600074A RID: 1866 RVA: 0x00066E70 File Offset: 0x00065070
+		public override void DropBullet()
+		{
+			Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
+
+			if (GameSettings.LimitedAbilities)
+			{
+				projectileCreator.PlayerAbility = Player.Ability.None;
+				projectileCreator.AbilityIndex = -1;
+			}
+			else
+			{
+				projectileCreator.abilityTimer.Start();
+				projectileCreator.abilityTimer.Interval = (int)projectileCreator.PlayerAbility;
+			}
+
+			base.DropBullet();
+		}
+
+		// Token: 0x04000F34 RID: 3892
+		private int controllerIndex;
+
+		// Token: 0x04000F35 RID: 3893
+		private Timer destroyTimer;
+
+		// Token: 0x04000F36 RID: 3894
+		public Action<Vector2, Vector2> ChangedDirection;
+	}
+}

@@ -1,0 +1,135 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using GalriTro.Manager;
+
+namespace GalriTro.Tools
+{
+	// Token: 0x0200017E RID: 382
+	internal class IceProjectile : Projectile
+	{
+		// Token: 0x06000765 RID: 1893 RVA: 0x00067D70 File Offset: 0x00065F70
+		public IceProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId, Color color) : base("IceBullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, color)
+		{
+			this.ID = 11;
+			this.Color = new Color(this.Color.R + (int)((255 - this.Color.R) * 0.5f), this.Color.G + (int)((255 - this.Color.G) * 0.6f), this.Color.B + (int)((255 - this.Color.B) * 0.75f));
+		}
+
+		// Token: 0x06000766 RID: 1894 RVA: 0x00067E28 File Offset: 0x00066028
+		public override void Update(GameTime gameTime)
+		{
+			base.Update(gameTime);
+			if (MathHelper.ToDegrees(base.Rotation) == 0f)
+			{
+				this.SpriteEffect = SpriteEffects.None;
+				return;
+			}
+			if (MathHelper.ToDegrees(base.Rotation) == -90f)
+			{
+				this.SpriteEffect = SpriteEffects.FlipHorizontally;
+				return;
+			}
+			if (MathHelper.ToDegrees(base.Rotation) == 180f)
+			{
+				this.SpriteEffect = SpriteEffects.FlipVertically;
+				return;
+			}
+		}
+
+		// Token: 0x06000767 RID: 1895 RVA: 0x00067ED0 File Offset: 0x000660D0
+		public override void EntityCollision(Entity entity)
+		{
+			if(entity.ID == 0x02)
+			{
+				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
+				base.Velocity *= -1f;
+				base.VxNew = (int)((float)base.VxNew * -1.0);
+				base.VyNew = (int)((float)base.VyNew * -1.0);
+				SoundEffectManager.PlaySound("Reflect");
+				Color = new Color(shieldUser.PlayerColor.R + (int)((255f - shieldUser.PlayerColor.R) * 0.5f), shieldUser.PlayerColor.G + (int)((255 - shieldUser.PlayerColor.G) * 0.6f), shieldUser.PlayerColor.B + (int)((255 - shieldUser.PlayerColor.B) * 0.75f));
+				CreatorId = entity.CreatorId;
+			}
+			else if (entity.ID == 0x3D)
+			{
+				Portal portalEnter = (Portal)entity;
+				if (!portalEnter.disapear)
+				{
+					foreach (Portal portalExit in EntityManager.GetEntitiesWithId(0x3D))
+					{
+						if (portalExit != null && portalExit.CreatorId == entity.CreatorId && portalExit != entity && !portalExit.disapear)
+						{
+							if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
+							{
+								this.Velocity *= -1f;
+								base.VxNew = (int)((float)base.VxNew * -1.0);
+								base.VyNew = (int)((float)base.VyNew * -1.0);
+							}
+
+							this.Position.X = portalExit.CollisionRectangle.X;
+							this.Position.Y = portalExit.CollisionRectangle.Y + 8;
+
+							portalExit.disapear = true;
+							portalEnter.disapear = true;
+
+							if (GameSettings.LimitedAbilities)
+							{
+								Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
+
+								if (GameSettings.LimitedAbilities)
+								{
+									projectileCreator.PlayerAbility = Player.Ability.None;
+									projectileCreator.AbilityIndex = -1;
+								}
+							}
+						}
+					}
+				}
+			}
+			else
+			{
+				base.EntityCollision(entity);
+			}
+			if (entity.ID == 0 || entity.ID == 0x2D)
+			{
+				Player victim = (Player)entity;
+				if(victim.PlayerState != Player.State.Dashing)
+					victim.SwitchState(Player.State.Frozen);
+				victim.VibrateController(100, 1.0f);
+			}
+		}
+
+		// Token: 0x06000768 RID: 1896 RVA: 0x000680FC File Offset: 0x000662FC
+		public override void TileCollision(Extras tile)
+		{
+			base.TileCollision(tile);
+			if (this.tileCollision)
+			{
+				if (tile.ricochet && tile.realAlpha > 0f)
+				{
+					this.DropBullet();
+					this.HitAnimation();
+					this.Velocity *= -1f;
+					base.VxNew = (int)((float)base.VxNew * -1.0);
+					base.VyNew = (int)((float)base.VyNew * -1.0);
+					SoundEffectManager.PlaySound("Reflect");
+					return;
+				}
+				this.DropBullet();
+				this.HitAnimation();
+				base.VxNew = 0;
+				base.VyNew = 0;
+				this.Velocity = Vector2.Zero;
+				this.IsActive = false;
+			}
+		}
+
+		// Token: 0x06000769 RID: 1897 RVA: 0x00013041 File Offset: 0x00011241
+		public override void DropBullet()
+		{
+			if (!this.HasDropped)
+			{
+				this.HasDropped = true;
+			}
+		}
+	}
+}

@@ -1,0 +1,160 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
+using GalriTro.Manager;
+
+namespace GalriTro.Tools
+{
+	// Token: 0x0200017F RID: 383
+	internal class PhaseProjectile : Projectile
+	{
+		// Token: 0x0600076B RID: 1899 RVA: 0x0006819C File Offset: 0x0006639C
+		public PhaseProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId, Color color) : base("Bullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, color)
+		{
+			this.ID = 12;
+		}
+
+		// Token: 0x0600076C RID: 1900 RVA: 0x00068854 File Offset: 0x00066A54
+		public override void EntityCollision(Entity entity)
+		{
+			if (entity.ID == 0x00 || entity.ID == 0x2D)
+			{
+				if (!GameController.SlowMotion)
+				{
+					Player victim = (Player)entity;
+					Player attacker = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
+
+					if (attacker != null && GameSettings.Gamemode != Mode.Normal && victim.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
+					{
+						attacker.VelocityMax += new Vector2(0.25f, 0f);
+					}
+
+					if (victim.PlayerState != Player.State.Dashing)
+					{
+						attacker.Kills++;
+						victim.SwitchState(Player.State.Knockback);
+						victim.GotKilled?.Invoke(attacker);
+					}
+				}
+			}
+			if (entity.ID == 0x02)
+			{
+				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
+				base.Velocity *= -1f;
+				base.VxNew = (int)((float)base.VxNew * -1.0);
+				base.VyNew = (int)((float)base.VyNew * -1.0);
+				SoundEffectManager.PlaySound("Reflect");
+				this.react = false;
+				Color = shieldUser.PlayerColor;
+				CreatorId = entity.CreatorId;
+				return;
+			}
+			if (entity.ID == 0x3D)
+			{
+				Portal portalEnter = (Portal)entity;
+				if (!portalEnter.disapear)
+				{
+					foreach (Portal portalExit in EntityManager.GetEntitiesWithId(0x3D))
+					{
+						if (portalExit != null && portalExit.CreatorId == entity.CreatorId && portalExit != entity && !portalExit.disapear)
+						{
+							if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
+							{
+								this.Velocity *= -1f;
+								base.VxNew = (int)((float)base.VxNew * -1.0);
+								base.VyNew = (int)((float)base.VyNew * -1.0);
+							}
+
+							this.Position.X = portalExit.CollisionRectangle.X;
+							this.Position.Y = portalExit.CollisionRectangle.Y + 8;
+
+							portalExit.disapear = true;
+							portalEnter.disapear = true;
+
+							if (GameSettings.LimitedAbilities)
+							{
+								Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
+
+								if (GameSettings.LimitedAbilities)
+								{
+									projectileCreator.PlayerAbility = Player.Ability.None;
+									projectileCreator.AbilityIndex = -1;
+								}
+							}
+						}
+					}
+				}
+			}
+			else
+			{
+				base.EntityCollision(entity);
+			}
+		}
+
+		// Token: 0x0600076D RID: 1901 RVA: 0x00013059 File Offset: 0x00011259
+		public override void Update(GameTime gameTime)
+		{
+			base.Update(gameTime);
+			if (this.CollisionTile || this.PlaceMeetingTiles(0, 0))
+			{
+				if (!this.react)
+				{
+					this.react = true;
+				}
+			}
+			if (this.react && !this.CollisionTile && !this.PlaceMeetingTiles(0, 0))
+			{
+				this.phased = true;
+			}
+		}
+
+		// Token: 0x0600076E RID: 1902 RVA: 0x00068C00 File Offset: 0x00066E00
+		public override void TileCollision(Extras tile)
+		{
+			base.TileCollision(tile);
+			if (this.phased)
+			{
+				if (this.tileCollision)
+				{
+					if (tile.ricochet && tile.realAlpha > 0f)
+					{
+						this.HitAnimation();
+						this.Velocity *= -1f;
+						base.VxNew = (int)((float)base.VxNew * -1.0);
+						base.VyNew = (int)((float)base.VyNew * -1.0);
+						SoundEffectManager.PlaySound("Reflect");
+						return;
+					}
+					this.DropBullet();
+					this.HitAnimation();
+					base.VxNew = 0;
+					base.VyNew = 0;
+					this.Velocity = Vector2.Zero;
+					this.IsActive = false;
+					return;
+				}
+				else if (tile.fragile)
+				{
+					ExtraTiles fragileTile = (ExtraTiles)tile;
+					fragileTile.StartFragile((Player)EntityManager.GetEntityWithUniqueId(CreatorId));
+					if (tile.solid)
+					{
+						this.DropBullet();
+						this.HitAnimation();
+						base.VxNew = 0;
+						base.VyNew = 0;
+						this.Velocity = Vector2.Zero;
+						this.IsActive = false;
+					}
+				}
+				
+			}
+		}
+
+		// Token: 0x04000F5A RID: 3930
+		private bool phased;
+
+		// Token: 0x04000F5B RID: 3931
+		private bool react;
+	}
+}

@@ -1,0 +1,131 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using GalriTro.Manager;
+
+namespace GalriTro.Tools
+{
+	// Token: 0x0200017A RID: 378
+	internal class Portal : Entity
+	{
+		// Token: 0x0600075E RID: 1886 RVA: 0x00067D34 File Offset: 0x00065F34
+		public Portal(Vector2 position, float layer, Color color, SpriteEffects spriteEffect, int creatorID)
+		: base("Portal", position, layer, new Rectangle((int)position.X + ((spriteEffect == SpriteEffects.FlipHorizontally) ? 22 : -1), (int)position.Y - 8, 1, 16))
+		{
+			this.ID = 61;
+			this.color = color;
+			this.creatorID = creatorID;
+			this.SpriteEffect = spriteEffect;
+			
+			foreach (ExtraTiles extra in Map.ExtraTiles)
+			{
+				if (extra.smash && CollisionRectangle.Intersects(new Rectangle(extra.collisionRectangle.X - 1, extra.collisionRectangle.Y, extra.collisionRectangle.Width + 2, extra.collisionRectangle.Height)))
+				{
+					this.IsActive = false;
+				}
+			}
+
+			if (this.IsActive)
+			{
+				int num = 0;
+				int num2 = 0;
+				Portal max = null;
+				foreach (Portal portal in EntityManager.GetEntitiesWithId(this.ID))
+				{
+					if (portal != null && portal.creatorID == this.creatorID && !portal.disapear)
+					{
+						if (num2 == 0)
+						{
+							max = portal;
+							num2 = portal.UniqueId;
+						}
+						else if (num2 > portal.UniqueId)
+						{
+							max = portal;
+							num2 = portal.UniqueId;
+						}
+						num++;
+					}
+				}
+
+				if (num > 1)
+				{
+					max.disapear = true;
+				}
+			}
+		}
+
+		// Token: 0x0600075F RID: 1887 RVA: 0x00067E70 File Offset: 0x00066070
+		public override void Update(GameTime gameTime)
+		{
+			if (this.disapear)
+			{
+				this.scale *= 0.9f;
+
+				if (this.scale < 0.07f)
+				{
+					this.IsActive = false;
+				}
+			}
+			else
+			{
+				this.scale += (1f - scale) * 0.1f;
+			}
+
+			this.MoveOut();
+			base.Update(gameTime);
+		}
+
+		// Token: 0x06000760 RID: 1888 RVA: 0x00067ED0 File Offset: 0x000660D0
+		private void MoveOut()
+		{
+			Rectangle prepareTopMove = new Rectangle(this.CollisionRectangle.X, this.CollisionRectangle.Y, 1, 1);
+			Rectangle prepareBottomMove = new Rectangle(this.CollisionRectangle.X, this.CollisionRectangle.Bottom - 1, 1, 1);
+
+			foreach (CollisionTiles tile in Map.CollisionTiles)
+			{
+				if (prepareTopMove.Intersects(tile.collisionRectangle))
+				{
+					this.CollisionRectangle = new Rectangle(this.CollisionRectangle.X, this.CollisionRectangle.Y + 1, this.CollisionRectangle.Width, this.CollisionRectangle.Height);
+					this.Position.Y += 1f;
+				}
+				if (prepareBottomMove.Intersects(tile.collisionRectangle))
+				{
+					this.CollisionRectangle = new Rectangle(this.CollisionRectangle.X, this.CollisionRectangle.Y - 1, this.CollisionRectangle.Width, this.CollisionRectangle.Height);
+					this.Position.Y -= 1f;
+				}
+			}
+
+			foreach (ExtraTiles extra in Map.ExtraTiles)
+			{
+				if (prepareTopMove.Intersects(extra.collisionRectangle))
+				{
+					this.CollisionRectangle = new Rectangle(this.CollisionRectangle.X, this.CollisionRectangle.Y + 1, this.CollisionRectangle.Width, this.CollisionRectangle.Height);
+					this.Position.Y += 1f;
+				}
+				if (prepareBottomMove.Intersects(extra.collisionRectangle))
+				{
+					this.CollisionRectangle = new Rectangle(this.CollisionRectangle.X, this.CollisionRectangle.Y - 1, this.CollisionRectangle.Width, this.CollisionRectangle.Height);
+					this.Position.Y -= 1f;
+				}
+			}
+		}
+
+		// Token: 0x06000761 RID: 1889 RVA: 0x0006807C File Offset: 0x0006627C
+		public override void Draw(SpriteBatch spriteBatch)
+		{
+			spriteBatch.Draw(this.Sprite.Texture, this.Position, new Rectangle?(this.SourceRectangle), this.color * base.Alpha, base.Rotation, this.Sprite.Origin, new Vector2(1f, this.scale), this.SpriteEffect, this.Layer);
+		}
+
+		// Token: 0x04000F3F RID: 3903
+		private float scale;
+
+		// Token: 0x04000F40 RID: 3904
+		private Color color;
+
+		// Token: 0x04000F41 RID: 3905
+		public bool disapear;
+
+		// Token: 0x04000F42 RID: 3906
+		public int creatorID;
+	}
+}

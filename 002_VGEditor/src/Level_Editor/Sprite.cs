@@ -1,0 +1,72 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace VGEditor
+{
+	class Sprite
+	{
+		private String spriteName;
+		private Texture2D texture;
+		private Vector2 origin;
+		private Sprite nextSprite;
+
+		private int columns;
+		private int rows;
+
+		public Vector2 Origin
+		{
+			get { return origin; }
+			set { origin = value; }
+		}
+
+		public Sprite NextSprite
+		{
+			get { return nextSprite; }
+			set { nextSprite = value; }
+		}
+
+		public String SpriteName
+		{
+			get { return spriteName; }
+			set { spriteName = value; }
+		}
+
+		public Texture2D Texture
+		{
+			get { return texture; }
+			set { texture = value; }
+		}
+
+		public int Columns
+		{
+			get { return columns; }
+			set { columns = value; }
+		}
+
+		public int Rows
+		{
+			get { return rows; }
+			set { rows = value; }
+		}
+		public int Height
+		{
+			get { return texture.Height / rows; }
+		}
+
+		public int Width
+		{
+			get { return texture.Width / columns; }
+		}
+
+		public Sprite(String name, Texture2D texture, Vector2 origin, int columns, int rows)
+		{
+			this.nextSprite = null;
+			this.spriteName = name;
+			this.texture = texture;
+			this.origin = origin;
+			this.columns = columns;
+			this.rows = rows;
+		}
+	}
+}
