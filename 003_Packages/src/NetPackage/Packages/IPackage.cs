@@ -1,0 +1,6 @@
+namespace NetPackage
+{
+    public interface IPackage
+    {
+    }
+}
