@@ -334,16 +334,16 @@ namespace GalriTro
                 }
 
                 if (playerIndex > 3)
-                    position.Y += (Game1.ScreenSize.Y - 180 - position.Y) * 0.1f * Game1.Delta;
+                    position.Y += (float)((Game1.ScreenSize.Y - 180 - position.Y) * 0.1f * Game1.Delta);
                 else
-                    position.Y += (0 - position.Y) * 0.1f * Game1.Delta;
+                    position.Y += (float)((0 - position.Y) * 0.1f * Game1.Delta);
             }
             else
             {
                 if (playerIndex > 3)
-                    position.Y += (Game1.ScreenSize.Y - 16 - position.Y) * 0.1f * Game1.Delta;
+                    position.Y += (float)((Game1.ScreenSize.Y - 16 - position.Y) * 0.1f * Game1.Delta);
                 else
-                    position.Y += (-164 - position.Y) * 0.1f * Game1.Delta;
+                    position.Y += (float)((-164 - position.Y) * 0.1f * Game1.Delta);
 
                 if (Game1.Input[playerIndex].ButtonStates["menu_select"] == InputState.Pressed)
                 {
@@ -362,9 +362,9 @@ namespace GalriTro
                 abilitySelect.Draw(spriteBatch);
 
                 if (abilitySelect.Selected)
-                    infoHeight += (128 - infoHeight) * 0.1f * Game1.Delta;
+                    infoHeight += (float)((128 - infoHeight) * 0.1f * Game1.Delta);
                 else
-                    infoHeight -= infoHeight * 0.1f * Game1.Delta;
+                    infoHeight -= (float)(infoHeight * 0.1f * Game1.Delta);
 
                 if (infoHeight > 1)
                 {

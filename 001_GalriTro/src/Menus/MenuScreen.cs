@@ -11,7 +11,7 @@ using GalriTro.Tools;
 using GalriTro.Input;
 using GalriTro.Manager;
 using GalriTro.Time;
-using GalriTro.Tools.Particle;
+using static GalriTro.Tools.Particle;
 
 using Steamworks;
 using System.IO;

@@ -67,7 +67,7 @@ namespace GalriTro
             {
                 if (glide[i] != 0)
                 {
-                   glide[i] -= glide[i] * 0.1f * Game1.Delta;
+                   glide[i] -= (float)(glide[i] * 0.1f * Game1.Delta);
                 }
             }
             if (playerColor == Color.White)

@@ -156,8 +156,8 @@ namespace GalriTro
                 {
                     Player player = new Player(i.ToString(),
                         new Vector2(-32, -32), 0.2f + i * 0.02f, new Rectangle(-32, -32, 16, 16),
-                        playerIndexes[i], colors[i], shield: false,
-                        mode: ability, abilitiesMode: abilities[i]);
+                        playerIndexes[i], colors[i], phaseable: false,
+                        playerAbility: ability, abilityIndex: abilities[i]);
                     EntityManager.AddEntity(player);
                 }
                 else
@@ -166,8 +166,8 @@ namespace GalriTro
                     {
                         ClientPeer player = new ClientPeer(i.ToString(),
                             new Vector2(-32, -32), 0.2f + i * 0.02f, new Rectangle(-32, -32, 16, 16),
-                            playerIndexes[i], colors[i], shield: false,
-                            mode: ability, abilitiesMode: abilities[i], networker: networker);
+                            playerIndexes[i], colors[i], phaseable: false,
+                            playerAbility: ability, abilityIndex: abilities[i], networker: networker);
                         EntityManager.AddEntity(player);
 
                         networker.client = player;
@@ -176,8 +176,8 @@ namespace GalriTro
                     {
                         NetworkPeer player = new NetworkPeer(i.ToString(),
                             new Vector2(-32, -32), 0.2f + i * 0.02f, new Rectangle(-32, -32, 16, 16),
-                            playerIndexes[i], colors[i], shield: false,
-                            mode: ability, abilitiesMode: abilities[i], connection: networker.connections[i - 1].ConnectionID);
+                            playerIndexes[i], colors[i], phaseable: false,
+                            playerAbility: ability, abilityIndex: abilities[i], userID: networker.connections[i - 1].ConnectionID);
                         EntityManager.AddEntity(player);
 
                         networker.peers.Add(player);

@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using GalriTro.Manager;
 using GalriTro.Tools;
-using GalriTro.Tools.Particle;
+using static GalriTro.Tools.Particle;
 using Steamworks;
 
 namespace GalriTro

@@ -472,7 +472,7 @@ namespace GalriTro
 
             screenManager.OnGameExit += Exit;
 
-            screenManager.ChangeScreen(new MainMenuScreen(screenManager));
+            screenManager.ChangeScreen(new MainMenuScreen(screenManager, true));
 
             if (IsSteamRunning)
             {

@@ -9,7 +9,7 @@ using GalriTro.Input;
 using GalriTro.Manager;
 using GalriTro.Time;
 using GalriTro.Tools;
-using GalriTro.Tools.Particle;
+using static GalriTro.Tools.Particle;
 
 namespace GalriTro
 {

@@ -5,7 +5,7 @@ using Steamworks;
 using System;
 using GalriTro.Tools;
 using GalriTro.Manager;
-using GalriTro.Tools.Particle;
+using static GalriTro.Tools.Particle;
 using GalriTro.Input;
 
 namespace GalriTro

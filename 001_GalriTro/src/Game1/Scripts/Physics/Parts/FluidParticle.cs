@@ -66,7 +66,7 @@ namespace GalriTro.Tools
 
             foreach (var c in Map.ExtraTiles)
             {
-                if (c.tileID != (int)ExtraTiles.Water && !(c.tileID >= (int)ExtraTiles.WaterPipe1 && c.tileID <= (int)ExtraTiles.WaterPipe10))
+                if (!c.water)
                     if (Vector2.Distance(c.Position, Position) < 64)
                     {
                         var r = new Rectangle((int)Position.X - width / 2, (int)Position.Y - height / 2, width, height);
@@ -74,14 +74,6 @@ namespace GalriTro.Tools
                             return true;
                     }
             }
-
-            foreach (var c in EntityManager.GetEntitiesWithId((int)LayeredTiles.SemiWater))
-                if (c != null)
-                {
-                    var r = new Rectangle((int)Position.X - width / 2, (int)Position.Y - height / 2, width, height);
-                    if (r.Intersects(c.CollisionRectangle))
-                        return true;
-                }
 
             return false;
         }

@@ -95,7 +95,7 @@ namespace GalriTro.Manager
             return new Rectangle(spriteWidth * column, spriteHeight * row, spriteWidth, spriteHeight);
         }
 
-        public virtual bool PlaceMeetingRectangle(int xOffset, int yOffset, Entity[] physicalObjects)
+        public virtual bool PlaceMeetingRectangle(int xOffset, int yOffset, params Entity[] physicalObjects)
         {
             foreach (var obj in physicalObjects)
             {

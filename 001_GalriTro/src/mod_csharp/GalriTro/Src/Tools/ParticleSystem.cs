@@ -90,7 +90,7 @@ namespace GalriTro.Tools
             }
         }
 
-        public static void Draw(SpriteBatch spriteBatch, bool drawBlood)
+        public static void Draw(SpriteBatch spriteBatch, bool drawBlood = false)
         {
             if (drawBlood)
             {
@@ -225,7 +225,7 @@ namespace GalriTro.Tools
             }
         }
 
-        public static void ImplosionEmitter(Entity target, float particlesPerUpdate, Color startColor, Color endColor, int radius, float acceleration, float layer, int randomSize, int size = 1)
+        public static void ImplosionEmitter(Entity target, float particlesPerUpdate, Color startColor, Color endColor, int radius, float acceleration, float layer, int randomSize = 0, int size = 1)
         {
             //Creates a simple particle emitter
             cPart[2] += (float)(particlesPerUpdate * Game1.Delta);
