@@ -1,24 +1,19 @@
-using System.Reflection;
-using GalriTro.Manager;
 using Xunit;
 
 namespace GalriTro.Tests
 {
+    [Collection("Game")]
     public class GameStartTests
     {
+        private readonly GameFixture fixture;
+
+        public GameStartTests(GameFixture fixture) => this.fixture = fixture;
+
         [Fact]
         public void GameStartsOnTheMainMenu()
         {
-            using (var game = new Game1(new string[0]))
-            {
-                for (int i = 0; i < 3; i++)
-                    game.RunOneFrame();
-
-                var screenManager = (IGameScreenManager)typeof(Game1).GetField("screenManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-
-                Assert.IsType<MainMenuScreen>(screenManager.GetCurrentScreen());
-                Assert.Equal(8, Game1.Input.Length);
-            }
+            Assert.IsType<MainMenuScreen>(fixture.StartScreen);
+            Assert.Equal(8, Game1.Input.Length);
         }
     }
 }

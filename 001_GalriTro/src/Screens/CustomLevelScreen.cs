@@ -119,7 +119,7 @@ namespace GalriTro
             int xOffset = (48 + (Game1.ScreenSize.X - Game1.StandardScreenSize.X) / 2);
             int yOffset = (48 + (Game1.ScreenSize.Y - Game1.StandardScreenSize.Y) / 2);
 
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale, Settings.Scale, 1) * Matrix.CreateTranslation(Game1.ScreenSize.X - Game1.StandardScreenSize.X, Game1.ScreenSize.Y - Game1.StandardScreenSize.Y, 0));
+            spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale, Settings.Scale, 1) * Matrix.CreateTranslation(Game1.ScreenSize.X - Game1.StandardScreenSize.X, Game1.ScreenSize.Y - Game1.StandardScreenSize.Y, 0));
 
             spriteBatch.Draw(SpriteManager.GetSprite("Pixel").Texture, new Rectangle(0, 0, Game1.StandardScreenSize.X, Game1.StandardScreenSize.Y), null, Color.Black * 0.5f, 0, Vector2.Zero, SpriteEffects.None, 0.94f);
 

@@ -308,7 +308,7 @@ namespace GalriTro
 
             Game1.Graphics.GraphicsDevice.Clear(new Color(33, 20, 38));
 
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale, Settings.Scale, 1) * Matrix.CreateTranslation(Game1.CameraOffset.X, Game1.CameraOffset.Y, 0) * Matrix.CreateTranslation(Game1.ScreenSize.X - Game1.StandardScreenSize.X, Game1.ScreenSize.Y - Game1.StandardScreenSize.Y, 0));
+            spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale, Settings.Scale, 1) * Matrix.CreateTranslation(Game1.CameraOffset.X, Game1.CameraOffset.Y, 0) * Matrix.CreateTranslation(Game1.ScreenSize.X - Game1.StandardScreenSize.X, Game1.ScreenSize.Y - Game1.StandardScreenSize.Y, 0));
 
             EntityManager.Draw(spriteBatch);
 
