@@ -105,7 +105,7 @@ namespace VGEditor
 
                     if (files.Length > 0)
                     {
-                        item.name = files[0];
+                        pchFolder = files[0];
                         item.folder = pchFolder;
                         item.UpdateItem();
                     }
@@ -138,7 +138,7 @@ namespace VGEditor
 
         public static void UpdatePackage(PublishedFileId_t id, string fileName, string path, string previewName)
         {
-            UGCUpdateHandle_t updateHandle = new UGCUpdateHandle_t(id.m_PublishedFileId);
+            UGCUpdateHandle_t updateHandle = SteamUGC.StartItemUpdate(SteamUtils.GetAppID(), id);
             SteamUGC.SetItemContent(updateHandle, path);
             SteamUGC.SetItemTitle(updateHandle, fileName);
             SteamUGC.SetItemPreview(updateHandle, previewName);

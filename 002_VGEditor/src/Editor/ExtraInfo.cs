@@ -40,7 +40,7 @@ namespace VGEditor
 			string[] files = System.IO.Directory.GetFiles("Custom" + Path.DirectorySeparatorChar + "Smash");
 			for (int i = 0; i < files.Length; i++)
 			{
-				string[] split = files[i].Split('\\');
+				string[] split = files[i].Split('\\', '/');
 				if (files[i].Contains(".png") && files[i].ToLower().Contains("smash") && split[2].Remove(0, 5).Split('.')[0] == tileID.ToString())
 				{
 					try

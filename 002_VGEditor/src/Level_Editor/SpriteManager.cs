@@ -13,7 +13,7 @@ namespace VGEditor
 			firstSprite = null;
 		}
 
-		public static bool AddSprite(String nameOfSprite, Texture2D texture, Vector2 origin, int columns, int rows)
+		public static bool AddSprite(String nameOfSprite, Texture2D texture, Vector2 origin, int columns = 1, int rows = 1)
 		{
 			Sprite newSprite = new Sprite(nameOfSprite, texture, origin, columns, rows);
 			Sprite tempSprite = firstSprite;

@@ -84,7 +84,7 @@ namespace VGEditor
 
         public int lastIndex;
 
-        public virtual void Update(Vector2 position)
+        public virtual void Update(Vector2 position = default)
         {
             if (trigger)
             {

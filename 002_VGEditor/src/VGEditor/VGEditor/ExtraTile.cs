@@ -103,7 +103,7 @@ namespace VGEditor
                 Sprite sprite = SpriteManager.GetSprite("Platform");
                 spriteBatch.Draw(sprite.Texture, position, new Rectangle((7 - id) * (sprite.Width), 0, sprite.Width, sprite.Height), Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer + 0.05f);
             }
-            else if (id < CustomOptions.ExtraOptions.Count && CustomOptions.ExtraOptions[id-1].smashTexture != null && CustomOptions.ExtraOptions[id-1].smash)
+            else if (id > 0 && id <= CustomOptions.ExtraOptions.Count && CustomOptions.ExtraOptions[id-1].smashTexture != null && CustomOptions.ExtraOptions[id-1].smash)
             {
                 Texture2D texture = CustomOptions.ExtraOptions[id - 1].smashTexture;
                 spriteBatch.Draw(texture, position, null, Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer + 0.05f);

@@ -122,7 +122,7 @@ namespace VGEditor
                     using (ZipFile zip = new ZipFile(stream))
                     {
                         var pngEntry = zip.GetEntry("preview.png");
-                        var pngBuffer = new byte[zip.GetInputStream(pngEntry).Length];
+                        var pngBuffer = new byte[pngEntry.Size];
                         var newPNGfile = File.Create("preview.png");
 
                         ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(zip.GetInputStream(pngEntry), newPNGfile, pngBuffer);

@@ -48,20 +48,20 @@ namespace VGEditor
             snow = new Button(new Rectangle(434, 12, 24, 24), Color.White, "CheckBox", "Snow", false, 18, true, false);
             lava = new Button(new Rectangle(394, 12, 24, 24), Color.White, "CheckBox", "Lava", false, 18, true, false);
 
-            solid = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 24, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Solid", false);
-            spike = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 72, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Spike", false);
+            solid = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 24, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Solid", false, 18, true);
+            spike = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 72, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Spike", false, 18, true);
             
-            sticky = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 24, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Sticky", false);
-            smash = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 72, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Smash", false);
+            sticky = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 24, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Sticky", false, 18, true);
+            smash = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 72, collisionRect.Y + collisionRect.Height / 2 + 16, 16, 16), Color.White, "CheckBox", "Smash", false, 18, true);
 
-            smashHorizontal = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", ">", false);
+            smashHorizontal = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", ">", false, 18, true);
             smashVertical = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 4 + 24, 16, 16), Color.White, "CheckBox", ">", false, 18, true, false, SpriteEffects.None, 0, 0, MathHelper.ToRadians(90));
 
             jumpThru = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 96, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Jump Thru", false, 18, true, false);
 
             loadSmash = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 96, collisionRect.Y + collisionRect.Height / 4, 24, 24), Color.White, "BackgroundIcon", "Load smash tile", true, 18, false, false);
 
-            editCollision = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 86, collisionRect.Y + collisionRect.Height / 4 - 38, 16, 16), Color.White, "CheckBox", "Edit collision", false);
+            editCollision = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 86, collisionRect.Y + collisionRect.Height / 4 - 38, 16, 16), Color.White, "CheckBox", "Edit collision", false, 18, true);
             collisionXUp = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 4 - 30, collisionRect.Y + collisionRect.Height / 4, 10, 5), Color.White, "Arrow", "X", false, 0, false, true, SpriteEffects.None, MathHelper.ToRadians(90), -10);
             collisionXDown = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 4 - 50, collisionRect.Y + collisionRect.Height / 4, 10, 5), Color.White, "Arrow", "", false, 0, false, true, SpriteEffects.FlipVertically, MathHelper.ToRadians(90), 0);
             collisionWidthUp = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 4 + 78, collisionRect.Y + collisionRect.Height / 4, 10, 5), Color.White, "Arrow", "Width", false, 0, false, true, SpriteEffects.None, MathHelper.ToRadians(90), -25, 0);
@@ -71,22 +71,22 @@ namespace VGEditor
             collisionHeightUp = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 5, collisionRect.Y + collisionRect.Height / 4 + 20, 10, 5), Color.White, "Arrow", "Height", false, 9, false, true);
             collisionHeightDown = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 5, collisionRect.Y + collisionRect.Height / 4 + 38, 10, 5), Color.White, "Arrow", "", false, 0, false, true, SpriteEffects.FlipVertically);
 
-            spikeLeft = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Left", false);
-            spikeRight = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Right", false);
+            spikeLeft = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Left", false, 18, true);
+            spikeRight = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Right", false, 18, true);
             spikeDown = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 4 + 24, 16, 16), Color.White, "CheckBox", "Down", false, 18, true, false, SpriteEffects.None, 0, 0);
-            spikeUp = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 4 - 48, 16, 16), Color.White, "CheckBox", "Up", false);
+            spikeUp = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 4 - 48, 16, 16), Color.White, "CheckBox", "Up", false, 18, true);
 
-            addOffsetLeft = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Left", false);
-            addOffsetRight = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Right", false);
+            addOffsetLeft = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Left", false, 18, true);
+            addOffsetRight = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 40, collisionRect.Y + collisionRect.Height / 4, 16, 16), Color.White, "CheckBox", "Right", false, 18, true);
 
-            jumpBoost = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 2 + 64, 16, 16), Color.White, "CheckBox", "Jump Boost", false);
+            jumpBoost = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 2 + 64, 16, 16), Color.White, "CheckBox", "Jump Boost", false, 18, true);
 
-            splashable = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 96, collisionRect.Y + collisionRect.Height / 2 + 64, 16, 16), Color.White, "CheckBox", "Splashable", false);
-            ricochet = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 96, collisionRect.Y + collisionRect.Height / 2 + 64, 16, 16), Color.White, "CheckBox", "Ricochet ", false);
+            splashable = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 96, collisionRect.Y + collisionRect.Height / 2 + 64, 16, 16), Color.White, "CheckBox", "Splashable", false, 18, true);
+            ricochet = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 96, collisionRect.Y + collisionRect.Height / 2 + 64, 16, 16), Color.White, "CheckBox", "Ricochet ", false, 18, true);
 
-            slippery = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 2 + 112, 16, 16), Color.White, "CheckBox", "Slippery", false);
-            water = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 64, collisionRect.Y + collisionRect.Height / 2 + 112, 16, 16), Color.White, "CheckBox", "Water", false);
-            fragile = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 64, collisionRect.Y + collisionRect.Height / 2 + 112, 16, 16), Color.White, "CheckBox", "Fragile", false);
+            slippery = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7, collisionRect.Y + collisionRect.Height / 2 + 112, 16, 16), Color.White, "CheckBox", "Slippery", false, 18, true);
+            water = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 + 64, collisionRect.Y + collisionRect.Height / 2 + 112, 16, 16), Color.White, "CheckBox", "Water", false, 18, true);
+            fragile = new Button(new Rectangle(collisionRect.X + collisionRect.Width / 2 - 7 - 64, collisionRect.Y + collisionRect.Height / 2 + 112, 16, 16), Color.White, "CheckBox", "Fragile", false, 18, true);
 
             layerUp = new Button(new Rectangle(collisionRect.X + 60, collisionRect.Y + 4, 10, 5), Color.White, "Arrow", "", false, 0, false, true);
             layerDown = new Button(new Rectangle(collisionRect.X + 60, collisionRect.Y + 34, 10, 5), Color.White, "Arrow", "", false, 0, false, true, SpriteEffects.FlipVertically);

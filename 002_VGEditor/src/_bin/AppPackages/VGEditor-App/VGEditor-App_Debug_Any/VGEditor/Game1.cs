@@ -703,7 +703,7 @@ namespace VGEditor
                                 for (int y = 0; y < tiles.GetLength(1); y++)
                                 {
                                     if (tiles[x, y] != null)
-                                        tiles[x, y].id = tileID;
+                                        tiles[x, y] = new Tile(new Vector2(x * 16, y * 16), tileID);
                                     else
                                         tiles[x, y] = new Tile(new Vector2(x * 16, y * 16), tileID);
                                 }
@@ -1026,7 +1026,7 @@ namespace VGEditor
 
             if (saveFileDialog.ShowDialog() == DialogResult.OK)
             {
-                using (FileStream stream = new FileStream(saveFileDialog.FileName, FileMode.OpenOrCreate))
+                using (FileStream stream = new FileStream(saveFileDialog.FileName, FileMode.Create))
                 {
                     using (ZipOutputStream outZip = new ZipOutputStream(stream))
                     {
@@ -1043,7 +1043,7 @@ namespace VGEditor
 
                         if(settingsData != string.Empty)
                         {
-                            dataZip = new ZipEntry("settings");
+                            dataZip = new ZipEntry("tileData");
                             dataZip.DateTime = DateTime.Now;
 
                             outZip.PutNextEntry(dataZip);
@@ -1068,6 +1068,7 @@ namespace VGEditor
 
                         texture.SaveAsPng(stream1, texture.Width, texture.Height);
 
+                        stream1.Position = 0;
                         StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
 
                         outZip.CloseEntry();
@@ -1076,7 +1077,7 @@ namespace VGEditor
 
                         if(CurrentBiome == Biome.Custom)
                         {
-                            dataZip = new ZipEntry("tileset.png");
+                            dataZip = new ZipEntry("tileSet.png");
                             dataZip.DateTime = DateTime.Now;
 
                             outZip.PutNextEntry(dataZip);
@@ -1087,6 +1088,7 @@ namespace VGEditor
 
                             tileSet.Texture.SaveAsPng(stream1, tileSet.Width, tileSet.Height);
 
+                            stream1.Position = 0;
                             StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
 
                             outZip.CloseEntry();
@@ -1102,6 +1104,7 @@ namespace VGEditor
 
                             extraSet.Texture.SaveAsPng(stream1, extraSet.Width, extraSet.Height);
 
+                            stream1.Position = 0;
                             StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
 
                             outZip.CloseEntry();
@@ -1118,6 +1121,7 @@ namespace VGEditor
 
                             bgSet.Texture.SaveAsPng(stream1, bgSet.Width, bgSet.Height);
 
+                            stream1.Position = 0;
                             StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
 
                             outZip.CloseEntry();
@@ -1131,8 +1135,9 @@ namespace VGEditor
 
                                 stream1 = new MemoryStream();
 
-                                smash.Value.SaveAsPng(stream1, bgSet.Width, bgSet.Height);
+                                smash.Value.SaveAsPng(stream1, smash.Value.Width, smash.Value.Height);
 
+                                stream1.Position = 0;
                                 StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
 
                                 outZip.CloseEntry();
@@ -1449,7 +1454,7 @@ namespace VGEditor
             GraphicsDevice.SetRenderTarget(tilesTarget);
             GraphicsDevice.Clear(Color.CornflowerBlue);
 
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, samplerState: SamplerState.PointClamp);
+            spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend, samplerState: SamplerState.PointClamp);
 
             for (int x = 0; x < tiles.GetLength(0); x++)
             {
@@ -1474,7 +1479,7 @@ namespace VGEditor
             GraphicsDevice.SetRenderTarget(null);
             GraphicsDevice.Clear(Color.CornflowerBlue);
 
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, samplerState: SamplerState.PointClamp, transformMatrix: Matrix.CreateScale(scale,scale,1));
+            spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend, samplerState: SamplerState.PointClamp, transformMatrix: Matrix.CreateScale(scale,scale,1));
 
             if(loadWorkshopItem == null || Workshop.getContent().Count <= 0)
                 spriteBatch.Draw(tilesTarget, new Vector2(cameraPosition.X, cameraPosition.Y), null, Color.White, 0F, Vector2.Zero, zoom, SpriteEffects.None, 0);
