@@ -101,7 +101,7 @@ namespace GalriTro
                     string[] files = Directory.GetFiles(path);
                     if (files.Length > 0)
                     {
-                        item.name = files[0];
+                        path = files[0];
                         item.folder = path;
 
                         item.UpdateItem();
