@@ -7,8 +7,9 @@ namespace GalriTro.Tests
 {
     /// <summary>
     /// One running Game1 for the tests that need its window, content and input slots (a second Game1 would initialize Formatter twice).
+    /// It is left to the end of the process: closing its window from another test thread can hang in Mesa's software renderer.
     /// </summary>
-    public class GameFixture : IDisposable
+    public class GameFixture
     {
         public Game1 Game { get; } = new Game1(new string[0]);
         internal IGameScreenManager ScreenManager { get; }
@@ -22,8 +23,6 @@ namespace GalriTro.Tests
             ScreenManager = (IGameScreenManager)typeof(Game1).GetField("screenManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             StartScreen = ScreenManager.GetCurrentScreen();
         }
-
-        public void Dispose() => Game.Dispose();
     }
 
     [CollectionDefinition("Game")]

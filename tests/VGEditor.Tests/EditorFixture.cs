@@ -10,8 +10,9 @@ namespace VGEditor.Tests
 {
     /// <summary>
     /// One running editor, started where its content and Custom/ folders are, with a private Steam folder.
+    /// It is left to the end of the process: closing its window from another test thread can hang in Mesa's software renderer.
     /// </summary>
-    public class EditorFixture : IDisposable
+    public class EditorFixture
     {
         public Game1 Editor { get; }
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -40,8 +41,6 @@ namespace VGEditor.Tests
             Field<Tile[,]>("tiles")[x, y] = tile > 0 ? new Tile(new Vector2(x * 16, y * 16), tile) : null;
             Field<ExtraTile[,]>("extraTiles")[x, y] = extra > 0 ? new ExtraTile(new Vector2(x * 16, y * 16), extra) : null;
         }
-
-        public void Dispose() => Editor.Dispose();
     }
 
     [CollectionDefinition("Editor")]
