@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using GalriTro.Manager;
 using Xunit;
@@ -11,12 +12,14 @@ namespace GalriTro.Tests
     /// </summary>
     public class GameFixture
     {
-        public Game1 Game { get; } = new Game1(new string[0]);
+        public Game1 Game { get; }
         internal IGameScreenManager ScreenManager { get; }
         internal IGameScreen StartScreen { get; }
 
         public GameFixture()
         {
+            Environment.SetEnvironmentVariable("STEAM_STANDIN_DIR", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            Game = new Game1(new string[0]);
             for (int i = 0; i < 3; i++)
                 Game.RunOneFrame();
 
