@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
@@ -968,7 +969,7 @@ namespace VGEditor
                     if (tileInfo.solid)
                         settingsData += "|solid";
                     if (tileInfo.layer != 0.5f)
-                        settingsData += "|layer" + tileInfo.layer;
+                        settingsData += "|layer" + tileInfo.layer.ToString(CultureInfo.GetCultureInfo("sv-SE"));
                     if (tileInfo.splashable)
                         settingsData += "|splashable";
                     settingsData += "\n";
@@ -995,9 +996,9 @@ namespace VGEditor
                     if (extraInfo.water)
                         settingsData += "|water";
                     if (extraInfo.layer != 0.1f)
-                        settingsData += "|layer" + extraInfo.layer;
+                        settingsData += "|layer" + extraInfo.layer.ToString(CultureInfo.GetCultureInfo("sv-SE"));
                     if (extraInfo.alpha != 1f)
-                        settingsData += "|alpha" + extraInfo.alpha;
+                        settingsData += "|alpha" + extraInfo.alpha.ToString(CultureInfo.GetCultureInfo("sv-SE"));
                     if (extraInfo.splashable)
                         settingsData += "|splashable";
                     if (extraInfo.jumpThru)
@@ -1324,14 +1325,14 @@ namespace VGEditor
                                 if (settings[a].Contains("layer"))
                                 {
                                     string number = settings[a].Remove(0, 5);
-                                    float.TryParse(number, out float result);
+                                    float.TryParse(number, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out float result);
 
                                     info.layer = result;
                                 }
                                 if (settings[a].Contains("alpha"))
                                 {
                                     string number = settings[a].Remove(0, 5);
-                                    float.TryParse(number, out float result);
+                                    float.TryParse(number, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out float result);
 
                                     info.alpha = result;
                                 }
@@ -1388,7 +1389,7 @@ namespace VGEditor
                                 if (settings[a].Contains("layer"))
                                 {
                                     string number = settings[a].Remove(0, 5);
-                                    float.TryParse(number, out float result);
+                                    float.TryParse(number, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out float result);
 
                                     info.layer = result;
                                 }
