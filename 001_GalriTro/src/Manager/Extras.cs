@@ -223,7 +223,10 @@ namespace GalriTro.Manager
 		{
 			if (RenderTarget == null)
 			{
-				base.DrawToTarget(spriteBatch);
+				if (smashTexture != null)
+					spriteBatch.Draw(smashTexture, Position, Color.White);
+				else
+					base.DrawToTarget(spriteBatch);
 				return;
 			}
 
