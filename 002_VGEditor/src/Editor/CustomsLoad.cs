@@ -18,9 +18,9 @@ namespace VGEditor
         public string extraPath;
         public string musicPath;
 
-        DateTime lastTileTime;
-        DateTime lastExtraTime;
-        DateTime lastBackgroundTime;
+        public DateTime lastTileTime;
+        public DateTime lastExtraTime;
+        public DateTime lastBackgroundTime;
 
         public Button loadTileSet;
         Button loadBackground;

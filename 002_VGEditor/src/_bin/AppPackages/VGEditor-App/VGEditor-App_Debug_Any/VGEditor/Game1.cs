@@ -412,6 +412,7 @@ namespace VGEditor
                 if (dir.Contains(".png"))
                 {
                     customLoad.tilePath = dir;
+                    customLoad.lastTileTime = File.GetLastWriteTime(dir);
 
                     SpriteManager.SetTexture("Custom", Texture2D.FromStream(GraphicsDevice, new FileStream(dir, FileMode.Open)));
                     break;
@@ -423,6 +424,7 @@ namespace VGEditor
                 if (dir.Contains(".png"))
                 {
                     customLoad.extraPath = dir;
+                    customLoad.lastExtraTime = File.GetLastWriteTime(dir);
 
                     SpriteManager.SetTexture("CustomExtra", Texture2D.FromStream(GraphicsDevice, new FileStream(dir, FileMode.Open)));
                     break;
@@ -434,6 +436,7 @@ namespace VGEditor
                 if (dir.Contains(".png"))
                 {
                     customLoad.backgroundPath = dir;
+                    customLoad.lastBackgroundTime = File.GetLastWriteTime(dir);
 
                     SpriteManager.SetTexture("CustomBG", Texture2D.FromStream(GraphicsDevice, new FileStream(dir, FileMode.Open)));
                     break;
