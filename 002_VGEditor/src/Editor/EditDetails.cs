@@ -61,6 +61,7 @@ namespace VGEditor
 				{
 					Game1.WarningBox.Add(new WarningBox(new Rectangle(Game1.Graphics.PreferredBackBufferWidth / 2 / Game1.Scale - ((int)Game1.Font.MeasureString("Title can't be empty!").X + 8) / 2, Game1.Graphics.PreferredBackBufferHeight / 2 / Game1.Scale - 32, (int)Game1.Font.MeasureString("Title can't be empty!").X + 8, 64), "Title can't be empty!"));
 				}
+				Game1.DisableMouse = true;
 				isActive = false;
 			}
 			if (cancelButton.Pressed)

@@ -141,6 +141,7 @@ namespace VGEditor
                     }
                 }
 
+                Game1.DisableMouse = true;
                 isActive = false;
             }
 
