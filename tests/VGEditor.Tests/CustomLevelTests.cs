@@ -21,7 +21,9 @@ namespace VGEditor.Tests
             string file = Path.Combine(fixture.Folder, "custom");
             Game1.CurrentBiome = Game1.Biome.Custom;
             CustomOptions.TileOptions.Find(tile => tile.tileID == 1).solid = true;
-            CustomOptions.ExtraOptions.Find(extra => extra.tileID == 4).water = true;
+            ExtraInfo water = CustomOptions.ExtraOptions.Find(extra => extra.tileID == 4);
+            water.water = true;
+            water.alpha = 0.5f;
             ExtraInfo smash = CustomOptions.ExtraOptions.Find(extra => extra.tileID == 6);
             smash.smash = true;
             smash.index = 2;
@@ -44,7 +46,9 @@ namespace VGEditor.Tests
             Assert.NotNull(item.extraTiles);
             Assert.True(MapField<List<GalriTro.Manager.TileInfo>>("tileOptions").Find(tile => tile.tileID == 1).solid);
             List<GalriTro.Manager.ExtraInfo> extras = MapField<List<GalriTro.Manager.ExtraInfo>>("extraOptions");
-            Assert.True(extras.Find(extra => extra.tileID == 4).water);
+            GalriTro.Manager.ExtraInfo readWater = extras.Find(extra => extra.tileID == 4);
+            Assert.True(readWater.water);
+            Assert.Equal(0.5f, readWater.alpha);
             GalriTro.Manager.ExtraInfo readSmash = extras.Find(extra => extra.tileID == 6);
             Assert.True(readSmash.smash);
             Assert.Equal(2, readSmash.index);
