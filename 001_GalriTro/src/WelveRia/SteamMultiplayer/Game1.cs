@@ -479,11 +479,7 @@ namespace GalriTro
                 steamLobby = new SteamLobby(screenManager);
                 if (args.Length > 0 && args[0] == "+connect_lobby")
                 {
-                    steamLobby.OnLobbyEntered(new LobbyEnter_t
-                    {
-                        m_ulSteamIDLobby = ulong.Parse(args[1]),
-                        m_EChatRoomEnterResponse = 1
-                    });
+                    SteamMatchmaking.JoinLobby(new CSteamID(ulong.Parse(args[1])));
                 }
             }
         }
