@@ -69,18 +69,16 @@ namespace GalriTro.Tools
 
         private void OnGotKilled(Player player)
         {
-            NetworkPeer p = (NetworkPeer)player;
-
             if (player == this)
             {
                 kills = Math.Max(kills - 1, 0);
             }
             else
             {
-                p.kills += 1;
+                ((NetworkPeer)player).kills += 1;
             }
 
-            networker.BroadcastPackage(new NetPackage.ScoreState((byte)p.Kills, p.userID.m_SteamID), EP2PSend.k_EP2PSendUnreliableNoDelay);
+            networker.BroadcastPackage(new NetPackage.ScoreState((byte)player.Kills, player == this ? Steamworks.SteamUser.GetSteamID().m_SteamID : ((NetworkPeer)player).userID.m_SteamID), EP2PSend.k_EP2PSendUnreliableNoDelay);
         }
 
 
