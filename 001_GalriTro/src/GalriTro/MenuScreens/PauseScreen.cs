@@ -63,7 +63,7 @@ namespace GalriTro
 
         public void Draw(SpriteBatch spriteBatch)
         {
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.Additive, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale));
+            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.Additive, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale, Settings.Scale, 1));
 
             // Regular player glow
             Sprite glow = SpriteManager.GetSprite("MenuGlow2");
@@ -72,7 +72,7 @@ namespace GalriTro
             spriteBatch.End();
 
             // Pause screen
-            spriteBatch.Begin(SpriteSortMode.BackToFront, null, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale));
+            spriteBatch.Begin(SpriteSortMode.BackToFront, null, SamplerState.PointClamp, null, null, null, Matrix.CreateScale(Settings.Scale, Settings.Scale, 1));
             var pixel = SpriteManager.GetSprite("Pixel").Texture;
 
             spriteBatch.Draw(pixel, new Vector2(0, 0), null, Color.Black * 0.5f, 0, Vector2.Zero, new Vector2(Game1.ScreenSize.X, Game1.ScreenSize.Y), SpriteEffects.None, 0.9f);
