@@ -54,7 +54,7 @@ namespace GalriTro
 
         public void UpdateColor()
         {
-            if (index < colors.Count)
+            if (index >= 0 && index < colors.Count)
             {
                 color = colors[index];
             }
