@@ -36,6 +36,7 @@ namespace Steamworks
             if (!Standin.Initialized)
                 return;
             Standin.Frame++;
+            SteamMatchmaking.Flush();
             SteamMatchmaking.ClearCache();
             SteamNetworking.Pump();
             SteamMatchmaking.Poll();

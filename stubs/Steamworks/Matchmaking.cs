@@ -3,6 +3,8 @@
 //   lobby.json            owner, type, member limit, joinable, lobby data: written only by the owner;
 //   members/<user>.json   join time and member data: written only by that member.
 // Members whose process is gone do not count; a lobby without members is gone.
+// The owner's changes to lobby.json within one frame go out together at the next RunCallbacks, as Steam
+// sends an owner's lobby data changes together: the others never see half of them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -106,6 +108,7 @@ namespace Steamworks
         private static readonly Dictionary<ulong, LobbyState> lastGood = new Dictionary<ulong, LobbyState>();
         private static readonly Dictionary<ulong, Membership> joined = new Dictionary<ulong, Membership>();
         private static List<ulong> matchList = new List<ulong>();
+        private static readonly Dictionary<ulong, LobbyFile> unsent = new Dictionary<ulong, LobbyFile>();
 
         private static string LobbyDir(ulong lobby) => Path.Combine(Standin.Dir("lobbies"), lobby.ToString());
         private static string LobbyFilePath(ulong lobby) => Path.Combine(LobbyDir(lobby), "lobby.json");
@@ -125,6 +128,8 @@ namespace Steamworks
             if (Directory.Exists(dir))
             {
                 var file = Standin.ReadJson<LobbyFile>(LobbyFilePath(lobby), out bool missing);
+                if (unsent.TryGetValue(lobby, out var mine))
+                    file = mine;
                 if (file == null && !missing && previous != null)
                     file = previous.Lobby;
                 if (file != null)
@@ -202,16 +207,24 @@ namespace Steamworks
                 Data = new Dictionary<string, string>(old.Data),
             };
             change(file);
-            try
-            {
-                Standin.WriteJson(LobbyFilePath(lobby), file);
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-            {
-                return false;
-            }
+            unsent[lobby] = file;
             frameCache.Remove(lobby);
             return true;
+        }
+
+        /// <summary>Writes the owner's changes of this frame (RunCallbacks); what cannot be written now waits.</summary>
+        internal static void Flush()
+        {
+            foreach (var pair in unsent.ToList())
+            {
+                try
+                {
+                    if (Directory.Exists(LobbyDir(pair.Key)))
+                        Standin.WriteJson(LobbyFilePath(pair.Key), pair.Value);
+                    unsent.Remove(pair.Key);
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
+            }
         }
 
         private static bool WriteMember(ulong lobby, MemberFile file)
@@ -300,6 +313,7 @@ namespace Steamworks
             frameCache.Remove(id);
             var state = Read(id);
             var others = state?.Members.Where(m => m.id != Standin.MyId).ToList() ?? new List<(ulong, MemberFile)>();
+            unsent.Remove(id);
             if (others.Count == 0)
             {
                 Standin.DeleteDirectory(LobbyDir(id));
