@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using GalriTro.Manager;
 using GalriTro.Network;
@@ -42,6 +43,34 @@ namespace GalriTro.Tests
 
             Assert.Equal(Player.State.Dead, peer.PlayerState);
             Assert.True(networker.CheckConnection());
+            EntityManager.RemoveAll();
+        }
+
+        [Fact]
+        public void SmashTriggeredOnOneSideMovesTheSameTileStraightOnTheOther()
+        {
+            EntityManager.RemoveAll();
+            new Map().InitilizeMap("Tragedy", "Molten");
+            var networker = new Networker();
+            networker.connections.Add(new Connection(SteamUser.GetSteamID(), false));
+            networker.LoadTiles();
+            ExtraTiles smash = Map.ExtraTiles.First(tile => tile.smash && tile.index == 0);
+            Vector2 start = smash.Position;
+
+            // what a bullet does on the shooter's side: the tile goes down, the others hear it as an angle
+            smash.SmashTriggered(smash.uniqueID, 1);
+            for (int i = 0; i < 50 && smash.velocity == Vector2.Zero; i++)
+            {
+                Thread.Sleep(10);
+                networker.ReadMessages();
+            }
+            Game1.TimeScale = 1;
+            Game1.Delta = 1 / 60.0;
+            for (int i = 0; i < 10; i++)
+                smash.Update(new GameTime());
+
+            Assert.Equal(start.X, smash.Position.X);
+            Assert.True(smash.Position.Y > start.Y);
             EntityManager.RemoveAll();
         }
 

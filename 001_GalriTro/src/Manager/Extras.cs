@@ -106,7 +106,8 @@ namespace GalriTro.Manager
 
 			lastPosition = Position;
 			int steps = (int)Math.Round(velocity.Length() * Game1.Delta);
-			int x = Math.Sign(velocity.X), y = Math.Sign(velocity.Y);
+			// a direction that came over the network as an angle is off the axis by a hair: round it back
+			int x = Math.Sign(Math.Round(velocity.X)), y = Math.Sign(Math.Round(velocity.Y));
 
 			for (int i = 0; i < steps; i++)
 			{
