@@ -1,8 +1,13 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using GalriTro.Manager;
 using GalriTro.Network;
 using GalriTro.Tools;
+using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Xna.Framework;
 using Steamworks;
 using Xunit;
@@ -91,6 +96,7 @@ namespace GalriTro.Tests
                 var menu = new MenuScreen(fixture.ScreenManager, "Chasm", "Tundra");
                 menu.Initialize(null);
                 menu.Dispose();
+                fixture.Game.RunOneFrame();
                 Assert.Equal(bool.TrueString, SteamMatchmaking.GetLobbyData(SteamLobby.ID, "playerSelect"));
 
                 GameSettings.Gamemode = Mode.LastManStanding;
@@ -108,6 +114,56 @@ namespace GalriTro.Tests
             {
                 SteamLobby.Leave();
                 GameSettings.LimitedAbilities = GameSettings.CanSteal = false;
+            }
+        }
+
+        [Fact]
+        public void AWorkshopLevelPublishedAfterStartIsDownloadedByAJoiner()
+        {
+            // a level uploaded after the game's Workshop read its list
+            string level = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string data = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Levels", "Chasm"));
+            using (var zip = new ZipOutputStream(File.Create(level)))
+            {
+                zip.PutNextEntry(new ZipEntry("data"));
+                byte[] bytes = Encoding.UTF8.GetBytes("Cave\n" + data);
+                zip.Write(bytes, 0, bytes.Length);
+            }
+            ulong id = 0;
+            var created = CallResult<CreateItemResult_t>.Create((result, failure) => id = result.m_nPublishedFileId.m_PublishedFileId);
+            created.Set(SteamUGC.CreateItem(SteamUtils.GetAppID(), EWorkshopFileType.k_EWorkshopFileTypeCommunity));
+            fixture.Game.RunOneFrame();
+            UGCUpdateHandle_t update = SteamUGC.StartItemUpdate(SteamUtils.GetAppID(), new PublishedFileId_t(id));
+            SteamUGC.SetItemContent(update, level);
+            SteamUGC.SubmitItemUpdate(update, "");
+
+            // the leader picks it; another player, who joined first, owns the lobby once this process leaves and joins again
+            SteamLobby.Create(ELobbyType.k_ELobbyTypePublic, 4);
+            fixture.Game.RunOneFrame();
+            CSteamID lobby = SteamLobby.ID;
+            var leader = new MenuScreen(fixture.ScreenManager, "Late", "Cave", data) { workshopID = id };
+            leader.Initialize(null);
+            leader.Dispose();
+            fixture.Game.RunOneFrame();
+            using Process other = Process.Start("sleep", "60");
+            try
+            {
+                File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR"), "lobbies", lobby.ToString(), "members", (0x0110000100000000UL + (ulong)other.Id) + ".json"), "{\"Joined\":0}");
+                SteamLobby.Leave();
+                SteamMatchmaking.JoinLobby(lobby);
+                for (int i = 0; i < 4; i++)
+                    fixture.Game.RunOneFrame();
+
+                Assert.False(SteamLobby.IsLeader);
+                Assert.IsType<MenuScreen>(fixture.ScreenManager.GetCurrentScreen());
+                WorkshopItem item = Workshop.itemContent.Find(entry => entry.publishID == id);
+                Assert.Equal("Cave", item.texture);
+                Assert.Equal(data, item.levelData);
+            }
+            finally
+            {
+                SteamLobby.Leave();
+                other.Kill();
             }
         }
     }

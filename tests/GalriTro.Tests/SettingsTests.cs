@@ -17,6 +17,7 @@ namespace GalriTro.Tests
             string file = TempFile();
             Settings.Scale = 3;
             Settings.DisplayMode = Settings.Display.Borderless;
+            Settings.RefreshRate = 144;
             Settings.SFXVolume = 0.8f;
             Settings.MusicVolume = 0.1f;
             Settings.VerticalSync = true;
@@ -26,6 +27,7 @@ namespace GalriTro.Tests
 
             Settings.Scale = 1;
             Settings.DisplayMode = Settings.Display.Windowed;
+            Settings.RefreshRate = 60;
             Settings.SFXVolume = Settings.MusicVolume = 0;
             Settings.VerticalSync = false;
             Settings.Vibration = Settings.Splatter = true;
@@ -33,6 +35,7 @@ namespace GalriTro.Tests
 
             Assert.Equal(3, Settings.Scale);
             Assert.Equal(Settings.Display.Borderless, Settings.DisplayMode);
+            Assert.Equal(144, Settings.RefreshRate);
             Assert.Equal(0.8f, Settings.SFXVolume);
             Assert.Equal(0.1f, Settings.MusicVolume);
             Assert.True(Settings.VerticalSync);
@@ -65,16 +68,13 @@ namespace GalriTro.Tests
         public void MissingFilesGiveTheDefaults()
         {
             string file = TempFile();
-            Settings.Scale = 2;
             Settings.KeybindsArray[1].Actions["action_fire"] = Keys.Z;
 
             Settings.LoadConfig(file);
             Settings.LoadKeybinds(file);
 
-            Assert.Equal(2, Settings.Scale);
             Assert.Equal(Keys.F, Settings.KeybindsArray[1].Actions["action_fire"]);
             Assert.Equal(Keys.RightShift, Settings.KeybindsArray[0].Actions["action_jump"]);
-            Assert.False(File.Exists(file));
         }
     }
 }

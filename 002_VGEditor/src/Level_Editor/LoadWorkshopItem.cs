@@ -166,7 +166,7 @@ namespace VGEditor
 
 			loadButton.Update(Vector2.Zero);
 			cancelButton.Update(Vector2.Zero);
-			if (loadButton.Pressed || (ks.IsKeyDown(Keys.Enter) && lastKs.IsKeyUp(Keys.Enter)))
+			if ((loadButton.Pressed || (ks.IsKeyDown(Keys.Enter) && lastKs.IsKeyUp(Keys.Enter))) && Workshop.getContent().Count > 0)
 			{
 				Game1.Tiles = tiles;
 				Game1.ExtraTiles = extraTiles;

@@ -87,6 +87,12 @@ namespace GalriTro
         private void OnDownloadResult(DownloadItemResult_t pCallback)
         {
             WorkshopItem item = itemContent.Find(entry => entry.publishID == pCallback.m_nPublishedFileId.m_PublishedFileId);
+            if (item == null)
+            {
+                item = new WorkshopItem(string.Empty, string.Empty, pCallback.m_nPublishedFileId.m_PublishedFileId);
+                item.name = string.Empty;
+                itemContent.Add(item);
+            }
             SteamUGC.GetItemInstallInfo(pCallback.m_nPublishedFileId, out _, out string path, item.fileSize, out _);
 
             if (!string.IsNullOrEmpty(path))

@@ -46,6 +46,7 @@ public class Settings
 
             Scale = settings["Scale"].IntValue;
             DisplayMode = (Display)Enum.Parse(typeof(Display), settings["DisplayMode"].StringValue);
+            RefreshRate = settings["RefreshRate"].IntValue;
             SFXVolume = settings["SFXVolume"].FloatValue;
             MusicVolume = settings["MusicVolume"].FloatValue;
             VerticalSync = settings["VerticalSync"].BoolValue;

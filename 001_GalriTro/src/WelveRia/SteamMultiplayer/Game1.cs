@@ -103,7 +103,7 @@ namespace GalriTro
 
         protected override void Initialize()
         {
-            Settings.RefreshRate = (int)Math.Round(1d / TargetElapsedTime.TotalMilliseconds * 1000.0);
+            SetFPS(Settings.RefreshRate);
             // Starting Steamworks.
             try
             {
