@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET and the Steam client on ONE machine (see steam-standin.md): not Valve's code.
+// Stand-in for Steamworks.NET and the Steam client on ONE machine (see README.md, "Stand-ins (stubs/)"): not Valve's code.
 // This file: Steam Input (SteamController). No controller is a device here: nothing is connected, every
 // handle is empty and every reading is empty; players use the keyboard (ControllerInput's keyboard path).
 using System;

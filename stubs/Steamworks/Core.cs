@@ -1,5 +1,5 @@
-// Stand-in for Steamworks.NET and the Steam client on ONE machine (see steam-standin.md, "The Steam
-// stand-in"): not Valve's code. Processes of the game and the editor find each other through a shared
+// Stand-in for Steamworks.NET and the Steam client on ONE machine (see README.md, "Stand-ins
+// (stubs/)"): not Valve's code. Processes of the game and the editor find each other through a shared
 // folder (env STEAM_STANDIN_DIR, default <temp>/steam-standin) and talk over UDP on 127.0.0.1.
 // This file: SteamAPI, callbacks and call results, ids, and the shared-folder plumbing.
 using System;
@@ -35,7 +35,6 @@ namespace Steamworks
         {
             if (!Standin.Initialized)
                 return;
-            Standin.Frame++;
             SteamMatchmaking.Flush();
             SteamMatchmaking.ClearCache();
             SteamNetworking.Pump();
@@ -182,8 +181,7 @@ namespace Steamworks
         internal static string Root;
         internal static string Name;
         internal static ulong MyId;
-        internal static uint AppId;
-        internal static long Frame;
+        internal const uint AppId = 0;
 
         private static ulong lastCall;
         private static readonly Queue<Action> queue = new Queue<Action>();
@@ -203,13 +201,6 @@ namespace Steamworks
             string name = Environment.GetEnvironmentVariable("STEAM_STANDIN_NAME");
             Name = string.IsNullOrEmpty(name) ? Environment.UserName : name;
             MyId = CSteamID.UserBase + (ulong)Environment.ProcessId;
-            // Like the Steam client, a steam_appid.txt in the working directory names the app.
-            try
-            {
-                if (File.Exists("steam_appid.txt") && uint.TryParse(File.ReadAllText("steam_appid.txt").Trim(), out uint app))
-                    AppId = app;
-            }
-            catch (IOException) { }
         }
 
         internal static string Dir(string part) => Path.Combine(Root, part);

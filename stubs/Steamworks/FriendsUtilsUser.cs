@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET and the Steam client on ONE machine (see steam-standin.md): not Valve's code.
+// Stand-in for Steamworks.NET and the Steam client on ONE machine (see README.md, "Stand-ins (stubs/)"): not Valve's code.
 // This file: SteamUser (own id), SteamFriends (persona names from <shared>/users, avatars) and SteamUtils
 // (app id, avatar images: plain single-colour squares of 64x64 and 184x184; no Big Picture, no gamepad keyboard).
 using System;

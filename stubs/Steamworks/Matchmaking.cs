@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET and the Steam client on ONE machine (see steam-standin.md): not Valve's code.
+// Stand-in for Steamworks.NET and the Steam client on ONE machine (see README.md, "Stand-ins (stubs/)"): not Valve's code.
 // This file: lobbies (SteamMatchmaking). One folder a lobby under <shared>/lobbies/<lobby id>/:
 //   lobby.json            owner, type, member limit, joinable, lobby data: written only by the owner;
 //   members/<user>.json   join time and member data: written only by that member.

@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET and the Steam client on ONE machine (see steam-standin.md): not Valve's code.
+// Stand-in for Steamworks.NET and the Steam client on ONE machine (see README.md, "Stand-ins (stubs/)"): not Valve's code.
 // This file: P2P packets (SteamNetworking). Each process binds a UDP socket on 127.0.0.1 at Init and
 // records its port in <shared>/users/<id>.json; a packet is one datagram: sender id (8 bytes),
 // channel (4 bytes), then the data. Received packets wait in order until they are read.

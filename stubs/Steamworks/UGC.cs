@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET and the Steam client on ONE machine (see steam-standin.md): not Valve's code.
+// Stand-in for Steamworks.NET and the Steam client on ONE machine (see README.md, "Stand-ins (stubs/)"): not Valve's code.
 // This file: the workshop (SteamUGC). One folder an item under <shared>/workshop/<item id>/:
 //   item.json           id, owner (persona name), title, description, tags, preview, content folder, size, time;
 //   preview<.ext>       the preview file;  content-<n>/  the content, a copy of what SetItemContent named.
@@ -94,7 +94,6 @@ namespace Steamworks
         {
             public ulong Id { get; set; }
             public string Owner { get; set; } = "";
-            public uint App { get; set; }
             public string Title { get; set; } = "";
             public string Description { get; set; } = "";
             public List<string> Tags { get; set; } = new List<string>();
@@ -145,7 +144,7 @@ namespace Steamworks
             try
             {
                 Directory.CreateDirectory(ItemDir(id));
-                Standin.WriteJson(ItemPath(id), new ItemFile { Id = id, Owner = Standin.Name, App = nConsumerAppId.value, Updated = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+                Standin.WriteJson(ItemPath(id), new ItemFile { Id = id, Owner = Standin.Name, Updated = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {

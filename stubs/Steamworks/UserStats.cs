@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET and the Steam client on ONE machine (see steam-standin.md): not Valve's code.
+// Stand-in for Steamworks.NET and the Steam client on ONE machine (see README.md, "Stand-ins (stubs/)"): not Valve's code.
 // This file: stats and achievements (SteamUserStats), kept per persona name in <shared>/stats/<name>.json.
 // There is no app schema here: any name is a stat (0 until set) or an achievement (not achieved until set).
 using System.Collections.Generic;

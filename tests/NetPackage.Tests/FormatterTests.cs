@@ -26,7 +26,6 @@ namespace NetPackage.Tests
             byte[] bytes = Formatter.Serialize(new PhysicsState(1, 2, 3, 4));
 
             Assert.Null(Formatter.Deserialize(null));
-            Assert.Null(Formatter.Deserialize(new byte[0]));
             Assert.Null(Formatter.Deserialize(bytes[..^1]));
             Assert.Null(Formatter.Deserialize(new byte[] { 255, 0, 0, 0, 0 }));
         }

@@ -116,8 +116,6 @@ namespace GalriTro.Manager
 				{
 					velocity = Vector2.Zero;
 					canCharge = true;
-					Game1.ShakeViewport(1, 2);
-					SoundEffectManager.PlaySound("Land");
 					return;
 				}
 
