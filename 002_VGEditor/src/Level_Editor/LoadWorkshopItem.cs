@@ -146,7 +146,7 @@ namespace VGEditor
 					index = Workshop.getContent().Count - 1;
 				}
 			}
-			if (index != lastIndex)
+			if (index != lastIndex && Workshop.getContent().Count > 0)
 			{
 				item = Workshop.getContent()[index];
 				if (item.tiles != null)
