@@ -229,7 +229,7 @@ namespace GalriTro.Manager
 				if (fragile || water)
 				{
 					Color[] colorData = new Color[Width * Height];
-					texture.GetData<Color>(0, new Rectangle(Width * (this.tileID - (row * 6)), row * Height, Width, Height), colorData, 0, colorData.Length);
+					texture.GetData<Color>(0, new Rectangle(Width * (this.tileID - (row * (texture.Width / Width))), row * Height, Width, Height), colorData, 0, colorData.Length);
 					int R = 0;
 					int G = 0;
 					int B = 0;
@@ -282,9 +282,10 @@ namespace GalriTro.Manager
 					}
 					else
 					{
-						Game1.spriteBatch.Draw(texture, Vector2.Zero, new Rectangle(Width * (this.tileID - (row * 6)), row * Height, Width, Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
+						Game1.spriteBatch.Draw(texture, Vector2.Zero, new Rectangle(Width * (this.tileID - (row * (texture.Width / Width))), row * Height, Width, Height), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
 					}
 					Game1.spriteBatch.End();
+					stencil.Dispose();
 				}
 				Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
 			}

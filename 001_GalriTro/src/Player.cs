@@ -528,6 +528,9 @@ namespace GalriTro
             iceTimer.Dispose();
             dashingTimer.Dispose();
             chargingTimer.Dispose();
+            clingTimer.Dispose();
+            abilityTimer.Dispose();
+            trailsTarget.Dispose();
         }
 
         /// <summary>
@@ -2664,7 +2667,7 @@ namespace GalriTro
             // tell how much time you have left before you can use your time
             float percent = MathHelper.Clamp((float)(abilityTimer.ElapsedTime / (float)abilityTimer.Interval), 0, 1);
             spriteBatch.Draw(playerWhite.Texture, new Vector2(Position.X + (CollisionRectangle.Width / 2f) + offset.X, Position.Y + offset.Y + (player.Height / 2f)), SourceRectangle, curColor * flameAlpha * Alpha, Rotation, new Vector2(player.Width / 2f, (player.Origin.Y / 2) - ((1 - scaleFloat.Y) * player.Height / 2)), scaleFloat * scale, SpriteEffect, Layer - 0.01f);
-            spriteBatch.Draw(player.Texture, new Vector2(Position.X + (CollisionRectangle.Width / 2f) + offset.X, Position.Y + player.Height + (int)((player.Height * percent) + offset.Y)), new Rectangle(0, (int)(player.Height * percent), player.Width, player.Height - (int)(player.Height * percent)), playerColor * (Alpha / 8), 0f, player.Origin, scaleFloat, SpriteEffect, Layer + 0.02f);
+            spriteBatch.Draw(player.Texture, new Vector2(Position.X + (CollisionRectangle.Width / 2f) + offset.X, Position.Y + player.Height + (int)((player.Height * percent) + offset.Y)), new Rectangle(SourceRectangle.X, (int)(player.Height * percent) + SourceRectangle.Y, player.Width, player.Height - (int)(player.Height * percent)), playerColor * (Alpha / 8), 0f, player.Origin, scaleFloat, SpriteEffect, Layer + 0.02f);
             spriteBatch.Draw(player.Texture, new Vector2(Position.X + (CollisionRectangle.Width / 2f) + offset.X, Position.Y + offset.Y + player.Height), SourceRectangle, Color.White * Alpha, Rotation, player.Origin, scaleFloat, SpriteEffect, Layer);
         }
     }

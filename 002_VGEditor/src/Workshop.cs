@@ -51,12 +51,12 @@ namespace VGEditor
 
                 publishedItems.Add(pDetails.m_nPublishedFileId);
                 
-                if (SteamUGC.GetItemState(pDetails.m_nPublishedFileId) == (uint)EItemState.k_EItemStateInstalled)
+                if ((SteamUGC.GetItemState(pDetails.m_nPublishedFileId) & (uint)EItemState.k_EItemStateInstalled) == (uint)EItemState.k_EItemStateInstalled)
                 {
                     ulong punSizeOnDisk;
                     string pchFolder;
                     uint punTimeStamp;
-                    SteamUGC.GetItemInstallInfo(pDetails.m_nPublishedFileId, out punSizeOnDisk, out pchFolder, (uint)pDetails.m_nFileSize, out punTimeStamp);
+                    SteamUGC.GetItemInstallInfo(pDetails.m_nPublishedFileId, out punSizeOnDisk, out pchFolder, 1024, out punTimeStamp);
 
                     if (!string.IsNullOrEmpty(pchFolder))
                     {
@@ -87,10 +87,12 @@ namespace VGEditor
         private void OnDownloadResult(DownloadItemResult_t pCallback)
         {
             WorkshopItem item = itemContent.Find((WorkshopItem i) => { return i.publishID == pCallback.m_nPublishedFileId.m_PublishedFileId; });
+            if (item == null)
+                return;
             ulong punSizeOnDisk;
             string pchFolder;
             uint punTimeStamp;
-            SteamUGC.GetItemInstallInfo(pCallback.m_nPublishedFileId, out punSizeOnDisk, out pchFolder, item.fileSize, out punTimeStamp);
+            SteamUGC.GetItemInstallInfo(pCallback.m_nPublishedFileId, out punSizeOnDisk, out pchFolder, 1024, out punTimeStamp);
 
             if (!string.IsNullOrEmpty(pchFolder))
             {
@@ -167,6 +169,7 @@ namespace VGEditor
             else
             {
                 Game1.WarningBox.Add(new WarningBox(new Rectangle(Game1.Graphics.PreferredBackBufferWidth / 2 / Game1.Scale - ((int)Game1.Font.MeasureString("Failed to upload workshop item!").X + 8) / 2, Game1.Graphics.PreferredBackBufferHeight / 2 / Game1.Scale - 32, (int)Game1.Font.MeasureString("Failed to upload workshop item!").X + 8, 64), "Failed to upload workshop item!"));
+                Game1.LoadingIcon = null;
             }
             if (pCallback.m_bUserNeedsToAcceptWorkshopLegalAgreement)
             {

@@ -79,6 +79,8 @@ namespace VGEditor
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        t.Dispose();
+                        sb.Dispose();
                         t = target2;
                         tiles = t;
                     }
@@ -112,6 +114,8 @@ namespace VGEditor
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        t.Dispose();
+                        sb.Dispose();
                         t = target2;
                         extraTiles = t;
                     }
@@ -145,6 +149,8 @@ namespace VGEditor
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        t.Dispose();
+                        sb.Dispose();
                         t = target2;
                         background = t;
                     }
@@ -178,6 +184,8 @@ namespace VGEditor
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        t.Dispose();
+                        sb.Dispose();
                         t = target2;
                         smashTextures.Add(new SmashTexture(t, entry.Name.Remove(0, 5).Split('.')[0]));
                     }

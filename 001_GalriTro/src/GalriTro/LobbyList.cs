@@ -39,7 +39,7 @@ namespace GalriTro
         {
             this.screenManager = screenManager;
 
-            lobbyList = new CSteamID[0];
+            lobbyList = null;
             lobbyListResult = Callback<LobbyMatchList_t>.Create(OnLobbyResult);
             released = new bool[Game1.Input.Length];
             loadingString = "Loading lobbies";
@@ -315,7 +315,7 @@ namespace GalriTro
                 }
 
                 // Random
-                if (Keyboard.GetState().IsKeyDown(Keys.R) || Game1.Input[i].ButtonStates["menu_random"] == Input.InputState.Pressed)
+                if ((Keyboard.GetState().IsKeyDown(Keys.R) && i == 0) || Game1.Input[i].ButtonStates["menu_random"] == Input.InputState.Pressed)
                 {
                     lobbyList = null;
                     SteamMatchmaking.RequestLobbyList();

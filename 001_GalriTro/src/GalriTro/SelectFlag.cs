@@ -231,6 +231,7 @@ namespace GalriTro
 
                 if (Game1.Input[playerIndex].Disconnected)
                 {
+                    bool wasReady = ready;
                     ready = false;
                     connected = false;
 
@@ -240,7 +241,7 @@ namespace GalriTro
                         {
                             if (flag != this)
                             {
-                                if (lastColorIndex != -1)
+                                if (wasReady && lastColorIndex != -1)
                                 {
                                     flag.colorSelect.Colors.Insert(Math.Min(lastColorIndex, flag.colorSelect.Colors.Count - 1), color);
 
@@ -295,7 +296,7 @@ namespace GalriTro
                         {
                             byte abilityIndex = (byte)abilitySelect.Index;
                             if (abilityIndex == 0)
-                                abilityIndex = (byte)new Random(DateTime.Now.Ticks.GetHashCode()).Next(1, 14);
+                                abilityIndex = (byte)new Random(DateTime.Now.Ticks.GetHashCode()).Next(1, 15);
                             realAbility = abilityIndex;
 
                             SteamMatchmaking.SetLobbyMemberData(SteamLobby.ID, "colorIndex", ColorSelect.OriginalColors.IndexOf(color).ToString());
@@ -316,7 +317,7 @@ namespace GalriTro
                                 {
                                     if (lastColorIndex != -1)
                                     {
-                                        flag.colorSelect.Colors.Insert(lastColorIndex, color);
+                                        flag.colorSelect.Colors.Insert(Math.Min(lastColorIndex, flag.colorSelect.Colors.Count), color);
 
                                         if (flag.colorSelect.Index >= lastColorIndex)
                                             flag.colorSelect.MoveRight();

@@ -90,6 +90,7 @@ namespace GalriTro
 
 
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        tileSet.Dispose();
                         tileSet = nTiles;
 
                         tiles = tileSet;
@@ -134,6 +135,7 @@ namespace GalriTro
                         }
 
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        eSet.Dispose();
                         eSet = nSet;
 
                         extraTiles = eSet;
@@ -178,6 +180,7 @@ namespace GalriTro
                         }
 
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        bg.Dispose();
                         bg = nbg;
 
                         background = bg;
@@ -222,6 +225,7 @@ namespace GalriTro
                         }
 
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                        smash.Dispose();
                         smash = nsmash;
 
                         smashTextures.Add(new SmashTexture(smash, zipEntry.Name.Remove(0, 5).Split('.')[0]));

@@ -102,9 +102,9 @@ namespace GalriTro.Input
             switch (origins[0])
             {
                 case EControllerActionOrigin.k_EControllerActionOrigin_A:
-                    return 0;
-                case EControllerActionOrigin.k_EControllerActionOrigin_B:
                     return 1;
+                case EControllerActionOrigin.k_EControllerActionOrigin_B:
+                    return 0;
                 case EControllerActionOrigin.k_EControllerActionOrigin_Back:
                     return 3;
                 case EControllerActionOrigin.k_EControllerActionOrigin_LeftBumper:

@@ -196,7 +196,7 @@ namespace GalriTro.Manager
 			Texture2D drawn = smashTexture ?? texture;
 
 			if (smashTexture == null && width <= 16)
-				source = new Rectangle(Width * (tileID - row * 6), row * Height, Width, Height);
+				source = new Rectangle(Width * (tileID - row * (texture.Width / Width)), row * Height, Width, Height);
 
 			Vector2 shake = fallingApart ? new Vector2(random.Next(-1, 2), 0) : Vector2.Zero;
 

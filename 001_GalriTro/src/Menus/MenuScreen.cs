@@ -360,11 +360,12 @@ namespace GalriTro
                 int i = 0;
                 foreach (LobbyMember member in members)
                 {
-                    if (Settings.Scale <= 2)
+                    Texture2D avatar = Settings.Scale <= 2 ? GetImageAsTexture2D(SteamFriends.GetMediumFriendAvatar(member.id)) : null;
+                    if (avatar != null)
                     {
                         spriteBatch.Draw
                         (
-                            GetImageAsTexture2D(SteamFriends.GetMediumFriendAvatar(member.id)),
+                            avatar,
                             memberPositions[i],
                             null,
                             Color.White,
@@ -392,13 +393,13 @@ namespace GalriTro
 
             spriteBatch.End();
 
-            if (Settings.Scale > 2)
+            if (Settings.Scale > 2 && SteamLobby.InLobby)
             {
                 spriteBatch.Begin(SpriteSortMode.Immediate, null, SamplerState.PointClamp, null, null, null, null);
                 
-                for(int i = 0; i < SteamMatchmaking.GetNumLobbyMembers(SteamLobby.ID); i++)
+                for(int i = 0; i < members.Count; i++)
                 {
-                    CSteamID member = SteamMatchmaking.GetLobbyMemberByIndex(SteamLobby.ID, i);
+                    CSteamID member = members[i].id;
                     if (member.m_SteamID != 0 && member != SteamUser.GetSteamID())
                     {
                         var t = GetImageAsTexture2D(SteamFriends.GetLargeFriendAvatar(member));
@@ -418,9 +419,12 @@ namespace GalriTro
             spriteBatch.End();
         }
 
+        private readonly Dictionary<int, Texture2D> avatars = new Dictionary<int, Texture2D>();
+
         public Texture2D GetImageAsTexture2D(int iImage)
         {
-            Texture2D texture = null;
+            if (avatars.TryGetValue(iImage, out Texture2D texture))
+                return texture;
 
             bool isValid = SteamUtils.GetImageSize(iImage, out var width, out var height);
 
@@ -434,6 +438,7 @@ namespace GalriTro
                 {
                     texture = new Texture2D(Game1.Graphics.GraphicsDevice, (int)width, (int)height, false, SurfaceFormat.Color);
                     texture.SetData(image);
+                    avatars[iImage] = texture;
                 }
             }
 
@@ -603,6 +608,9 @@ namespace GalriTro
 
             if (lobbyChatUpdate != null)
                 lobbyChatUpdate.Dispose();
+
+            foreach (Texture2D avatar in avatars.Values)
+                avatar.Dispose();
         }
 
         protected Callback<LobbyDataUpdate_t> lobbyUpdate;

@@ -112,7 +112,7 @@ namespace GalriTro
             for (int i = 0; i < playerCount; i++)
             {
                 Player.Ability ability = Ability.Shield;
-                if (abilities[i] == 0) abilities[i] = rand.Next(1, 14);
+                if (abilities[i] == 0) abilities[i] = rand.Next(1, 15);
                 switch (abilities[i])
                 {
                     case -1: ability = Ability.None; break;
@@ -358,7 +358,7 @@ namespace GalriTro
                 if (Game1.Input[i].Disconnected)
                     screenManager.PushScreen(new DisconnectScreen(screenManager, i));
 
-                if (gameController.PressedStart)
+                if (gameController.PressedStart && i == Game1.Input.Length - 1)
                 {
                     if (SteamLobby.InLobby)
                     {
@@ -392,6 +392,11 @@ namespace GalriTro
             ParticleSystem.Dispose();
             gameController.Dispose();
             map.Dispose();
+            target.Dispose();
+            customEffect?.Dispose();
+            a.Dispose();
+            s1.Dispose();
+            s2.Dispose();
             SongManager.PlaySong("MenuSong");
         }
     }

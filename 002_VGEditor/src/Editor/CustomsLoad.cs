@@ -142,8 +142,17 @@ namespace VGEditor
         {
             if (File.Exists(path))
             {
-                var stream = new FileStream(path, FileMode.Open);
-                Texture2D texture = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, stream);
+                using var stream = new FileStream(path, FileMode.Open);
+                Texture2D texture;
+                try
+                {
+                    texture = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, stream);
+                }
+                catch
+                {
+                    Game1.WarningBox.Add(new WarningBox(new Rectangle(Game1.Graphics.PreferredBackBufferWidth / 2 / Game1.Scale - ((int)Game1.Font.MeasureString("Failed to load texture!").X + 8) / 2, Game1.Graphics.PreferredBackBufferHeight / 2 / Game1.Scale - 32, (int)Game1.Font.MeasureString("Failed to load texture!").X + 8, 64), "Failed to load texture!"));
+                    return false;
+                }
 
                 BlendState blendState = new BlendState();
 
@@ -175,6 +184,8 @@ namespace VGEditor
                 spriteBatch.End();
 
                 Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
+                texture.Dispose();
+                spriteBatch.Dispose();
                 texture = renderTarget;
 
                 SpriteManager.SetTexture(textureName, texture);

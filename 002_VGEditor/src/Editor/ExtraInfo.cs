@@ -45,7 +45,8 @@ namespace VGEditor
 				{
 					try
 					{
-						smashTexture = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, new System.IO.FileStream(files[i], System.IO.FileMode.Open));
+						using (var stream = new System.IO.FileStream(files[i], System.IO.FileMode.Open))
+							smashTexture = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, stream);
 					}
 					catch
 					{

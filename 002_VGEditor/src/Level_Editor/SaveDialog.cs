@@ -28,7 +28,7 @@ namespace VGEditor
 		public SaveDialog(Rectangle rectangle, MemoryStream data, bool workshop = false)
 		{
 			this.rectangle = rectangle;
-			this.data = new MemoryStream(data.GetBuffer());
+			this.data = new MemoryStream(data.ToArray());
 			this.workshop = workshop;
 			box = new TextBox(new Rectangle(rectangle.X + 4, rectangle.Y + 16, rectangle.Width - 8, 20), "Title", 24);
 			box.isActive = true;

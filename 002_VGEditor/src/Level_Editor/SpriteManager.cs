@@ -31,6 +31,8 @@ namespace VGEditor
 						return false;
 					}
 				}
+				if (tempSprite.SpriteName == nameOfSprite)
+					return false;
 				tempSprite.NextSprite = newSprite;
 			}
 			else
@@ -42,6 +44,8 @@ namespace VGEditor
 
 		public static bool RemoveSprite(String spriteToRemove)
 		{
+			if (firstSprite == null)
+				return false;
 			if (firstSprite.SpriteName == spriteToRemove)
 			{
 				firstSprite = firstSprite.NextSprite;
@@ -58,6 +62,8 @@ namespace VGEditor
 					tempSprite.NextSprite.Texture = null;
 					tempSprite.NextSprite = tempSprite.NextSprite.NextSprite;
 				}
+				else
+					return false;
 			}
 			return true;
 		}

@@ -134,6 +134,7 @@ namespace GalriTro
             }
             Tools.Scripts.Shuffle(possiblePositions);
             Tools.Scripts.Shuffle(possibleTargetPoints);
+            round = rand.Next(0, TotalPlayers);
             //Setting one bullet on map
             if (GameSettings.OneBullet)
             {
@@ -229,9 +230,12 @@ namespace GalriTro
                     if (rand.NextDouble() * Math.Min(1, timeSinceAbiltySpawn / 10000) > 0.95f)
                     {
                         AbilityPickup pickup = new AbilityPickup(Vector2.Zero, rand.Next(0, (SpriteManager.GetSprite("Abilities").Width / 20) - 1), 0.55f);
-                        EntityManager.AddEntity(pickup);
                         timeSinceAbiltySpawn = 0;
-                        AbilitySpawned?.Invoke((short)pickup.Position.X, (short)pickup.Position.Y, (byte)pickup.index);
+                        if (pickup.IsActive)
+                        {
+                            EntityManager.AddEntity(pickup);
+                            AbilitySpawned?.Invoke((short)pickup.Position.X, (short)pickup.Position.Y, (byte)pickup.index);
+                        }
                     }
                 }
             }
@@ -510,7 +514,7 @@ namespace GalriTro
 
         private void StartNewRound()
         {
-            if (GameSettings.RandomSpawn)
+            if (GameSettings.OneBullet && GameSettings.RandomSpawn)
             {
                 foreach (Player player in EntityManager.GetEntitiesWithId(0))
                 {
@@ -619,7 +623,7 @@ namespace GalriTro
             new Point(Game1.ScreenSize.X / 2 + 1, Game1.ScreenSize.Y / 2 + 33),
             new Point(Game1.ScreenSize.X / 2 - 322, Game1.ScreenSize.Y / 2 - 1),
             new Point(Game1.ScreenSize.X / 2 + 162, Game1.ScreenSize.Y / 2 - 1),
-            new Point(Game1.ScreenSize.X / 2 - 162, Game1.ScreenSize.Y / 2 + 33),
+            new Point(Game1.ScreenSize.X / 2 - 322, Game1.ScreenSize.Y / 2 + 33),
             new Point(Game1.ScreenSize.X / 2 + 162, Game1.ScreenSize.Y / 2 + 33)
         };
 

@@ -506,6 +506,8 @@ namespace GalriTro.Manager
             }
 
             spriteBatch.End();
+            effect.Dispose();
+            stencilState.Dispose();
         }
 
         public void DrawTarget(Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch)

@@ -31,13 +31,13 @@ namespace GalriTro.Manager
         public virtual void Draw(Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch)
         {
             if(texture != null)
-                spriteBatch.Draw(texture, position, new Rectangle(Width * (tileID - row * 6), row * Height, Width, Height), Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, 1f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, layer);
+                spriteBatch.Draw(texture, position, new Rectangle(Width * (tileID - row * (texture.Width / Width)), row * Height, Width, Height), Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, 1f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, layer);
         }
 
         public virtual void DrawToTarget(Microsoft.Xna.Framework.Graphics.SpriteBatch spriteBatch)
         {
             if (texture != null) 
-                spriteBatch.Draw(texture, position, new Rectangle(Width * (tileID - row * 6), row * Height, Width, Height), Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, 1f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
+                spriteBatch.Draw(texture, position, new Rectangle(Width * (tileID - row * (texture.Width / Width)), row * Height, Width, Height), Microsoft.Xna.Framework.Color.White, 0f, Microsoft.Xna.Framework.Vector2.Zero, 1f, Microsoft.Xna.Framework.Graphics.SpriteEffects.None, 0f);
         }
     }
 
@@ -90,7 +90,7 @@ namespace GalriTro.Manager
             //Color Collision detection
             Microsoft.Xna.Framework.Color[] extraPixelColor = new Microsoft.Xna.Framework.Color[Width * Height];
 
-            texture.GetData<Microsoft.Xna.Framework.Color>(0, new Rectangle(Width * (tileID - (row * 6)), (row * Height), Width, Height), extraPixelColor, 0, extraPixelColor.Length);
+            texture.GetData<Microsoft.Xna.Framework.Color>(0, new Rectangle(Width * (tileID - (row * (texture.Width / Width))), (row * Height), Width, Height), extraPixelColor, 0, extraPixelColor.Length);
 
             int index = 0;
             for (int j = 0; j < extraPixelColor.Length; j++)

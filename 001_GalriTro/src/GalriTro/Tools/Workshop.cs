@@ -45,9 +45,9 @@ namespace GalriTro
                 publishedItems.Add(details.m_nPublishedFileId);
 
                 // Check for mod download
-                if (SteamUGC.GetItemState(details.m_nPublishedFileId) == 4)
+                if ((SteamUGC.GetItemState(details.m_nPublishedFileId) & 4) == 4)
                 {
-                    SteamUGC.GetItemInstallInfo(details.m_nPublishedFileId, out _, out string path, (uint)details.m_nFileSize, out _);
+                    SteamUGC.GetItemInstallInfo(details.m_nPublishedFileId, out _, out string path, 1024, out _);
 
                     if (!string.IsNullOrEmpty(path))
                     {
@@ -93,7 +93,7 @@ namespace GalriTro
                 item.name = string.Empty;
                 itemContent.Add(item);
             }
-            SteamUGC.GetItemInstallInfo(pCallback.m_nPublishedFileId, out _, out string path, item.fileSize, out _);
+            SteamUGC.GetItemInstallInfo(pCallback.m_nPublishedFileId, out _, out string path, 1024, out _);
 
             if (!string.IsNullOrEmpty(path))
             {

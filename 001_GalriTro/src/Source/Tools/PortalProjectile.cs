@@ -125,7 +125,7 @@ internal class PortalProjectile : Projectile
         if (flash)
         {
             Sprite sprite = SpriteManager.GetSprite("Flash");
-            spriteBatch.Draw(sprite.Texture, Position, null, new Color(Math.Min(Color.ToVector3().X + .8f * (1 - Color.ToVector3().X), 1), Math.Min(Color.ToVector3().Y + .8f * (1 - Color.ToVector3().Y), 1) * Alpha, Math.Min(Color.ToVector3().Z + .8f * (1 - Color.ToVector3().Z), 1), 1), Rotation, sprite.Origin, 1, SpriteEffect, Layer + .6f);
+            spriteBatch.Draw(sprite.Texture, Position, null, new Color(Math.Min(Color.ToVector3().X + .8f * (1 - Color.ToVector3().X), 1), Math.Min(Color.ToVector3().Y + .8f * (1 - Color.ToVector3().Y), 1), Math.Min(Color.ToVector3().Z + .8f * (1 - Color.ToVector3().Z), 1), 1) * Alpha, Rotation, sprite.Origin, 1, SpriteEffect, Layer + .6f);
             flash = false;
         }
 

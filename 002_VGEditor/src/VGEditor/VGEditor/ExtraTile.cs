@@ -109,7 +109,7 @@ namespace VGEditor
                 spriteBatch.Draw(texture, position, null, Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer + 0.05f);
             }
 
-            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture, position + new Vector2(offsetX, 0), new Rectangle(width * (id - row * 6), row * height, width, height), Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
+            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture, position + new Vector2(offsetX, 0), new Rectangle(width * (id - row * (SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture.Width / 16)), row * height, width, height), Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
         }
     }
 }

@@ -204,7 +204,7 @@ namespace VGEditor
                     input = input.Remove(input.Length - 1);
                 }
             }
-            else if (currentKey == Keys.Enter)
+            else if (currentKey == Keys.Enter && input.Length < maxLength)
             {
                 input += "\n";
             }

@@ -35,7 +35,7 @@ namespace VGEditor
                 }
             }
 
-            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture, position, new Rectangle(width * (id - row * 6), row * height, width, height), Color.White * alpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
+            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture, position, new Rectangle(width * (id - row * (SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture.Width / 16)), row * height, width, height), Color.White * alpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
         }
     }
 }

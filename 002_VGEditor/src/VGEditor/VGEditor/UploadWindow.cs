@@ -123,12 +123,14 @@ namespace VGEditor
                     {
                         var pngEntry = zip.GetEntry("preview.png");
                         var pngBuffer = new byte[pngEntry.Size];
-                        var newPNGfile = File.Create("preview.png");
+                        using (var newPNGfile = File.Create("preview.png"))
+                        using (var pngStream = zip.GetInputStream(pngEntry))
+                        {
+                            ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(pngStream, newPNGfile, pngBuffer);
+                            newPNGfile.Close();
+                        }
 
-                        ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(zip.GetInputStream(pngEntry), newPNGfile, pngBuffer);
-                        newPNGfile.Close();
-
-                        string pngPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "preview.png");
+                        string pngPath = Path.GetFullPath("preview.png");
 
                         if (Game1.WorkshopItem != null)
                         {

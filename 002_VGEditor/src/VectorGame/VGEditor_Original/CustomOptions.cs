@@ -236,11 +236,11 @@ namespace VGEditor
                             spikeUp.index = spikeUp.check ? 1 : 0;
                             spikeUp.lastIndex = spikeUp.index;
 
-                            smashHorizontal.check = extraOptions[Game1.TileID - 1].index == 1;
+                            smashHorizontal.check = extraOptions[Game1.TileID - 1].index == 0;
                             smashHorizontal.index = smashHorizontal.check ? 1 : 0;
                             smashHorizontal.lastIndex = smashHorizontal.index;
 
-                            smashVertical.check = extraOptions[Game1.TileID - 1].index == 0;
+                            smashVertical.check = extraOptions[Game1.TileID - 1].index == 1;
                             smashVertical.index = smashVertical.check ? 1 : 0;
                             smashVertical.lastIndex = smashVertical.index;
 
@@ -298,8 +298,16 @@ namespace VGEditor
 
                         if (File.Exists(path))
                         {
-                            FileStream fs = new FileStream(path, FileMode.Open);
-                            extraOptions[Game1.TileID - 1].smashTexture = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, fs);
+                            using FileStream fs = new FileStream(path, FileMode.Open);
+                            try
+                            {
+                                extraOptions[Game1.TileID - 1].smashTexture = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, fs);
+                            }
+                            catch
+                            {
+                                Game1.WarningBox.Add(new WarningBox(new Rectangle(Game1.Graphics.PreferredBackBufferWidth / 2 / Game1.Scale - ((int)Game1.Font.MeasureString("Failed to load texture!").X + 8) / 2, Game1.Graphics.PreferredBackBufferHeight / 2 / Game1.Scale - 32, (int)Game1.Font.MeasureString("Failed to load texture!").X + 8, 64), "Failed to load texture!"));
+                                return;
+                            }
                             if (extraOptions[Game1.TileID - 1].smashTexture.Width > 32 || extraOptions[Game1.TileID - 1].smashTexture.Height > 32)
                             {
                                 extraOptions[Game1.TileID - 1].smashTexture.Dispose();
@@ -673,7 +681,10 @@ namespace VGEditor
                     }
                     if (splashable.Pressed)
                     {
-                        extraOptions[Game1.TileID - 1].splashable = splashable.check;
+                        if (!Game1.ExtraTilesSelected)
+                            tileOptions[Game1.TileID - 1].splashable = splashable.check;
+                        else
+                            extraOptions[Game1.TileID - 1].splashable = splashable.check;
                     }
                     if (layerUp.Pressed)
                     {
@@ -733,8 +744,8 @@ namespace VGEditor
                 {
                     spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome.ToString() + (Game1.ExtraTilesSelected ? "Extra" : "")).Texture,
                     new Vector2(collisionRect.X + collisionRect.Width / 2, collisionRect.Y + collisionRect.Height / 4),
-                    new Rectangle(16 * (Game1.TileID - (int)Math.Floor((float)(Game1.TileID / (SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture.Width / 16))) * 6),
-                    (int)Math.Floor((float)(Game1.TileID / (SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture.Width / 16))) * 16,
+                    new Rectangle(16 * (Game1.TileID - (int)Math.Floor((float)(Game1.TileID / (SpriteManager.GetSprite(Game1.CurrentBiome.ToString() + (Game1.ExtraTilesSelected ? "Extra" : "")).Texture.Width / 16))) * (SpriteManager.GetSprite(Game1.CurrentBiome.ToString() + (Game1.ExtraTilesSelected ? "Extra" : "")).Texture.Width / 16)),
+                    (int)Math.Floor((float)(Game1.TileID / (SpriteManager.GetSprite(Game1.CurrentBiome.ToString() + (Game1.ExtraTilesSelected ? "Extra" : "")).Texture.Width / 16))) * 16,
                     16, 16),
                     Color.White,
                     0,

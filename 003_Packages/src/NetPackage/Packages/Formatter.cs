@@ -45,7 +45,7 @@ namespace NetPackage
                 byte typeSize = 0;
                 foreach (var property in type.GetProperties())
                 {
-                    typeSize += (byte)Marshal.SizeOf(property.PropertyType);
+                    typeSize += (byte)(property.PropertyType == typeof(bool) ? sizeof(bool) : Marshal.SizeOf(property.PropertyType));
                 }
 
                 sizeDictionary.Add(type, typeSize);

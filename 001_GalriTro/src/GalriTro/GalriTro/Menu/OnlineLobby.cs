@@ -59,6 +59,7 @@ namespace GalriTro
 			if (SteamLobby.IsLeader)
 			{
 				glide = new float[2];
+				inputDismissed?.Dispose();
 				inputDismissed = Callback<GamepadTextInputDismissed_t>.Create(OnInputDismissed);
 			}
 		}
@@ -504,9 +505,12 @@ namespace GalriTro
 			timer = (float)gameTime.TotalGameTime.TotalMilliseconds;
 		}
 		
+		private readonly Dictionary<int, Texture2D> avatars = new Dictionary<int, Texture2D>();
+
 		public Texture2D GetImageAsTexture2D(int iImage)
 		{
-			Texture2D ret = null;
+			if (avatars.TryGetValue(iImage, out Texture2D ret))
+				return ret;
 
 			bool success;
 			uint width, height;
@@ -522,6 +526,7 @@ namespace GalriTro
 				{
 					ret = new Texture2D(Game1.Graphics.GraphicsDevice, (int)width, (int)height, false, SurfaceFormat.Color);
 					ret.SetData(image);
+					avatars[iImage] = ret;
 				}
 			}
 
@@ -533,6 +538,10 @@ namespace GalriTro
 		{
 			lobbyChatUpdate.Dispose();
 			lobbyUpdate.Dispose();
+			inputDismissed?.Dispose();
+
+			foreach (Texture2D avatar in avatars.Values)
+				avatar.Dispose();
 		}
 #endregion
 	}

@@ -160,7 +160,7 @@ namespace GalriTro
                     screenManager.ChangeScreen(new ModeSelectScreen(screenManager));
                 }
 
-                if (Keyboard.GetState().IsKeyDown(Keys.C) || Game1.Input[i].ButtonStates["menu_custom"] == InputState.Pressed)
+                if ((Keyboard.GetState().IsKeyDown(Keys.C) && i == Game1.Input.Length - 1) || Game1.Input[i].ButtonStates["menu_custom"] == InputState.Pressed)
                 {
                     if (Game1.IsSteamRunning)
                     {

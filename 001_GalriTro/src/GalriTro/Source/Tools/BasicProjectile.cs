@@ -35,10 +35,12 @@ namespace GalriTro.Tools
 
                     if (player.PlayerState != Player.State.Dashing)
                     {
-                        player2.Kills++;
+                        if (player2 != null)
+                            player2.Kills++;
                         player.SwitchState(Player.State.Knockback);
 
-                        player.GotKilled?.Invoke(player2);
+                        if (player2 != null)
+                            player.GotKilled?.Invoke(player2);
                     }
                 }
             }

@@ -227,11 +227,11 @@ namespace GalriTro.Tools
                         Math.Min(this.color.ToVector3().X + (0.8f * (1 - this.color.ToVector3().X)), 1),
                         Math.Min(
                         this.color.ToVector3().Y + (0.8f * (1 - this.color.ToVector3().Y)),
-                        1) * this.Alpha,
+                        1),
                         Math.Min(
                         this.color.ToVector3().Z + (0.8f * (1 - this.color.ToVector3().Z)),
                         1),
-                        1),
+                        1) * this.Alpha,
                     this.Rotation,
                     sprite.Origin,
                     1,
@@ -285,7 +285,7 @@ namespace GalriTro.Tools
                     if (Math.Abs(e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2)) - (x + y)) < Math.Abs(f))
                     {
                         lowestEntity = e;
-                        f = (e.Position.X + (e.CollisionRectangle.Width / 2) + (e.Position.Y + (e.CollisionRectangle.Height / 2))) - (x + y);
+                        f = (e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2))) - (x + y);
                     }
                 }
             }
@@ -562,9 +562,11 @@ namespace GalriTro.Tools
                     }
                     if (player.PlayerState != Player.State.Dashing)
                     {
-                        changeSpeed.Kills++;
+                        if (changeSpeed != null)
+                            changeSpeed.Kills++;
                         player.SwitchState(Player.State.Knockback);
-                        player.GotKilled?.Invoke(changeSpeed);
+                        if (changeSpeed != null)
+                            player.GotKilled?.Invoke(changeSpeed);
                     }
                 }
             }

@@ -57,14 +57,14 @@ namespace GalriTro.Tools
                 durabilityTimer.Dispose();
                 IsActive = false;
                 
-                if (player.GetType() == typeof(ClientPeer))
+                if (player != null && player.GetType() == typeof(ClientPeer))
                 {
                     ClientPeer c = (ClientPeer)(object)player;
                     c.DestroyShield();
                 }
             }
 
-            CollisionRectangle = new Rectangle((int)Position.X + ((player.Face > 0) ? 1 : 0) * (width - CollisionRectangle.Width), (int)Position.Y, CollisionRectangle.Width,
+            CollisionRectangle = new Rectangle((int)Position.X + ((player != null && player.Face > 0) ? 1 : 0) * (width - CollisionRectangle.Width), (int)Position.Y, CollisionRectangle.Width,
                 CollisionRectangle.Height);
 
             timeSinceLastFrame += (int)(gameTime.ElapsedGameTime.Milliseconds * Game1.TimeScale);

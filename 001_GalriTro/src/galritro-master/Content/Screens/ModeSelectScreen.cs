@@ -150,8 +150,8 @@ namespace GalriTro
             if (selectedItemY > 0 && selectedItemY < selectedItemX.Length - 1)
             {
                 Sprite colorArrow = SpriteManager.GetSprite("ColorArrow");
-                spriteBatch.Draw(colorArrow.Texture, new Vector2(Game1.ScreenSize.X / 2 - 128 + (Math.Min(glide[selectedItemY] * 4, 0)), (Game1.ScreenSize.Y / 2) + 32 + ((selectedItemY - 1) * 16) - (((selectedItemX[3] == 0) && selectedItemY >= 5) ? 16 : 0) - ((selectedItemY > 5) ? 16 : 0) + ((selectedItemX[0] == 2 && selectedItemY == 6) ? 16 : 0)), null, Color.White, 0, colorArrow.Origin, 1, SpriteEffects.FlipHorizontally, 0.95f);
-                spriteBatch.Draw(colorArrow.Texture, new Vector2(Game1.ScreenSize.X / 2 + 128 + (Math.Max(glide[selectedItemY] * 4, 0)) - 1, (Game1.ScreenSize.Y / 2) + 32 + ((selectedItemY - 1) * 16) - (((selectedItemX[3] == 0) && selectedItemY >= 5) ? 16 : 0) - ((selectedItemY > 5) ? 16 : 0) + ((selectedItemX[0] == 2 && selectedItemY == 6) ? 16 : 0)), null, Color.White, 0, colorArrow.Origin, 1, SpriteEffects.None, 0.95f);
+                spriteBatch.Draw(colorArrow.Texture, new Vector2(Game1.ScreenSize.X / 2 - 128 + (Math.Min(glide[selectedItemY] * 4, 0)), (Game1.ScreenSize.Y / 2) + 32 + ((selectedItemY - 1) * 16) - (((selectedItemX[3] == 0) && selectedItemY >= 5) ? 16 : 0) - ((selectedItemY > 5) ? 16 : 0) + ((selectedItemX[0] == 2 && selectedItemX[3] == 0 && selectedItemY == 6) ? 16 : 0)), null, Color.White, 0, colorArrow.Origin, 1, SpriteEffects.FlipHorizontally, 0.95f);
+                spriteBatch.Draw(colorArrow.Texture, new Vector2(Game1.ScreenSize.X / 2 + 128 + (Math.Max(glide[selectedItemY] * 4, 0)) - 1, (Game1.ScreenSize.Y / 2) + 32 + ((selectedItemY - 1) * 16) - (((selectedItemX[3] == 0) && selectedItemY >= 5) ? 16 : 0) - ((selectedItemY > 5) ? 16 : 0) + ((selectedItemX[0] == 2 && selectedItemX[3] == 0 && selectedItemY == 6) ? 16 : 0)), null, Color.White, 0, colorArrow.Origin, 1, SpriteEffects.None, 0.95f);
             }
 
             Sprite lobbyIcons = SpriteManager.GetSprite("LobbyIcons");

@@ -116,10 +116,12 @@ namespace GalriTro.Tools
 								projectileCreator.VelocityMax += new Vector2(0.25f, 0f);
 							}
 
-							projectileCreator.Kills++;
+							if (projectileCreator != null)
+								projectileCreator.Kills++;
 							num++;
 							victim.SwitchState(Player.State.Knockback);
-							victim.GotKilled?.Invoke(projectileCreator);
+							if (projectileCreator != null)
+								victim.GotKilled?.Invoke(projectileCreator);
 						}
 					}
 				}

@@ -31,9 +31,11 @@ namespace GalriTro.Tools
 
 					if (victim.PlayerState != Player.State.Dashing)
 					{
-						attacker.Kills++;
+						if (attacker != null)
+							attacker.Kills++;
 						victim.SwitchState(Player.State.Knockback);
-						victim.GotKilled?.Invoke(attacker);
+						if (attacker != null)
+							victim.GotKilled?.Invoke(attacker);
 					}
 				}
 			}

@@ -25,7 +25,7 @@ namespace GalriTro.Tools
             animationTimer -= (int)(gameTime.ElapsedGameTime.Milliseconds * Math.Min(2 * Game1.TimeScale, 1));
             Position += Velocity * (float)Game1.Delta;
             Velocity += (Acceleration - 1) * Velocity * (float)Game1.Delta;
-            Alpha = 1 - (float)Math.Pow((float)timer / DeathTimer, 2);
+            Alpha = 1 - (float)Math.Pow(1 - (float)timer / DeathTimer, 2);
 
             if (timer <= 0)
                 IsAlive = false;

@@ -21,7 +21,7 @@ namespace GalriTro.Tools
         : base("Pixel", position, velocity, layer, 0, 0, 0, 0, 0, acceleration, startColor, endColor, size, ParticleEffect.FadeOut, false)
         {
             this.target = target;
-            angle = (float)Math.Atan2(position.Y - (target.Position.Y + 8), position.X - (target.Position.X + 8)) * 180 / MathHelper.Pi;
+            angle = (float)Math.Atan2(position.Y - (target.Position.Y + 8), position.X - (target.Position.X + 8));
             lastPosition = new Vector2(target.Position.X + 8, target.Position.Y + 8);
             radius = Vector2.Distance(position, new Vector2(target.Position.X + 8, target.Position.Y + 8));
             blur = new List<ImplosionBlur>();

@@ -58,6 +58,7 @@ namespace GalriTro.Manager
         internal void ChangeSprite(string spriteName)
         {
             Sprite = SpriteManager.GetSprite(spriteName);
+            TotalFrames = Sprite.Columns * Sprite.Rows;
             SourceRectangle = AnimationRectangle();
         }
 

@@ -27,6 +27,8 @@ namespace GalriTro.Manager
 
         public static bool RemoveEntityWithId(int idToRemove)
         {
+            if (firstEntity == null)
+                return false;
             if (firstEntity.ID != idToRemove)
             {
                 Entity tempPoint = firstEntity;

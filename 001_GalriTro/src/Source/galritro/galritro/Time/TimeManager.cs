@@ -36,6 +36,8 @@ namespace GalriTro.Time
 
         public static void RemoveTimer(Timer timer)
         {
+            if (firstTimer == null)
+                return;
             if (firstTimer != timer)
             {
                 Timer tempPoint = firstTimer;

@@ -131,7 +131,8 @@ namespace GalriTro.Tools
             for (int i = 0; i < n; i++)
             {
                 float s = Math.Max(0.01f, speed + (float)rand.NextDouble() * randomSpeed);
-                Vector2 velocity = new Vector2(s * (float)Math.Cos(MathHelper.ToRadians(rand.Next(0, 360))), s * (float)Math.Sin(MathHelper.ToRadians(rand.Next(0, 360))));
+                float angle = MathHelper.ToRadians(rand.Next(0, 360));
+                Vector2 velocity = new Vector2(s * (float)Math.Cos(angle), s * (float)Math.Sin(angle));
                 bloodParticles.Add(new BloodPart("ColorCircle", position, velocity, 0, color));
             }
         }
@@ -167,7 +168,7 @@ namespace GalriTro.Tools
                 }
 
                 Vector2 velocity = new Vector2(s * (float)Math.Cos(MathHelper.ToRadians(direction)), s * (float)Math.Sin(MathHelper.ToRadians(direction)));
-                particles.Add(new SnowParticle(pos, velocity, a, 1f, a == 1f ? new Color(245, 255, 255) : new Color(235, 245, 255), size));
+                particles.Add(new SnowParticle(pos, velocity, a, 1f, a == 0.9f ? new Color(245, 255, 255) : new Color(235, 245, 255), size));
             }
         }
 
@@ -209,7 +210,7 @@ namespace GalriTro.Tools
                 {
                     spawnPos = new Vector2(region.X, round + region.Y);
                     round++;
-                    time *= (1 - Math.Abs(round - (region.Height / 2)) / Math.Max(region.Height / 2, 1));
+                    time = (int)(time * (1 - Math.Abs(round - (region.Height / 2)) / (float)Math.Max(region.Height / 2, 1)));
                     if (round > region.Height)
                     {
                         round = 0;
@@ -252,12 +253,10 @@ namespace GalriTro.Tools
                 int time = deathTimer + rand.Next(randomTime);
                 
                 double randomColorFactor = rand.NextDouble();
-                color.R += (byte)((randomColor.R - color.R) * randomColorFactor);
-                color.G += (byte)((randomColor.G - color.G) * randomColorFactor);
-                color.B += (byte)((randomColor.B - color.B) * randomColorFactor);
+                Color partColor = new Color((int)(color.R + (randomColor.R - color.R) * randomColorFactor), (int)(color.G + (randomColor.G - color.G) * randomColorFactor), (int)(color.B + (randomColor.B - color.B) * randomColorFactor));
 
                 Vector2 velocity = new Vector2(s * (float)Math.Cos(MathHelper.ToRadians(d)), s * (float)Math.Sin(MathHelper.ToRadians(d)));
-                particles.Add(new Particle(spriteName, position + velocity, velocity, layer, 0, d, directionWiggle, 1, time, acceleration, color, color, rand.Next(1, randomSize + 1), Particle.ParticleEffect.FadeOut, animate));
+                particles.Add(new Particle(spriteName, position + velocity, velocity, layer, 0, d, directionWiggle, 1, time, acceleration, partColor, partColor, rand.Next(1, randomSize + 1), Particle.ParticleEffect.FadeOut, animate));
             }
         }
 

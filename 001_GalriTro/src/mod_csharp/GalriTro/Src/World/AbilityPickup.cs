@@ -78,6 +78,8 @@ namespace GalriTro.Tools
                     if (ind >= validSpawns.Count)
                     {
                         ind = 0;
+                        if (spawnFillRange.Width == 0)
+                            IsActive = false;
                         spawnFillRange = new Rectangle(spawnFillRange.X, spawnFillRange.Y, (int)(spawnFillRange.Width * 0.75f), (int)(spawnFillRange.Width * 0.75f));
                         spawnFillRange = new Rectangle(spawnFillRange.Width / 2 - 8, spawnFillRange.Height / 2 - 8, spawnFillRange.Width, spawnFillRange.Height);
                     }
@@ -143,6 +145,7 @@ namespace GalriTro.Tools
                         pickedUp = true;
                         player.AbilityIndex = index + 1;
                         height = 0;
+                        break;
                     }
                 }
                 Rotation += (float)(MathHelper.ToRadians(1) * Game1.Delta);

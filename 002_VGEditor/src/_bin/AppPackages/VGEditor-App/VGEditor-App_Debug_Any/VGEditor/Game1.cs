@@ -414,7 +414,8 @@ namespace VGEditor
                     customLoad.tilePath = dir;
                     customLoad.lastTileTime = File.GetLastWriteTime(dir);
 
-                    SpriteManager.SetTexture("Custom", Texture2D.FromStream(GraphicsDevice, new FileStream(dir, FileMode.Open)));
+                    using (var stream = new FileStream(dir, FileMode.Open))
+                        SpriteManager.SetTexture("Custom", Texture2D.FromStream(GraphicsDevice, stream));
                     break;
                 }
             }
@@ -426,7 +427,8 @@ namespace VGEditor
                     customLoad.extraPath = dir;
                     customLoad.lastExtraTime = File.GetLastWriteTime(dir);
 
-                    SpriteManager.SetTexture("CustomExtra", Texture2D.FromStream(GraphicsDevice, new FileStream(dir, FileMode.Open)));
+                    using (var stream = new FileStream(dir, FileMode.Open))
+                        SpriteManager.SetTexture("CustomExtra", Texture2D.FromStream(GraphicsDevice, stream));
                     break;
                 }
             }
@@ -438,7 +440,8 @@ namespace VGEditor
                     customLoad.backgroundPath = dir;
                     customLoad.lastBackgroundTime = File.GetLastWriteTime(dir);
 
-                    SpriteManager.SetTexture("CustomBG", Texture2D.FromStream(GraphicsDevice, new FileStream(dir, FileMode.Open)));
+                    using (var stream = new FileStream(dir, FileMode.Open))
+                        SpriteManager.SetTexture("CustomBG", Texture2D.FromStream(GraphicsDevice, stream));
                     break;
                 }
             }
@@ -1499,13 +1502,13 @@ namespace VGEditor
                 {
                     spriteBatch.Draw(SpriteManager.GetSprite(CurrentBiome == Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture, 
                         new Vector2(Mouse.GetState().X / scale - (int)(8f * zoom), Mouse.GetState().Y / scale - (int)(8f * zoom)), 
-                        new Rectangle(tileID % 6 * 16, (int)(tileID / 6f) * 16, 16, 16), Color.White * 0.5f, 0F, Vector2.Zero, zoom, SpriteEffects.None, 0.8f);
+                        new Rectangle(tileID % (SpriteManager.GetSprite(CurrentBiome == Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture.Width / 16) * 16, tileID / (SpriteManager.GetSprite(CurrentBiome == Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture.Width / 16) * 16, 16, 16), Color.White * 0.5f, 0F, Vector2.Zero, zoom, SpriteEffects.None, 0.8f);
                 }
                 else
                 {
                     spriteBatch.Draw(SpriteManager.GetSprite(CurrentBiome.ToString()).Texture, 
                         new Vector2(Mouse.GetState().X / scale - (int)(8f * zoom), Mouse.GetState().Y / scale - (int)(8f * zoom)), 
-                        new Rectangle(tileID % 6 * 16, (int)(tileID / 6f) * 16, 16, 16), Color.White * 0.5f, 0F, Vector2.Zero, zoom, SpriteEffects.None, 0.8f);
+                        new Rectangle(tileID % (SpriteManager.GetSprite(CurrentBiome.ToString()).Texture.Width / 16) * 16, tileID / (SpriteManager.GetSprite(CurrentBiome.ToString()).Texture.Width / 16) * 16, 16, 16), Color.White * 0.5f, 0F, Vector2.Zero, zoom, SpriteEffects.None, 0.8f);
                 }
 
                 spriteBatch.Draw(rectangle, new Rectangle(Mouse.GetState().X / scale - (int)(8f * zoom), Mouse.GetState().Y / scale - (int)(8f * zoom), (int)(16 * zoom), (int)(16 * zoom)), new Rectangle(tileID % 6 * 16, (int)(tileID / 6f) * 16, 16, 16), Color.White * 0.5f, 0F, Vector2.Zero, SpriteEffects.None, 0.75f);
