@@ -9,6 +9,7 @@ using GalriTro.Network;
 using GalriTro.Tools;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Steamworks;
 using Xunit;
 
@@ -164,6 +165,56 @@ namespace GalriTro.Tests
             {
                 SteamLobby.Leave();
                 other.Kill();
+            }
+        }
+
+        [Fact]
+        public void LobbyScreensMakeEachAvatarTextureOnceAndReleaseItWhenTheyClose()
+        {
+            int avatar = SteamFriends.GetLargeFriendAvatar(SteamUser.GetSteamID());
+            var lobby = new OnlineLobby(fixture.ScreenManager, false);
+            var menu = new MenuScreen(fixture.ScreenManager, "Chasm", "Tundra");
+            Texture2D lobbyAvatar = lobby.GetImageAsTexture2D(avatar);
+            Texture2D menuAvatar = menu.GetImageAsTexture2D(avatar);
+
+            Assert.Same(lobbyAvatar, lobby.GetImageAsTexture2D(avatar));
+            Assert.Same(menuAvatar, menu.GetImageAsTexture2D(avatar));
+            lobby.Dispose();
+            menu.Dispose();
+            Assert.True(lobbyAvatar.IsDisposed && menuAvatar.IsDisposed);
+        }
+
+        [Fact]
+        public void PlayerSelectOfAFullLobbyDrawsAtLargeScale()
+        {
+            fixture.ScreenManager.ChangeScreen(new MainMenuScreen(fixture.ScreenManager, false));
+            SteamLobby.Create(ELobbyType.k_ELobbyTypePrivate, 8);
+            fixture.Game.RunOneFrame();
+            var others = new Process[7];
+            int scale = Settings.Scale;
+            try
+            {
+                for (int i = 0; i < others.Length; i++)
+                {
+                    others[i] = Process.Start("sleep", "60");
+                    File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("STEAM_STANDIN_DIR"), "lobbies", SteamLobby.ID.ToString(), "members", (0x0110000100000000UL + (ulong)others[i].Id) + ".json"), "{\"Joined\":" + (DateTime.UtcNow.Ticks + i) + "}");
+                }
+                fixture.Game.RunOneFrame();
+                var menu = new MenuScreen(fixture.ScreenManager, "Chasm", "Tundra");
+                menu.Initialize(null);
+                Settings.Scale = 3;
+
+                menu.Draw(Game1.spriteBatch);
+
+                Assert.Equal(7, menu.members.Count);
+                menu.Dispose();
+            }
+            finally
+            {
+                Settings.Scale = scale;
+                SteamLobby.Leave();
+                foreach (Process other in others)
+                    other?.Kill();
             }
         }
     }

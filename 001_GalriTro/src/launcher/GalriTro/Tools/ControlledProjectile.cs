@@ -171,12 +171,12 @@ namespace GalriTro.Tools
 		{
 			Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
 
-			if (GameSettings.LimitedAbilities)
+			if (projectileCreator != null && GameSettings.LimitedAbilities)
 			{
 				projectileCreator.PlayerAbility = Player.Ability.None;
 				projectileCreator.AbilityIndex = -1;
 			}
-			else
+			else if (projectileCreator != null)
 			{
 				projectileCreator.abilityTimer.Start();
 				projectileCreator.abilityTimer.Interval = (int)projectileCreator.PlayerAbility;
