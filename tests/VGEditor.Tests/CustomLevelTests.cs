@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using GalriTro.Manager;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace VGEditor.Tests
@@ -53,6 +55,70 @@ namespace VGEditor.Tests
             Assert.True(readSmash.smash);
             Assert.Equal(2, readSmash.index);
             Assert.Equal(smash.smashTexture.Bounds, readSmash.smashTexture.Bounds);
+        }
+
+        private T Editor<T>(string name) => (T)typeof(Game1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Editor);
+
+        private static T Option<T>(CustomOptions options, string name) => (T)typeof(CustomOptions).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(options);
+
+        private static void Select(CustomOptions options, int id, bool extra, bool again)
+        {
+            typeof(Game1).GetField("tileID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, id);
+            typeof(Game1).GetField("extraTilesSelected", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, extra);
+            typeof(CustomOptions).GetField("lastID", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(options, again ? id : 0);
+            options.isActive = true;
+        }
+
+        [Fact]
+        public void TileOptionsShowAndKeepWhatWasSetForTheSelectedTile()
+        {
+            Game1.CurrentBiome = Game1.Biome.Custom;
+            var options = Editor<CustomOptions>("customOptions");
+            ExtraInfo vertical = CustomOptions.ExtraOptions.Find(extra => extra.tileID == 7);
+            vertical.smash = true;
+            vertical.index = 1;
+            try
+            {
+                Select(options, 7, true, false);
+                options.Update();
+                Assert.True(Option<Button>(options, "smashVertical").check);
+                Assert.False(Option<Button>(options, "smashHorizontal").check);
+
+                // the splash box of a tile, pressed with the pointer over it
+                Button splashable = Option<Button>(options, "splashable");
+                Mouse.SetPosition(splashable.collisionRect.Center.X * Game1.Scale, splashable.collisionRect.Center.Y * Game1.Scale);
+                Select(options, 3, false, true);
+                splashable.Pressed = splashable.check = true;
+                options.Update();
+                Assert.True(CustomOptions.TileOptions.Find(tile => tile.tileID == 3).splashable);
+                Assert.False(CustomOptions.ExtraOptions.Find(extra => extra.tileID == 3).splashable);
+            }
+            finally
+            {
+                options.isActive = false;
+                vertical.smash = false;
+            }
+        }
+
+        [Fact]
+        public void CustomTexturesThatAreNoImagesAreRefusedAndPicturesAreLeftFree()
+        {
+            string notAnImage = Path.Combine(fixture.Folder, "notes.png");
+            File.WriteAllText(notAnImage, "not an image");
+
+            Assert.False(Editor<CustomsLoad>("customLoad").UpdateTexture("Custom", notAnImage));
+
+            // a smash picture is read when its options are made, and is not held open after
+            string smash = Path.Combine("Custom", "Smash", "smash6.png");
+            Assert.NotNull(new ExtraInfo(6).smashTexture);
+            using (new FileStream(smash, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        [Fact]
+        public void ASpriteNameIsKeptOnce()
+        {
+            Assert.True(SpriteManager.AddSprite("Twice", Game1.Rectangle, Vector2.Zero));
+            Assert.False(SpriteManager.AddSprite("Twice", Game1.Rectangle, Vector2.Zero));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using Steamworks;
 using Xunit;
 
@@ -13,9 +12,6 @@ namespace VGEditor.Tests
         public WorkshopTests(EditorFixture fixture)
         {
             this.fixture = fixture;
-            // The game's downloads would reach the editor's download handler too, which only one process runs in use.
-            object workshop = typeof(Game1).GetField("workshop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Editor);
-            ((Callback<DownloadItemResult_t>)typeof(Workshop).GetField("DownloadResult", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(workshop)).Dispose();
         }
 
         private GalriTro.WorkshopItem FoundByTheGame(string title)
@@ -39,6 +35,10 @@ namespace VGEditor.Tests
 
             GalriTro.WorkshopItem item = FoundByTheGame("Uploaded");
             Assert.Equal("Molten", item.texture);
+
+            // a download the editor did not ask for (its list was read at start) reaches its handler too
+            SteamUGC.DownloadItem(new PublishedFileId_t(item.publishID), false);
+            fixture.Editor.RunOneFrame();
             Assert.Equal("9", item.levelData.Split('\n')[20].Split(',')[4]);
 
             fixture.Place(4, 20, 10, 0);
