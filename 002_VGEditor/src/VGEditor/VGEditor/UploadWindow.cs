@@ -102,7 +102,7 @@ namespace VGEditor
                 {
                     if (box.titel == "Title")
                     {
-                        titel = box.input;
+                        titel = box.input.Replace("\n", string.Empty);
                         fileName = titel;
                     }
                     if (box.titel == "Description")
