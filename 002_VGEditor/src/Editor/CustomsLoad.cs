@@ -142,7 +142,7 @@ namespace VGEditor
         {
             if (File.Exists(path))
             {
-                using var stream = new FileStream(path, FileMode.Open);
+                var stream = new FileStream(path, FileMode.Open);
                 Texture2D texture;
                 try
                 {
@@ -150,6 +150,7 @@ namespace VGEditor
                 }
                 catch
                 {
+                    stream.Dispose();
                     Game1.WarningBox.Add(new WarningBox(new Rectangle(Game1.Graphics.PreferredBackBufferWidth / 2 / Game1.Scale - ((int)Game1.Font.MeasureString("Failed to load texture!").X + 8) / 2, Game1.Graphics.PreferredBackBufferHeight / 2 / Game1.Scale - 32, (int)Game1.Font.MeasureString("Failed to load texture!").X + 8, 64), "Failed to load texture!"));
                     return false;
                 }

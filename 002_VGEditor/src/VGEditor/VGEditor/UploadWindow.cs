@@ -127,7 +127,6 @@ namespace VGEditor
                         using (var pngStream = zip.GetInputStream(pngEntry))
                         {
                             ICSharpCode.SharpZipLib.Core.StreamUtils.Copy(pngStream, newPNGfile, pngBuffer);
-                            newPNGfile.Close();
                         }
 
                         string pngPath = Path.GetFullPath("preview.png");

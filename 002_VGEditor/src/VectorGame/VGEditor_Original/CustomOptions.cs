@@ -298,13 +298,14 @@ namespace VGEditor
 
                         if (File.Exists(path))
                         {
-                            using FileStream fs = new FileStream(path, FileMode.Open);
+                            FileStream fs = new FileStream(path, FileMode.Open);
                             try
                             {
                                 extraOptions[Game1.TileID - 1].smashTexture = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, fs);
                             }
                             catch
                             {
+                                fs.Dispose();
                                 Game1.WarningBox.Add(new WarningBox(new Rectangle(Game1.Graphics.PreferredBackBufferWidth / 2 / Game1.Scale - ((int)Game1.Font.MeasureString("Failed to load texture!").X + 8) / 2, Game1.Graphics.PreferredBackBufferHeight / 2 / Game1.Scale - 32, (int)Game1.Font.MeasureString("Failed to load texture!").X + 8, 64), "Failed to load texture!"));
                                 return;
                             }
