@@ -193,9 +193,9 @@ namespace GalriTro
                     {
                         switch (gameModes)
                         {
-                            case Mode.LMS: mode = "LAST MAN STANDING"; break;
-                            case Mode.DM: mode = "DEATHMATCH"; break;
-                            case Mode.NC: mode = "NO CHILL"; break;
+                            case Mode.LastManStanding: mode = "LAST MAN STANDING"; break;
+                            case Mode.Deathmatch: mode = "DEATHMATCH"; break;
+                            case Mode.NoChill: mode = "NO CHILL"; break;
                         }
                     }
 

@@ -1267,7 +1267,7 @@ namespace GalriTro
 
                                             entity.GotKilled?.Invoke(this);
 
-                                            if (GameSettings.Gamemode != Mode.Default)
+                                            if (GameSettings.Gamemode != Mode.LastManStanding)
                                             {
                                                 if (GameSettings.Gamemode == Mode.NoChill)
                                                 {

@@ -25,7 +25,7 @@ namespace GalriTro.Tools
                 {
                     var player = (Player)entity;
                     var player2 = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
-                    if (player2 != null && GameSettings.Gamemode != Mode.Classic && player.PlayerState != Player.State.Dashing)
+                    if (player2 != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing)
                     {
                         if (GameSettings.Gamemode == Mode.NoChill)
                         {

@@ -55,7 +55,7 @@ namespace GalriTro.Tools
 					Player victim = (Player)entity;
 					Player attacker = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
 
-					if (attacker != null && GameSettings.Gamemode != Mode.Normal && victim.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
+					if (attacker != null && GameSettings.Gamemode != Mode.LastManStanding && victim.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
 					{
 						attacker.VelocityMax += new Vector2(0.25f, 0f);
 					}

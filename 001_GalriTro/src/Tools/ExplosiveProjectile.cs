@@ -111,7 +111,7 @@ namespace GalriTro.Tools
 						}
 						else if (!GameController.SlowMotion && victim != this.target)
 						{
-							if (projectileCreator != null && GameSettings.Gamemode != Mode.Normal && GameSettings.Gamemode == Mode.NoChill)
+							if (projectileCreator != null && GameSettings.Gamemode != Mode.LastManStanding && GameSettings.Gamemode == Mode.NoChill)
 							{
 								projectileCreator.VelocityMax += new Vector2(0.25f, 0f);
 							}

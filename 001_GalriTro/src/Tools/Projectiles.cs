@@ -556,7 +556,7 @@ namespace GalriTro.Tools
                 {
                     Player player = (Player)entity;
                     Player changeSpeed = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
-                    if (changeSpeed != null && GameSettings.Gamemode != Mode.Normal && player.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
+                    if (changeSpeed != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
                     {
                         changeSpeed.VelocityMax += new Vector2(0.25f, 0);
                     }
