@@ -37,7 +37,7 @@ namespace NetPackage
         public static void Initialize()
         {
             byte Index = 0;
-            Type[] all = GetTypesInNamespace(Assembly.GetExecutingAssembly(), typeof(IPackage));
+            Type[] all = GetTypesAssignableTo(Assembly.GetExecutingAssembly(), typeof(IPackage));
             foreach (var type in all)
             {
                 indexDictionary.Add(Index, type);
@@ -52,7 +52,7 @@ namespace NetPackage
                 Index++;
             }
         }
-        private static Type[] GetTypesInNamespace(Assembly assembly, Type type)
+        private static Type[] GetTypesAssignableTo(Assembly assembly, Type type)
         {
             return assembly.GetTypes().Where(item => type.IsAssignableFrom(item)).ToArray();
         }
@@ -85,19 +85,19 @@ namespace NetPackage
             if (!sizeDictionary.TryGetValue(packageType, out expectedSize) || data.Length - 1 < expectedSize)
                 return null;
 
-            IPackage retem = (IPackage)Activator.CreateInstance(packageType);
+            IPackage package = (IPackage)Activator.CreateInstance(packageType);
 
             using (MemoryStream stream = new MemoryStream(data, 1, data.Length - 1))
             using (BinaryReader reader = new BinaryReader(stream))
             {
-                PropertyInfo[] properties = retem.GetType().GetProperties();
+                PropertyInfo[] properties = package.GetType().GetProperties();
                 foreach (var property in properties)
                 {
-                    property.SetValue(retem, deserilizer[property.PropertyType]?.Invoke(reader));
+                    property.SetValue(package, deserilizer[property.PropertyType]?.Invoke(reader));
                 }
             }
 
-            return retem;
+            return package;
         }
     }
 }
