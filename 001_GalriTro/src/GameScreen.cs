@@ -17,8 +17,8 @@ namespace GalriTro
 
         readonly Random rand = new Random(System.DateTime.Now.Ticks.GetHashCode());
 
-        readonly AlphaTestEffect a = new AlphaTestEffect(Game1.Graphics.GraphicsDevice) { Projection = Matrix.CreateOrthographicOffCenter(0, Game1.ScreenSize.X, Game1.ScreenSize.Y, 0, 0, 1) };
-        readonly DepthStencilState s1 = new DepthStencilState
+        readonly AlphaTestEffect alphaTestEffect = new AlphaTestEffect(Game1.Graphics.GraphicsDevice) { Projection = Matrix.CreateOrthographicOffCenter(0, Game1.ScreenSize.X, Game1.ScreenSize.Y, 0, 0, 1) };
+        readonly DepthStencilState stencilWrite = new DepthStencilState
         {
             StencilEnable = true,
             StencilFunction = CompareFunction.Always,
@@ -27,7 +27,7 @@ namespace GalriTro
             DepthBufferEnable = false,
         };
 
-        readonly DepthStencilState s2 = new DepthStencilState
+        readonly DepthStencilState stencilMask = new DepthStencilState
         {
             StencilEnable = true,
             StencilFunction = CompareFunction.NotEqual,
@@ -142,10 +142,10 @@ namespace GalriTro
                     // data of group to colorize
                     if (data[i2].R == data[i2].B && data[i2].G == 0 && data[i2].R + data[i2].G + data[i2].B > 0)
                     {
-                        float mult2 = data[i2].R / 255f;
-                        data[i2].R = (byte)(mult2 * colors[i].R);
-                        data[i2].G = (byte)(mult2 * colors[i].G);
-                        data[i2].B = (byte)(mult2 * colors[i].B);
+                        float shade = data[i2].R / 255f;
+                        data[i2].R = (byte)(shade * colors[i].R);
+                        data[i2].G = (byte)(shade * colors[i].G);
+                        data[i2].B = (byte)(shade * colors[i].B);
                     }
                 }
                 tex.SetData(data);
@@ -202,7 +202,7 @@ namespace GalriTro
 
             gameController.Initialize();
 
-            foreach (Player player in EntityManager.GetEntitiesWithId(0))
+            foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
                 if (player != null)
                 {
@@ -255,17 +255,17 @@ namespace GalriTro
 
             Game1.Graphics.GraphicsDevice.SetRenderTarget(target);
             ParticleSystem.Draw(spriteBatch, true);
-            foreach (Player player1 in EntityManager.GetEntitiesWithId(0))
+            foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
-                if (player1 != null)
+                if (player != null)
                 {
-                    Game1.Graphics.GraphicsDevice.SetRenderTarget(player1.trailsTarget);
+                    Game1.Graphics.GraphicsDevice.SetRenderTarget(player.trailsTarget);
                     Game1.Graphics.GraphicsDevice.Clear(ClearOptions.Target, Color.Transparent, 0, 0);
                     spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
-                    for (int i2 = 0; i2 < player1.trails.Count; i2++)
+                    for (int i2 = 0; i2 < player.trails.Count; i2++)
                     {
-                        if (player1.trails[i2] != null)
-                            player1.trails[i2].Draw(spriteBatch);
+                        if (player.trails[i2] != null)
+                            player.trails[i2].Draw(spriteBatch);
                     }
 
                     spriteBatch.End();
@@ -285,7 +285,7 @@ namespace GalriTro
                 Game1.Graphics.GraphicsDevice.SetRenderTarget(customEffect);
                 Game1.Graphics.GraphicsDevice.Clear(ClearOptions.DepthBuffer | ClearOptions.Target, Color.Transparent, 0, 0);
 
-                spriteBatch.Begin(SpriteSortMode.FrontToBack, null, SamplerState.PointClamp, s1, null, a);
+                spriteBatch.Begin(SpriteSortMode.FrontToBack, null, SamplerState.PointClamp, stencilWrite, null, alphaTestEffect);
                 foreach (AbilityPickup ability in EntityManager.GetEntitiesWithId(50))
                 {
                     if (ability != null)
@@ -296,7 +296,7 @@ namespace GalriTro
                 }
                 spriteBatch.End();
 
-                spriteBatch.Begin(SpriteSortMode.FrontToBack, null, SamplerState.PointClamp, s2, null, a);
+                spriteBatch.Begin(SpriteSortMode.FrontToBack, null, SamplerState.PointClamp, stencilMask, null, alphaTestEffect);
 
                 spriteBatch.Draw(SpriteManager.GetSprite("CustomEffect").Texture, new Vector2((int)-bgX, 0), Color.White);
                 spriteBatch.Draw(SpriteManager.GetSprite("CustomEffect").Texture, new Vector2(Game1.StandardScreenSize.X - (int)bgX, 0), Color.White);
@@ -394,9 +394,9 @@ namespace GalriTro
             map.Dispose();
             target.Dispose();
             customEffect?.Dispose();
-            a.Dispose();
-            s1.Dispose();
-            s2.Dispose();
+            alphaTestEffect.Dispose();
+            stencilWrite.Dispose();
+            stencilMask.Dispose();
             SongManager.PlaySong("MenuSong");
         }
     }
