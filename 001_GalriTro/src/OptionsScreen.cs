@@ -20,19 +20,19 @@ namespace GalriTro
         private readonly string[] menuItems;
         private bool released;
         private readonly int[] preSetFPS;
-        private int cFps;
+        private int fpsIndex;
 
         public OptionsScreen(IGameScreenManager screenManager, int playerIndex)
         {
             this.screenManager = screenManager;
             this.playerIndex = playerIndex;
             preSetFPS = new int[5] { 30, 60, 120, 144, 240 };
-            cFps = System.Array.IndexOf(preSetFPS, Settings.RefreshRate);
-            if (cFps == -1) cFps = 0;
+            fpsIndex = System.Array.IndexOf(preSetFPS, Settings.RefreshRate);
+            if (fpsIndex == -1) fpsIndex = 0;
             menuItems = new string[] { "Screensize :", "Displaymode :", "V-Sync :", "Framerate :", "Music Volume :", "SFX Volume :", "Vibration :", "Splatter: " };
             glide = new float[menuItems.Length];
             playerColor = Color.White;
-            foreach (Player player in EntityManager.GetEntitiesWithId(0))
+            foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
                 if (player != null)
                 {
@@ -72,7 +72,7 @@ namespace GalriTro
             }
             if (playerColor == Color.White)
             {
-                ParticleSystem.Emitter(new Rectangle(0, 0, (int)Game1.ScreenSize.X, (int)Game1.ScreenSize.Y), new Color((int)(Game1.MainColor.R * 0.25f), (int)(Game1.MainColor.G * 0.25f), (int)Game1.MainColor.B), Game1.MainColor, 0.05f, 2500, 0, 5, 360, 0.05f, 0.25f, 1f, 2500, 1f, 0, 0.05f, "Particle", Particle.ParticleEffect.FadeInOut, ParticleSystem.Positioning.Random);
+                ParticleSystem.Emitter(new Rectangle(0, 0, Game1.ScreenSize.X, Game1.ScreenSize.Y), new Color((int)(Game1.MainColor.R * 0.25f), (int)(Game1.MainColor.G * 0.25f), Game1.MainColor.B), Game1.MainColor, 0.05f, 2500, 0, 5, 360, 0.05f, 0.25f, 1f, 2500, 1f, 0, 0.05f, "Particle", Particle.ParticleEffect.FadeInOut, ParticleSystem.Positioning.Random);
                 ParticleSystem.Update(gameTime);
             }
         }
@@ -86,7 +86,7 @@ namespace GalriTro
                 {
                     ParticleSystem.Draw(spriteBatch);
                 }
-                Vector2 position = new Vector2((int)Game1.ScreenSize.X / 2, (int)Game1.ScreenSize.Y / 2 - 90);
+                Vector2 position = new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2 - 90);
                 spriteBatch.DrawString(Game1.SpriteFont, "OPTIONS", position, Color.White, 0, Game1.SpriteFont.MeasureString("OPTIONS") / 2, 1, SpriteEffects.None, 1);
                 Sprite line = SpriteManager.GetSprite("MenuLine");
                 spriteBatch.Draw(line.Texture, new Vector2(position.X - 39, position.Y), null, Color.White, 0, line.Origin, 1, SpriteEffects.None, 1);
@@ -99,17 +99,17 @@ namespace GalriTro
                 if (Settings.DisplayMode == Settings.Display.Borderless || Settings.DisplayMode == Settings.Display.Fullscreen)
                     alpha = 0.5f;
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[0], new Vector2(position.X, position.Y + 40), (selectedItem == 0 ? playerColor * 0.9f : Color.White * 0.6f) * alpha, 0, new Vector2((int)Game1.SpriteFont.MeasureString(menuItems[0]).X, (int)Game1.SpriteFont.MeasureString(menuItems[0]).Y / 2), 1, SpriteEffects.None, 1);
-                string value = Game1.ScreenSize.X * Settings.Scale + "x" + Game1.ScreenSize.Y * Settings.Scale;
-                spriteBatch.DrawString(Game1.SpriteFont, value, new Vector2(position.X + 4, position.Y + 40), (selectedItem == 0 ? playerColor * 0.9f : Color.White * 0.6f) * alpha, 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value).Y / 2), 1, SpriteEffects.None, 1);
+                string screenSizeText = Game1.ScreenSize.X * Settings.Scale + "x" + Game1.ScreenSize.Y * Settings.Scale;
+                spriteBatch.DrawString(Game1.SpriteFont, screenSizeText, new Vector2(position.X + 4, position.Y + 40), (selectedItem == 0 ? playerColor * 0.9f : Color.White * 0.6f) * alpha, 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(screenSizeText).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[1], new Vector2(position.X, position.Y + 56), (selectedItem == 1 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2((int)Game1.SpriteFont.MeasureString(menuItems[1]).X, (int)Game1.SpriteFont.MeasureString(menuItems[1]).Y / 2f), 1, SpriteEffects.None, 1);
-                string value2 = Settings.DisplayMode.ToString();
-                spriteBatch.DrawString(Game1.SpriteFont, value2, new Vector2(position.X + 4, position.Y + 56), (selectedItem == 1 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value2).Y / 2), 1, SpriteEffects.None, 1);
+                string displayModeText = Settings.DisplayMode.ToString();
+                spriteBatch.DrawString(Game1.SpriteFont, displayModeText, new Vector2(position.X + 4, position.Y + 56), (selectedItem == 1 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(displayModeText).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[2], new Vector2(position.X, position.Y + 72), (selectedItem == 2 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2((int)Game1.SpriteFont.MeasureString(menuItems[2]).X, (int)Game1.SpriteFont.MeasureString(menuItems[2]).Y / 2f), 1, SpriteEffects.None, 1);
-                string value3 = Settings.VerticalSync ? "On" : "Off";
-                spriteBatch.DrawString(Game1.SpriteFont, value3, new Vector2(position.X + 4, position.Y + 72), (selectedItem == 2 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value3).Y / 2), 1, SpriteEffects.None, 1);
+                string vSyncText = Settings.VerticalSync ? "On" : "Off";
+                spriteBatch.DrawString(Game1.SpriteFont, vSyncText, new Vector2(position.X + 4, position.Y + 72), (selectedItem == 2 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(vSyncText).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[3], new Vector2(position.X, position.Y + 88), (selectedItem == 3 ? playerColor * 0.9f : Color.White * 0.6f) * (Settings.VerticalSync ? 0.5f : 1.0f), 0, new Vector2((int)Game1.SpriteFont.MeasureString(menuItems[3]).X, (int)Game1.SpriteFont.MeasureString(menuItems[3]).Y / 2f), 1, SpriteEffects.None, 1);
-                string value4 = Settings.RefreshRate.ToString();
-                spriteBatch.DrawString(Game1.SpriteFont, value4, new Vector2(position.X + 4, position.Y + 88), (selectedItem == 3 ? playerColor * 0.9f : Color.White * 0.6f) * (Settings.VerticalSync ? 0.5f : 1.0f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value4).Y / 2), 1, SpriteEffects.None, 1);
+                string framerateText = Settings.RefreshRate.ToString();
+                spriteBatch.DrawString(Game1.SpriteFont, framerateText, new Vector2(position.X + 4, position.Y + 88), (selectedItem == 3 ? playerColor * 0.9f : Color.White * 0.6f) * (Settings.VerticalSync ? 0.5f : 1.0f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(framerateText).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, "SOUND", new Vector2(position.X, position.Y + 112), Color.White * 0.6f, 0, new Vector2((int)Game1.SpriteFont.MeasureString("SOUND").X / 2, (int)Game1.SpriteFont.MeasureString("SOUND").Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.Draw(smallLine.Texture, new Vector2(position.X - 50, position.Y + 112), null, Color.White * 0.6f, 0, smallLine.Origin, 1, SpriteEffects.None, 1);
                 spriteBatch.Draw(smallLine.Texture, new Vector2(position.X + smallLine.Origin.X + 50, position.Y + 112), null, Color.White * 0.6f, 0, smallLine.Origin, 1, SpriteEffects.FlipHorizontally, 1);
@@ -137,36 +137,36 @@ namespace GalriTro
                     spriteBatch.Draw(selectionArrow.Texture, position + new Vector2(112 + System.Math.Max(glide[selectedItem] * 4, 0), height + (selectedItem - offset) * 16), null, Color.White, 0, selectionArrow.Origin, 1, SpriteEffects.None, 1);
                     spriteBatch.Draw(selectionArrow.Texture, position + new Vector2(-112 + System.Math.Min(glide[selectedItem] * 4, 0) - 1, height + (selectedItem - offset) * 16), null, Color.White, 0, selectionArrow.Origin, 1, SpriteEffects.FlipHorizontally, 1);
                 }
-                string value5 = "";
+                string volumeBar = "";
                 for (float i = 0; i < MediaPlayer.Volume; i += 0.1f)
                 {
-                    value5 += "|";
+                    volumeBar += "|";
                     if (i >= 0.9f)
                     {
-                        value5 += "Max";
+                        volumeBar += "Max";
                     }
                 }
-                spriteBatch.DrawString(Game1.SpriteFont, value5, new Vector2(position.X + 4, position.Y + 128), (selectedItem == 4 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value5).Y / 2), 1, SpriteEffects.None, 1);
+                spriteBatch.DrawString(Game1.SpriteFont, volumeBar, new Vector2(position.X + 4, position.Y + 128), (selectedItem == 4 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(volumeBar).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[5], new Vector2(position.X, position.Y + 144), (selectedItem == 5 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2((int)Game1.SpriteFont.MeasureString(menuItems[5]).X, (int)Game1.SpriteFont.MeasureString(menuItems[5]).Y / 2), 1, SpriteEffects.None, 1);
-                value5 = "";
+                volumeBar = "";
                 for (float i = 0; i < Settings.SFXVolume; i += 0.1f)
                 {
-                    value5 += "|";
+                    volumeBar += "|";
                     if (i >= 0.9f)
                     {
-                        value5 += "Max";
+                        volumeBar += "Max";
                     }
                 }
-                spriteBatch.DrawString(Game1.SpriteFont, value5, new Vector2(position.X + 4, position.Y + 144), (selectedItem == 5 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value5).Y / 2), 1, SpriteEffects.None, 1);
+                spriteBatch.DrawString(Game1.SpriteFont, volumeBar, new Vector2(position.X + 4, position.Y + 144), (selectedItem == 5 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(volumeBar).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, "GAME SETTINGS", new Vector2(position.X, position.Y + 168), Color.White * 0.6f, 0, new Vector2((int)Game1.SpriteFont.MeasureString("GAME SETTINGS").X / 2, (int)Game1.SpriteFont.MeasureString("GAME SETTINGS").Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.Draw(smallLine.Texture, new Vector2(position.X - 50, position.Y + 168), null, Color.White * 0.6f, 0, smallLine.Origin, 1, SpriteEffects.None, 1);
                 spriteBatch.Draw(smallLine.Texture, new Vector2(position.X + smallLine.Origin.X + 50, position.Y + 168), null, Color.White * 0.6f, 0, smallLine.Origin, 1, SpriteEffects.FlipHorizontally, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[6], new Vector2(position.X, position.Y + 184), (selectedItem == 6 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2((int)Game1.SpriteFont.MeasureString(menuItems[6]).X, (int)Game1.SpriteFont.MeasureString(menuItems[6]).Y / 2), 1, SpriteEffects.None, 1);
-                string value6 = Settings.Vibration ? "On" : "Off";
-                spriteBatch.DrawString(Game1.SpriteFont, value6, new Vector2(position.X + 4, position.Y + 184), (selectedItem == 6 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value6).Y / 2), 1, SpriteEffects.None, 1);
+                string vibrationText = Settings.Vibration ? "On" : "Off";
+                spriteBatch.DrawString(Game1.SpriteFont, vibrationText, new Vector2(position.X + 4, position.Y + 184), (selectedItem == 6 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(vibrationText).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[7], new Vector2(position.X, position.Y + 200), (selectedItem == 7 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2((int)Game1.SpriteFont.MeasureString(menuItems[7]).X, (int)Game1.SpriteFont.MeasureString(menuItems[7]).Y / 2), 1, SpriteEffects.None, 1);
-                string value7 = Settings.Splatter ? "On" : "Off";
-                spriteBatch.DrawString(Game1.SpriteFont, value7, new Vector2(position.X + 4, position.Y + 200), (selectedItem == 7 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(value7).Y / 2), 1, SpriteEffects.None, 1);
+                string splatterText = Settings.Splatter ? "On" : "Off";
+                spriteBatch.DrawString(Game1.SpriteFont, splatterText, new Vector2(position.X + 4, position.Y + 200), (selectedItem == 7 ? playerColor * 0.9f : Color.White * 0.6f), 0, new Vector2(0, (int)Game1.SpriteFont.MeasureString(splatterText).Y / 2), 1, SpriteEffects.None, 1);
                 spriteBatch.End();
             }
         }
@@ -284,18 +284,18 @@ namespace GalriTro
                     if (Game1.Input[playerIndex].ButtonStates["menu_left"] == Input.InputState.Pressed || Game1.BaseInput.DPadLeftPressed)
                     {
                         SoundEffectManager.PlaySound("Click");
-                        if (cFps > 0) cFps -= 1;
-                        else cFps = preSetFPS.Length - 1;
+                        if (fpsIndex > 0) fpsIndex -= 1;
+                        else fpsIndex = preSetFPS.Length - 1;
                         glide[selectedItem] = -1;
-                        Game1.SetFPS(preSetFPS[cFps]);
+                        Game1.SetFPS(preSetFPS[fpsIndex]);
                     }
                     if (Game1.Input[playerIndex].ButtonStates["menu_right"] == Input.InputState.Pressed || Game1.BaseInput.DPadRightPressed)
                     {
                         SoundEffectManager.PlaySound("Click");
-                        if (cFps < preSetFPS.Length - 1) cFps += 1;
-                        else cFps = 0;
+                        if (fpsIndex < preSetFPS.Length - 1) fpsIndex += 1;
+                        else fpsIndex = 0;
                         glide[selectedItem] = 1;
-                        Game1.SetFPS(preSetFPS[cFps]);
+                        Game1.SetFPS(preSetFPS[fpsIndex]);
                     }
                     break;
                 // Music Volume
