@@ -45,11 +45,11 @@ namespace GalriTro
 
             glide = new float[itemXLength.Length];
 
-            item2Names = new string[] { "Points: ", "Kills: ", "Kills: " };
-            item2Options = new int[3, 4] { { 1, 4, 8, 16 }, { 4, 8, 16, 24 }, { 4, 8, 16, 24 } };
-            for (int i = 0; i < item2Options.GetLength(1); i++)
+            roundsLabels = new string[] { "Points: ", "Kills: ", "Kills: " };
+            roundsOptions = new int[3, 4] { { 1, 4, 8, 16 }, { 4, 8, 16, 24 }, { 4, 8, 16, 24 } };
+            for (int i = 0; i < roundsOptions.GetLength(1); i++)
             {
-                if (item2Options[selectedItemX[0], i] == GameSettings.Rounds)
+                if (roundsOptions[selectedItemX[0], i] == GameSettings.Rounds)
                 {
                     selectedItemX[1] = i;
                 }
@@ -77,7 +77,7 @@ namespace GalriTro
             }
 
             ParticleSystem.Emitter(new Microsoft.Xna.Framework.Rectangle(0, 0, Game1.ScreenSize.X, Game1.ScreenSize.Y),
-                   new Color((byte)(Game1.MainColor.R * 0.25f), (byte)(Game1.MainColor.G * 0.25f), (int)(Game1.MainColor.B)),
+                   new Color((byte)(Game1.MainColor.R * 0.25f), (byte)(Game1.MainColor.G * 0.25f), Game1.MainColor.B),
                    Game1.MainColor, 0.05f, 2500, 0, 5, 360, 0.05f, 0.25f, 1, 2500, 1, 0, 0.05f, "Particle", ParticleEffect.FadeInOut, ParticleSystem.Positioning.Random, false, 1);
 
             ParticleSystem.Update(gameTime);
@@ -107,34 +107,34 @@ namespace GalriTro
 
                 for (int x = -1 - ((glide[0] > 0.5f) ? 1 : 0); x < 2 + ((glide[0] < -0.5f) ? 1 : 0); x++)
                 {
-                    int selectedX = selectedItemX[0];
-                    selectedX += x;
-                    if (selectedX > itemXLength[0] - 1)
+                    int modeIndex = selectedItemX[0];
+                    modeIndex += x;
+                    if (modeIndex > itemXLength[0] - 1)
                     {
-                        selectedX = (selectedItemX[0] + x) - itemXLength[0];
+                        modeIndex = (selectedItemX[0] + x) - itemXLength[0];
                     }
-                    else if (selectedX < 0)
+                    else if (modeIndex < 0)
                     {
-                        selectedX = (itemXLength[0] + (selectedItemX[0] + x));
+                        modeIndex = (itemXLength[0] + (selectedItemX[0] + x));
                     }
 
-                    Sprite selectedItem = null;
-                    if (selectedX == 0)
+                    Sprite modeSprite = null;
+                    if (modeIndex == 0)
                     {
-                        selectedItem = SpriteManager.GetSprite("LastManStanding");
+                        modeSprite = SpriteManager.GetSprite("LastManStanding");
                     }
-                    else if (selectedX == 1)
+                    else if (modeIndex == 1)
                     {
-                        selectedItem = SpriteManager.GetSprite("Deathmatch");
+                        modeSprite = SpriteManager.GetSprite("Deathmatch");
                     }
-                    else if (selectedX == 2)
+                    else if (modeIndex == 2)
                     {
-                        selectedItem = SpriteManager.GetSprite("NoChill");
+                        modeSprite = SpriteManager.GetSprite("NoChill");
                     }
 
                     float glideX = (Game1.ScreenSize.X / 2f - Math.Abs(x * 80f + glide[0] * 80f)) / (Game1.ScreenSize.X / 2f);
 
-                    spriteBatch.Draw(selectedItem.Texture, new Vector2((Game1.ScreenSize.X / 2) + (x * (selectedItem.Texture.Width + 16) + (glide[0] * (selectedItem.Texture.Width + 16))), (Game1.ScreenSize.Y / 2) - selectedItem.Texture.Height), null, Color.White * glideX, 0, selectedItem.Origin, glideX, SpriteEffects.None, glideX);
+                    spriteBatch.Draw(modeSprite.Texture, new Vector2((Game1.ScreenSize.X / 2) + (x * (modeSprite.Texture.Width + 16) + (glide[0] * (modeSprite.Texture.Width + 16))), (Game1.ScreenSize.Y / 2) - modeSprite.Texture.Height), null, Color.White * glideX, 0, modeSprite.Origin, glideX, SpriteEffects.None, glideX);
                 }
 
                 spriteBatch.DrawString(Game1.SpriteFont, menuItems[selectedItemX[0]], new Vector2(Game1.ScreenSize.X / 2, (Game1.ScreenSize.Y / 2) - 32), Color.White * ((selectedItemY == 0) ? 1f : 0.5f), 
@@ -160,8 +160,8 @@ namespace GalriTro
             spriteBatch.Draw(menuLineSmall.Texture, new Vector2((Game1.ScreenSize.X / 2) + menuLineSmall.Origin.X + 32, (Game1.ScreenSize.Y / 2)), null, Color.White * 0.6f, 0, menuLineSmall.Origin, 1, SpriteEffects.FlipHorizontally, 1);
             spriteBatch.DrawString(Game1.SpriteFont, "Rules", new Vector2(Game1.ScreenSize.X / 2, (Game1.ScreenSize.Y / 2)), Color.White, 
                 0, new Vector2((int)(Game1.SpriteFont.MeasureString("Rules").X / 2), (int)(Game1.SpriteFont.MeasureString("Rules").Y / 2)), 1, SpriteEffects.None, 1);
-            spriteBatch.DrawString(Game1.SpriteFont, item2Names[selectedItemX[0]] + item2Options[selectedItemX[0], selectedItemX[1]], new Vector2(Game1.ScreenSize.X / 2, (Game1.ScreenSize.Y / 2) + 32), Color.White * ((selectedItemY == 1) ? 1f : 0.5f),
-                0, new Vector2((int)(Game1.SpriteFont.MeasureString(item2Names[selectedItemX[0]] + item2Options[selectedItemX[0], selectedItemX[1]]).X / 2), (int)(Game1.SpriteFont.MeasureString(item2Names[selectedItemX[0]] + item2Options[selectedItemX[0], selectedItemX[1]]).Y / 2)), 1, SpriteEffects.None, 1);
+            spriteBatch.DrawString(Game1.SpriteFont, roundsLabels[selectedItemX[0]] + roundsOptions[selectedItemX[0], selectedItemX[1]], new Vector2(Game1.ScreenSize.X / 2, (Game1.ScreenSize.Y / 2) + 32), Color.White * ((selectedItemY == 1) ? 1f : 0.5f),
+                0, new Vector2((int)(Game1.SpriteFont.MeasureString(roundsLabels[selectedItemX[0]] + roundsOptions[selectedItemX[0], selectedItemX[1]]).X / 2), (int)(Game1.SpriteFont.MeasureString(roundsLabels[selectedItemX[0]] + roundsOptions[selectedItemX[0], selectedItemX[1]]).Y / 2)), 1, SpriteEffects.None, 1);
             string canStealText = "Bullet theft: " + ((selectedItemX[2] == 1) ? "On" : "Off");
             spriteBatch.DrawString(Game1.SpriteFont, canStealText, new Vector2((Game1.ScreenSize.X / 2) + 6, (Game1.ScreenSize.Y / 2) + 48), Color.White * ((selectedItemY == 2) ? 1f : 0.5f),
                 0, new Vector2((int)(Game1.SpriteFont.MeasureString(canStealText).X / 2), (int)(Game1.SpriteFont.MeasureString(canStealText).Y / 2)), 1, SpriteEffects.None, 1);
@@ -188,26 +188,26 @@ namespace GalriTro
             if (selectedItemY == 0 || (selectedItemY == 2 || selectedItemY == 3 || selectedItemY == 4 || selectedItemY == 5 || selectedItemY == 6))
             {
                 int selectedMod = ((selectedItemY == 0) ? selectedItemX[0] : selectedItemY + 1);
-                int moveA = 1;
+                int centerFactor = 1;
                 if (Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X > Game1.ScreenSize.X)
                 {
-                    xx += (float)(1.5f * (Game1.Delta));
-                    if (xx > Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X)
+                    infoScroll += (float)(1.5f * (Game1.Delta));
+                    if (infoScroll > Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X)
                     {
-                        xx -= Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X;
+                        infoScroll -= Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X;
                     }
-                    moveA = 0;
-                    spriteBatch.DrawString(Game1.SpriteFont, modeInfo[selectedMod], new Vector2(Game1.ScreenSize.X / 2 - (int)xx, Game1.ScreenSize.Y), Color.White * 0.65f,
+                    centerFactor = 0;
+                    spriteBatch.DrawString(Game1.SpriteFont, modeInfo[selectedMod], new Vector2(Game1.ScreenSize.X / 2 - (int)infoScroll, Game1.ScreenSize.Y), Color.White * 0.65f,
                         0, new Vector2((int)Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X, (int)Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).Y), 1, SpriteEffects.None, 1);
-                    spriteBatch.DrawString(Game1.SpriteFont, modeInfo[selectedMod], new Vector2(Game1.ScreenSize.X / 2 - (int)xx, Game1.ScreenSize.Y), Color.White * 0.65f,
+                    spriteBatch.DrawString(Game1.SpriteFont, modeInfo[selectedMod], new Vector2(Game1.ScreenSize.X / 2 - (int)infoScroll, Game1.ScreenSize.Y), Color.White * 0.65f,
                         0, new Vector2((int)-Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X, (int)Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).Y), 1, SpriteEffects.None, 1);
                 }
                 else
                 {
-                    xx = 0;
+                    infoScroll = 0;
                 }
-                spriteBatch.DrawString(Game1.SpriteFont, modeInfo[selectedMod], new Vector2(Game1.ScreenSize.X / 2 - (int)xx, Game1.ScreenSize.Y), Color.White * 0.65f,
-                    0, new Vector2((int)(Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X / 2 * moveA), (int)Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).Y), 1, SpriteEffects.None, 1);
+                spriteBatch.DrawString(Game1.SpriteFont, modeInfo[selectedMod], new Vector2(Game1.ScreenSize.X / 2 - (int)infoScroll, Game1.ScreenSize.Y), Color.White * 0.65f,
+                    0, new Vector2((int)(Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).X / 2 * centerFactor), (int)Game1.SpriteFont.MeasureString(modeInfo[selectedMod]).Y), 1, SpriteEffects.None, 1);
             }
 
             spriteBatch.End();
@@ -324,19 +324,19 @@ namespace GalriTro
                                     SoundEffectManager.PlaySound("MenuBlip");
 
                                     GameSettings.Gamemode = Mode.LastManStanding;
-                                    GameSettings.Rounds = item2Options[0, selectedItemX[1]];
+                                    GameSettings.Rounds = roundsOptions[0, selectedItemX[1]];
                                     break;
                                 case 1:
                                     SoundEffectManager.PlaySound("MenuBlip");
 
                                     GameSettings.Gamemode = Mode.Deathmatch;
-                                    GameSettings.Rounds = item2Options[1, selectedItemX[1]];
+                                    GameSettings.Rounds = roundsOptions[1, selectedItemX[1]];
                                     break;
                                 case 2:
                                     SoundEffectManager.PlaySound("MenuBlip");
 
                                     GameSettings.Gamemode = Mode.NoChill;
-                                    GameSettings.Rounds = item2Options[2, selectedItemX[1]];
+                                    GameSettings.Rounds = roundsOptions[2, selectedItemX[1]];
                                     break;
                             }
                             GameSettings.LimitedAbilities = selectedItemX[6] == 1;
@@ -351,13 +351,13 @@ namespace GalriTro
         private int[] selectedItemX;
         private int selectedItemY;
         private int[] itemXLength;
-        private string[] item2Names;
-        private int[,] item2Options;
+        private string[] roundsLabels;
+        private int[,] roundsOptions;
         private string[] menuItems;
         private string[] modeInfo;
 
         private float[] glide;
-        private float xx = 0;
+        private float infoScroll = 0;
 
         public void Dispose()
         {
