@@ -302,7 +302,7 @@ namespace GalriTro
             }
 
             ParticleSystem.Emitter(new Rectangle(0, 0, Game1.ScreenSize.X, Game1.ScreenSize.Y),
-                new Microsoft.Xna.Framework.Color((int)(byte)((double)Game1.MainColor.R * 0.25), (int)(byte)((double)Game1.MainColor.G * 0.25), (int)Game1.MainColor.B), Game1.MainColor,
+                new Microsoft.Xna.Framework.Color((byte)(Game1.MainColor.R * 0.25), (byte)(Game1.MainColor.G * 0.25), Game1.MainColor.B), Game1.MainColor,
             0.05f, 2500, 0.0f, 5, 360, 0.05f, 0.25f, 1f, 2500, 1f, 0, 0.05f, "Particle", ParticleEffect.FadeInOut, ParticleSystem.Positioning.Random, false, 1f);
 
             ParticleSystem.Update(gameTime);
@@ -402,9 +402,9 @@ namespace GalriTro
                     CSteamID member = members[i].id;
                     if (member.m_SteamID != 0 && member != SteamUser.GetSteamID())
                     {
-                        var t = GetImageAsTexture2D(SteamFriends.GetLargeFriendAvatar(member));
-                        if(t != null)
-                            spriteBatch.Draw(t, memberPositions[i] * Settings.Scale, null, Color.White, 0, new Vector2(t.Width / 2, t.Height / 2),
+                        var avatar = GetImageAsTexture2D(SteamFriends.GetLargeFriendAvatar(member));
+                        if(avatar != null)
+                            spriteBatch.Draw(avatar, memberPositions[i] * Settings.Scale, null, Color.White, 0, new Vector2(avatar.Width / 2, avatar.Height / 2),
                                 1 + (Settings.Scale - 3f) / 3, SpriteEffects.None, 1);
                     }
                 }
@@ -447,7 +447,7 @@ namespace GalriTro
 
         public void HandleInput(GameTime gameTime)
         {
-            var lb = true;
+            var allReady = true;
             if (SteamLobby.InLobby == false)
             {
                 int connected = 0;
@@ -457,7 +457,7 @@ namespace GalriTro
                     {
                         connected++;
                         if (flag.Ready == false)
-                            lb = false;
+                            allReady = false;
                     }
                 }
             }
@@ -468,11 +468,11 @@ namespace GalriTro
                     foreach (LobbyMember member in members)
                     {
                         if (member.ready == false)
-                            lb = false;
+                            allReady = false;
                     }
                 }
                 else
-                    lb = false;
+                    allReady = false;
             }
 
             for (int i = 0; i < Game1.Input.Length; i++)
@@ -500,7 +500,7 @@ namespace GalriTro
                 }
             }
 
-            if (lb == true)
+            if (allReady == true)
             {
                 int playerCount = 0;
 
