@@ -68,13 +68,13 @@ namespace GalriTro
 		{
 			if (pCallback.m_bSuccess == 1)
 			{
-				string result = SteamMatchmaking.GetLobbyData(new CSteamID(pCallback.m_ulSteamIDLobby), "playerSelect");
+				string playerSelectData = SteamMatchmaking.GetLobbyData(new CSteamID(pCallback.m_ulSteamIDLobby), "playerSelect");
 
-				bool success = false;
-				if (!string.IsNullOrEmpty(result))
-					success = bool.Parse(result);
+				bool playerSelect = false;
+				if (!string.IsNullOrEmpty(playerSelectData))
+					playerSelect = bool.Parse(playerSelectData);
 
-				if (success)
+				if (playerSelect)
                     		{
                     			screenManager.ChangeScreen(new MenuScreen(screenManager, string.Empty, string.Empty, ""));
                     		}
@@ -161,8 +161,8 @@ namespace GalriTro
 		{
 			spriteBatch.Begin(SpriteSortMode.FrontToBack, null, null, null, null, null, null);
 
-			Sprite s = SpriteManager.GetSprite("MenuGlow");
-			spriteBatch.Draw(s.Texture, Vector2.Zero, null, Color.White, 0f, Vector2.Zero, 1, SpriteEffects.None, 0.9f);
+			Sprite glow = SpriteManager.GetSprite("MenuGlow");
+			spriteBatch.Draw(glow.Texture, Vector2.Zero, null, Color.White, 0f, Vector2.Zero, 1, SpriteEffects.None, 0.9f);
 
 			spriteBatch.End();
 
@@ -174,8 +174,8 @@ namespace GalriTro
                     {
                     	spriteBatch.DrawString(Game1.SpriteFont, SteamLobby.PrivacySetting, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2 - 148), Color.White, 0, Game1.SpriteFont.MeasureString(SteamLobby.PrivacySetting) / 2, 1, SpriteEffects.None, 1);
 
-			var str = "Max Players " + SteamLobby.PlayerLimit;
-			spriteBatch.DrawString(Game1.SpriteFont, str, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2 - 132), Color.White, 0, Game1.SpriteFont.MeasureString(str) / 2, 1, SpriteEffects.None, 1);
+			var playerLimitText = "Max Players " + SteamLobby.PlayerLimit;
+			spriteBatch.DrawString(Game1.SpriteFont, playerLimitText, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2 - 132), Color.White, 0, Game1.SpriteFont.MeasureString(playerLimitText) / 2, 1, SpriteEffects.None, 1);
 
 				Sprite sprite = SpriteManager.GetSprite("MenuButton");
 
@@ -204,7 +204,7 @@ namespace GalriTro
 
 			spriteBatch.DrawString(Game1.SpriteFont, name, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2 - 164), Color.White * (visibel ? editingName ? 0.25f : 1 : 0.75f), 0, Game1.SpriteFont.MeasureString(name) / 2, 1, SpriteEffects.None, 1);
 
-			Sprite selectedColor = SpriteManager.GetSprite("LobbyBorder");
+			Sprite border = SpriteManager.GetSprite("LobbyBorder");
 			for (int i = 0; i < SteamMatchmaking.GetNumLobbyMembers(SteamLobby.ID); i++)
 			{
 				CSteamID member = SteamMatchmaking.GetLobbyMemberByIndex(SteamLobby.ID, i);
@@ -228,7 +228,7 @@ namespace GalriTro
 						index += 2;
 					}
 
-					spriteBatch.Draw(selectedColor.Texture, new Vector2(Game1.ScreenSize.X / 2 - 168 + ((i % 4) * 112), Game1.ScreenSize.Y / 2 - 56 + 112 * (float)Math.Floor(i / 4f)), new Rectangle(selectedColor.Width * index, 0, selectedColor.Width, selectedColor.Height), color, 0f, selectedColor.Origin, 1, SpriteEffects.None, 0.9f);
+					spriteBatch.Draw(border.Texture, new Vector2(Game1.ScreenSize.X / 2 - 168 + ((i % 4) * 112), Game1.ScreenSize.Y / 2 - 56 + 112 * (float)Math.Floor(i / 4f)), new Rectangle(border.Width * index, 0, border.Width, border.Height), color, 0f, border.Origin, 1, SpriteEffects.None, 0.9f);
 				}
 			}
 
