@@ -150,13 +150,13 @@ namespace GalriTro
 
             Sprite refreshIndicator = SpriteManager.GetSprite("MenuButton");
             Vector2 refreshIndicatorPosition = new Vector2(Game1.ScreenSize.X - 16, Game1.ScreenSize.Y - 16);
-            int randomIndicator = 1;
+            int buttonIndex = 1;
             if (Game1.Input[0].Connected)
             {
                 refreshIndicator = SpriteManager.GetSprite("Controls");
-                randomIndicator = Game1.Input[0].GetButtonIndex("menu_random");
+                buttonIndex = Game1.Input[0].GetButtonIndex("menu_random");
             }
-            spriteBatch.Draw(refreshIndicator.Texture, refreshIndicatorPosition, new Rectangle(randomIndicator * refreshIndicator.Width, 0, refreshIndicator.Width, refreshIndicator.Height), Color.White * 0.5f, 0f, new Vector2(refreshIndicator.Width, refreshIndicator.Height), 1f, SpriteEffects.None, 1f);
+            spriteBatch.Draw(refreshIndicator.Texture, refreshIndicatorPosition, new Rectangle(buttonIndex * refreshIndicator.Width, 0, refreshIndicator.Width, refreshIndicator.Height), Color.White * 0.5f, 0f, new Vector2(refreshIndicator.Width, refreshIndicator.Height), 1f, SpriteEffects.None, 1f);
             spriteBatch.DrawString(Game1.SpriteFont, "Refresh", refreshIndicatorPosition - new Vector2(refreshIndicator.Width + 3, refreshIndicator.Height / 2), Color.White * 0.5f, 0f, new Vector2(Game1.SpriteFont.MeasureString("Refresh").X, Game1.SpriteFont.MeasureString("Refresh").Y / 2), 1f, SpriteEffects.None, 1f);
 
             Sprite lobbyInfo = SpriteManager.GetSprite("LobbyInfo");
@@ -178,8 +178,8 @@ namespace GalriTro
                     int memberCount = SteamMatchmaking.GetNumLobbyMembers(lobbyList[i]);
                     string hostname = SteamMatchmaking.GetLobbyData(lobbyList[i], "name");
                     bool worked;
-                    Mode gameModes;
-                    worked = Enum.TryParse(SteamMatchmaking.GetLobbyData(lobbyList[i], "Gamemode"), out gameModes);
+                    Mode gameMode;
+                    worked = Enum.TryParse(SteamMatchmaking.GetLobbyData(lobbyList[i], "Gamemode"), out gameMode);
                     int rounds = CheckInt(SteamMatchmaking.GetLobbyData(lobbyList[i], "Rounds"));
                     bool canSteal = CheckBool(SteamMatchmaking.GetLobbyData(lobbyList[i], "CanSteal"));
                     bool oneBullet = CheckBool(SteamMatchmaking.GetLobbyData(lobbyList[i], "OneBullet"));
@@ -191,7 +191,7 @@ namespace GalriTro
 
                     if (worked)
                     {
-                        switch (gameModes)
+                        switch (gameMode)
                         {
                             case Mode.LastManStanding: mode = "LAST MAN STANDING"; break;
                             case Mode.Deathmatch: mode = "DEATHMATCH"; break;
@@ -221,7 +221,7 @@ namespace GalriTro
                     if (mode != string.Empty)
                     {
                         alpha = 1f;
-                        index += (int)gameModes;
+                        index += (int)gameMode;
 
                         spriteBatch.DrawString(Game1.SpriteFont, rounds.ToString(), new Vector2(Game1.ScreenSize.X / 2 + 177 - 27, 52 + lobbyInfo.Height + (i * (lobbyBox.Height + 1))), Color.White * alpha, 0f, new Vector2(Game1.SpriteFont.MeasureString(rounds.ToString()).X, 0f), 1f, SpriteEffects.None, 1f);
                     }
