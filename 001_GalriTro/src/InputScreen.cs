@@ -31,7 +31,7 @@ namespace GalriTro
         private bool waitForInput;
         private bool usedActionButton;
         private readonly string[] bindNames = new string[] { "Jump", "Fire Bullet", "Pause/Resume", "Use Ability", "Up", "Down", "Left", "Right", "Select", "Cancel" };
-        private readonly string[] indexArray = new string[] { "action_jump", "action_fire", "action_pause", "action_ability", "menu_up", "menu_down", "menu_left", "menu_right", "menu_select", "menu_cancel" };
+        private readonly string[] bindActions = new string[] { "action_jump", "action_fire", "action_pause", "action_ability", "menu_up", "menu_down", "menu_left", "menu_right", "menu_select", "menu_cancel" };
         bool[] released;
         public bool Particles { private get; set; }
         private enum InputType { Xbox, Playstation, Keyboard };
@@ -162,10 +162,10 @@ namespace GalriTro
                 {
                     spriteBatch.DrawString(Game1.SpriteFont, "RESET = CTRL + R", new Vector2(Game1.ScreenSize.X - differenceX, Game1.ScreenSize.Y - differenceY), Color.White * 0.8f, 0 , Game1.SpriteFont.MeasureString("RESET = CTRL + R"), 1, SpriteEffects.None, 1);
                     int i = 0;
-                    foreach (var dict in Settings.KeybindsArray[selectedPlayer].Actions)
+                    foreach (var keybind in Settings.KeybindsArray[selectedPlayer].Actions)
                     {
                         if (i < bindNames.Length)
-                            DrawKeybind(spriteBatch, new Vector2(Game1.ScreenSize.X / 2f, differenceY + input_container.Height + 44 + color_selected.Origin.Y + i * 20), color_selected, bindNames[i], dict.Value, selectedX == 3 && selectedY == i + 1);
+                            DrawKeybind(spriteBatch, new Vector2(Game1.ScreenSize.X / 2f, differenceY + input_container.Height + 44 + color_selected.Origin.Y + i * 20), color_selected, bindNames[i], keybind.Value, selectedX == 3 && selectedY == i + 1);
                         i++;
                     }
                 }
@@ -312,8 +312,8 @@ namespace GalriTro
                     if (keys.GetPressedKeys().Length != 0)
                     {
                         RemoveInput(keys.GetPressedKeys()[0]);
-                        Settings.KeybindsArray[selectedPlayer].Actions[indexArray[selectedY - 1]] = keys.GetPressedKeys()[0];
-                        Game1.Input[selectedPlayer].ButtonStates[indexArray[selectedY - 1]] = InputState.Delay;
+                        Settings.KeybindsArray[selectedPlayer].Actions[bindActions[selectedY - 1]] = keys.GetPressedKeys()[0];
+                        Game1.Input[selectedPlayer].ButtonStates[bindActions[selectedY - 1]] = InputState.Delay;
                         waitForInput = false;
                         usedActionButton = keys.IsKeyDown(Keys.Enter);
                         blinkTime.Stop();
@@ -345,9 +345,9 @@ namespace GalriTro
             for (int j = 0; j < Settings.KeybindsArray.Length; j++)
             {
                 List<string> actionsKeyList = new List<string>(Settings.KeybindsArray[j].Actions.Keys);
-                foreach (var key2 in actionsKeyList)
-                    if (Settings.KeybindsArray[j].Actions[key2] == key)
-                        Settings.KeybindsArray[j].Actions[key2] = Keys.None;
+                foreach (var action in actionsKeyList)
+                    if (Settings.KeybindsArray[j].Actions[action] == key)
+                        Settings.KeybindsArray[j].Actions[action] = Keys.None;
             }
         }
 
