@@ -30,7 +30,7 @@ namespace GalriTro
 
             maxHeight = 32;
             color = Color.White;
-            foreach (Player player in EntityManager.GetEntitiesWithId(0))
+            foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
                 if (player != null)
                 {

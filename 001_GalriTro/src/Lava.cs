@@ -41,7 +41,7 @@ namespace GalriTro
 
 		public override void Update(GameTime gameTime)
 		{
-			foreach (Player player in EntityManager.GetEntitiesWithId(0))
+			foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
 			{
 				if (player != null && player.PlayerState != Player.State.Knockback && player.PlayerState != Player.State.Dead && CollisionRectangle.Intersects(player.CollisionRectangle))
 				{
@@ -55,7 +55,7 @@ namespace GalriTro
 				}
 			}
 
-			foreach (BulletPickup pickup in EntityManager.GetEntitiesWithId(3))
+			foreach (BulletPickup pickup in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
 			{
 				if (pickup != null && pickup.CollisionRectangle.Intersects(CollisionRectangle) && Position.Y >= Game1.StandardScreenSize.Y - 24)
 				{

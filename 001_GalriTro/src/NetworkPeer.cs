@@ -123,7 +123,7 @@ namespace GalriTro
         void UpdateMagnet(IPackage package)
         {
             var pickupState = (Magnet)package;
-            var pickups = EntityManager.GetEntitiesWithId(3);
+            var pickups = EntityManager.GetEntitiesWithId((int)EntityID.Bullet);
             foreach (BulletPickup p in pickups)
             {
                 if (p != null && p.NetID == pickupState.BulletID && p.userID.m_SteamID == pickupState.UserID)

@@ -31,7 +31,7 @@ namespace GalriTro
             this.screenManager = screenManager;
             this.playerIndex = playerIndex;
             playerColor = Color.White;
-            foreach(Player player in EntityManager.GetEntitiesWithId(0))
+            foreach(Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 if (player != null)
                     if (player.PlayerIndex == playerIndex || player.GetType() == typeof(ClientPeer))
                     {
