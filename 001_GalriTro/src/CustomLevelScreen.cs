@@ -23,7 +23,7 @@ namespace GalriTro
         private int index;
         private int lastIndex;
 
-        private WorkshopItem lastTexture;
+        private WorkshopItem lastItem;
 
         private bool[] released;
 
@@ -98,15 +98,15 @@ namespace GalriTro
                     Map.Lava = itemContent[index].lava;
                 }
 
-                if (lastTexture != null)
+                if (lastItem != null)
                 {
-                    if (lastTexture.lava != itemContent[index].lava || lastTexture.snow != itemContent[index].snow || lastTexture.texture != itemContent[index].texture)
+                    if (lastItem.lava != itemContent[index].lava || lastItem.snow != itemContent[index].snow || lastItem.texture != itemContent[index].texture)
                     {
                         ParticleSystem.Dispose();
                     }
                 }
 
-                lastTexture = itemContent[index];
+                lastItem = itemContent[index];
             }
 
             lastIndex = index;
@@ -145,13 +145,13 @@ namespace GalriTro
             {
                 for (int i = 0; i < MathHelper.Min(17, itemContent.Count); i++)
                 {
-                    int newIndex = 0;
+                    int scrollOffset = 0;
                     if (index > 16)
                     {
-                        newIndex = index - 16;
+                        scrollOffset = index - 16;
                     }
 
-                    spriteBatch.DrawString(Game1.SpriteFont, itemContent[i + newIndex].name, new Vector2(xOffset + 2, yOffset + (i * 16)), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 1f);
+                    spriteBatch.DrawString(Game1.SpriteFont, itemContent[i + scrollOffset].name, new Vector2(xOffset + 2, yOffset + (i * 16)), Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, 1f);
                 }
 
                 Sprite triangleSprite = SpriteManager.GetSprite("Triangle");
