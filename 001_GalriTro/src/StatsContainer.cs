@@ -42,14 +42,14 @@ namespace GalriTro
             // Draw Points
             if (GameSettings.Rounds <= 8)
             {
-                for (int i = 0; i < (GameSettings.Gamemode == 0 ? player.Points : player.Kills); i++)
+                for (int i = 0; i < (GameSettings.Gamemode == Mode.LastManStanding ? player.Points : player.Kills); i++)
                 {
                     spriteBatch.Draw(pixel, new Vector2(position.X + (i * 12 * flippedHorizontal) - 11 * horizontal, position.Y - 11 * vertical), null, player.PlayerColor, 0.0f, Vector2.Zero, new Vector2(11, 11), SpriteEffects.None, 0.99f);
                 }
             }
             else
             {
-                var points = GameSettings.Gamemode == 0 ? player.Points : player.Kills;
+                var points = GameSettings.Gamemode == Mode.LastManStanding ? player.Points : player.Kills;
                 var pointsString = points.ToString() + "/" + GameSettings.Rounds.ToString();
                 spriteBatch.DrawString(Game1.SpriteFont, pointsString, new Vector2(position.X - Game1.SpriteFont.MeasureString(pointsString).X * horizontal, position.Y - Game1.SpriteFont.MeasureString(pointsString).Y * vertical), player.PlayerColor, 0.0f, Vector2.Zero, 1, SpriteEffects.None, 0.99f);
             }
