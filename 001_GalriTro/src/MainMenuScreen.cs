@@ -112,7 +112,7 @@ namespace GalriTro
             EntityManager.Update(gameTime);
             ParticleSystem.Emitter
         (new Rectangle(0, 0, Game1.ScreenSize.X, Game1.ScreenSize.Y),
-                new Color((byte)(Game1.MainColor.R * 0.25f), (byte)(Game1.MainColor.G * 0.25f), (int)Game1.MainColor.B),
+                new Color((byte)(Game1.MainColor.R * 0.25f), (byte)(Game1.MainColor.G * 0.25f), Game1.MainColor.B),
                 Game1.MainColor,
                 0.05f,
                 2500,

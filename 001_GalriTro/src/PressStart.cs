@@ -111,7 +111,7 @@ namespace GalriTro
 
             // Particle system for arcade "feeling"
             ParticleSystem.Emitter(new Rectangle(0, 0, Game1.ScreenSize.X, Game1.ScreenSize.Y), 
-                new Color((byte)(Game1.MainColor.R * 0.25f), (byte)(Game1.MainColor.G * 0.25f), (int)Game1.MainColor.B), Game1.MainColor, 0.05f, 2500,
+                new Color((byte)(Game1.MainColor.R * 0.25f), (byte)(Game1.MainColor.G * 0.25f), Game1.MainColor.B), Game1.MainColor, 0.05f, 2500,
                 0, 5, 360, 0.05f, 0.25f, 1, 2500, 1, 0, 0.05f, "Particle", Particle.ParticleEffect.FadeInOut, ParticleSystem.Positioning.Random, false, 1f);
             ParticleSystem.Update(gameTime);
         }
