@@ -214,7 +214,7 @@ namespace GalriTro.Network
 
             if(destroyBullet.UserID != 0)
             {
-                foreach (var entity in EntityManager.GetEntitiesWithId(3))
+                foreach (var entity in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     BulletPickup bullet = (BulletPickup)entity;
 
@@ -233,7 +233,7 @@ namespace GalriTro.Network
             }
             else
             {
-                foreach (var entity in EntityManager.GetEntitiesWithId(3))
+                foreach (var entity in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     BulletPickup bullet = (BulletPickup)entity;
 
@@ -256,7 +256,7 @@ namespace GalriTro.Network
         {
             BulletState bulletState = (BulletState)package;
 
-            foreach (var entity in EntityManager.GetEntitiesWithId(3))
+            foreach (var entity in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
             {
                 BulletPickup bullet = (BulletPickup)entity;
 
@@ -337,7 +337,7 @@ namespace GalriTro.Network
                 if(tile.uniqueID == smash.UniqueID)
                 {
                     float radians = Microsoft.Xna.Framework.MathHelper.ToRadians(smash.Direction * 90);
-                    Microsoft.Xna.Framework.Vector2 dir = new Microsoft.Xna.Framework.Vector2((float)Math.Cos((double)radians), (float)Math.Sin((double)radians));
+                    Microsoft.Xna.Framework.Vector2 dir = new Microsoft.Xna.Framework.Vector2((float)Math.Cos(radians), (float)Math.Sin(radians));
                     tile.velocity = dir;
                 }
             }
