@@ -80,9 +80,9 @@ namespace GalriTro.Manager
                         {
                             if (extra)
                             {
-                                int.TryParse(textRead[0], out int num);
+                                int.TryParse(textRead[0], out int tileID);
 
-                                ExtraInfo extraInfo = new ExtraInfo(num);
+                                ExtraInfo extraInfo = new ExtraInfo(tileID);
 
                                 for (int i = 1; i < textRead.Length; i++)
                                 {
@@ -187,9 +187,9 @@ namespace GalriTro.Manager
                             }
                             else
                             {
-                                int.TryParse(textRead[0], out int num);
+                                int.TryParse(textRead[0], out int tileID);
 
-                                TileInfo tileInfo = new TileInfo(num);
+                                TileInfo tileInfo = new TileInfo(tileID);
 
                                 for (int i = 1; i < textRead.Length; i++)
                                 {
@@ -261,15 +261,15 @@ namespace GalriTro.Manager
 
                             if (entity)
                             {
-                                int eight = int.Parse(textRead[i]);
-                                if (eight > 0)
-                                    Entities[counter - 23, i] = eight;
+                                int entityTile = int.Parse(textRead[i]);
+                                if (entityTile > 0)
+                                    Entities[counter - 23, i] = entityTile;
                             }
                             else
                             {
-                                int temp = int.Parse(textRead[i]);
-                                if (temp > 0)
-                                    Tiles[counter, i] = temp;
+                                int tile = int.Parse(textRead[i]);
+                                if (tile > 0)
+                                    Tiles[counter, i] = tile;
                             }
                         }
 
@@ -316,15 +316,15 @@ namespace GalriTro.Manager
 
                         if (entity)
                         {
-                            int eight = int.Parse(textRead[i]);
-                            if (eight > 0)
-                                Entities[counter - 23, i] = eight;
+                            int entityTile = int.Parse(textRead[i]);
+                            if (entityTile > 0)
+                                Entities[counter - 23, i] = entityTile;
                         }
                         else
                         {
-                            int temp = int.Parse(textRead[i]);
-                            if (temp > 0)
-                                Tiles[counter, i] = temp;
+                            int tile = int.Parse(textRead[i]);
+                            if (tile > 0)
+                                Tiles[counter, i] = tile;
                         }
                     }
 
@@ -339,21 +339,21 @@ namespace GalriTro.Manager
             {
                 for (int y = 0; y < map.GetLength(0); y++)
                 {
-                    int temp = map[y, x];
+                    int tileID = map[y, x];
 
                     if (texture != "Custom")
                     {
-                        if (temp > 0)
-                            collisionTiles.Add(new CollisionTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), temp, texture, false, default, 0.5f, false));
+                        if (tileID > 0)
+                            collisionTiles.Add(new CollisionTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), tileID, texture, false, default, 0.5f, false));
                     }
                     else
                     {
-                        if (temp > 0)
+                        if (tileID > 0)
                         {
                             TileInfo info = null;
                             foreach (var tile in tileOptions)
                             {
-                                if (tile.tileID == temp)
+                                if (tile.tileID == tileID)
                                 {
                                     info = tile;
                                     break;
@@ -362,11 +362,11 @@ namespace GalriTro.Manager
 
                             if (info != null)
                             {
-                                collisionTiles.Add(new CollisionTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), temp, texture, info.solid, info.collisionRect, info.layer, info.splashable));
+                                collisionTiles.Add(new CollisionTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), tileID, texture, info.solid, info.collisionRect, info.layer, info.splashable));
                             }
                             else
                             {
-                                collisionTiles.Add(new CollisionTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), temp, texture, false, default, 0.5f, false));
+                                collisionTiles.Add(new CollisionTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), tileID, texture, false, default, 0.5f, false));
                             }
                         }
                     }
@@ -389,18 +389,18 @@ namespace GalriTro.Manager
             {
                 for (int y = 0; y < map.GetLength(0); y++)
                 {
-                    int temp = map[y, x];
+                    int tileID = map[y, x];
 
                     if (!custom)
                     {
-                        if (temp == 5)
+                        if (tileID == 5)
                         {
                             EntityManager.AddEntity(new Tools.Candle(new Microsoft.Xna.Framework.Vector2(x * size, y * size)));
                         }
 
-                        if (temp > 0)
+                        if (tileID > 0)
                         {
-                            extras.Add(new ExtraTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), temp, "ExtraTiles", false,
+                            extras.Add(new ExtraTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), tileID, "ExtraTiles", false,
                                 false, false, 0.1f, default, false, 0, false, false,
                                 false, false, false, false, 0, 1f, false, null,
                                 0)
@@ -409,12 +409,12 @@ namespace GalriTro.Manager
                     }
                     else
                     {
-                        if (temp > 0)
+                        if (tileID > 0)
                         {
                             ExtraInfo info = null;
                             foreach (var tile in extraOptions)
                             {
-                                if (tile.tileID == temp)
+                                if (tile.tileID == tileID)
                                 {
                                     info = tile;
                                     break;
@@ -423,7 +423,7 @@ namespace GalriTro.Manager
 
                             if (info != null)
                             {
-                                extras.Add(new ExtraTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), temp, "CustomExtra", info.solid, 
+                                extras.Add(new ExtraTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), tileID, "CustomExtra", info.solid, 
                                     info.slippery, info.jumpThru, info.layer, info.collisionRect, info.splashable, info.offsetX, info.ricochet, info.water, 
                                     info.jumpBoost, info.sticky, info.fragile, info.spike, info.spikeDir, info.alpha, info.smash, info.smashTexture, 
                                     info.index)
@@ -431,7 +431,7 @@ namespace GalriTro.Manager
                             }
                             else
                             {
-                                extras.Add(new ExtraTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), temp, "ExtraTiles", false,
+                                extras.Add(new ExtraTiles(new Microsoft.Xna.Framework.Vector2(x * size, y * size), tileID, "ExtraTiles", false,
                                     false, false, 0.1f, default, false, 0, false, false,
                                     false, false, false, false, 0, 1f, false, null,
                                     0)
