@@ -179,73 +179,73 @@ namespace GalriTro.Manager
         public static Entity[] GetSolidEntities()
         {
             Entity entity = firstEntity;
-            Entity[] entitiesWithId = new Entity[1];
+            Entity[] solidEntities = new Entity[1];
             int index = 0;
             while (entity != null)
             {
                 if (entity.Solid == true)
                 {
-                    entitiesWithId[index] = entity;
+                    solidEntities[index] = entity;
                     index++;
-                    if (index == entitiesWithId.Length)
+                    if (index == solidEntities.Length)
                     {
-                        var temp = new Entity[entitiesWithId.Length];
-                        for (int i = 0; i < entitiesWithId.Length; i++)
+                        var temp = new Entity[solidEntities.Length];
+                        for (int i = 0; i < solidEntities.Length; i++)
                         {
-                            temp[i] = entitiesWithId[i];
+                            temp[i] = solidEntities[i];
                         }
 
-                        entitiesWithId = new Entity[entitiesWithId.Length * 2];
-                        for (int i = 0; i < entitiesWithId.Length; i++)
+                        solidEntities = new Entity[solidEntities.Length * 2];
+                        for (int i = 0; i < solidEntities.Length; i++)
                         {
-                            entitiesWithId[i] = null;
+                            solidEntities[i] = null;
                         }
 
                         for (int i = 0; i < temp.Length; i++)
                         {
-                            entitiesWithId[i] = temp[i];
+                            solidEntities[i] = temp[i];
                         }
                     }
                 }
                 entity = entity.NextEntity;
             }
-            return entitiesWithId;
+            return solidEntities;
         }
 
         public static Entity[] GetUnphaseableEntities(int ignoreCreatorID = -1)
         {
             Entity entity = firstEntity;
-            Entity[] entitiesWithId = new Entity[1];
+            Entity[] unphaseableEntities = new Entity[1];
             int index = 0;
             while (entity != null)
             {
                 if (entity.Phaseable == false && entity.UniqueId != ignoreCreatorID)
                 {
-                    entitiesWithId[index] = entity;
+                    unphaseableEntities[index] = entity;
                     index++;
-                    if (index == entitiesWithId.Length)
+                    if (index == unphaseableEntities.Length)
                     {
-                        var temp = new Entity[entitiesWithId.Length];
-                        for (int i = 0; i < entitiesWithId.Length; i++)
+                        var temp = new Entity[unphaseableEntities.Length];
+                        for (int i = 0; i < unphaseableEntities.Length; i++)
                         {
-                            temp[i] = entitiesWithId[i];
+                            temp[i] = unphaseableEntities[i];
                         }
 
-                        entitiesWithId = new Entity[entitiesWithId.Length * 2];
-                        for (int i = 0; i < entitiesWithId.Length; i++)
+                        unphaseableEntities = new Entity[unphaseableEntities.Length * 2];
+                        for (int i = 0; i < unphaseableEntities.Length; i++)
                         {
-                            entitiesWithId[i] = null;
+                            unphaseableEntities[i] = null;
                         }
 
                         for (int i = 0; i < temp.Length; i++)
                         {
-                            entitiesWithId[i] = temp[i];
+                            unphaseableEntities[i] = temp[i];
                         }
                     }
                 }
                 entity = entity.NextEntity;
             }
-            return entitiesWithId;
+            return unphaseableEntities;
         }
 
         public static void Update(GameTime gameTime)
