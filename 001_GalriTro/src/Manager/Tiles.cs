@@ -92,16 +92,16 @@ namespace GalriTro.Manager
 
             texture.GetData<Microsoft.Xna.Framework.Color>(0, new Rectangle(Width * (tileID - (row * (texture.Width / Width))), (row * Height), Width, Height), extraPixelColor, 0, extraPixelColor.Length);
 
-            int index = 0;
+            int opaquePixels = 0;
             for (int j = 0; j < extraPixelColor.Length; j++)
             {
                 if (extraPixelColor[j].A > 0)
                 {
-                    index++;
+                    opaquePixels++;
                 }
             }
 
-            if(index == 0)
+            if(opaquePixels == 0)
             {
                 collisionRectangle = Rectangle.Empty;
                 this.solid = false;
