@@ -195,9 +195,9 @@ namespace Steamworks
                 {
                     ID = new CSteamID(pCallback.m_ulSteamIDLobby);
                     string playerSelect = SteamMatchmaking.GetLobbyData(ID, "playerSelect");
-                    bool b = false;
-                    if(!String.IsNullOrEmpty(playerSelect) && !Boolean.TryParse(playerSelect, out b)) b = false;
-                    if(!b) screenManager.ChangeScreen(new OnlineLobby(screenManager, false));
+                    bool atPlayerSelect = false;
+                    if(!String.IsNullOrEmpty(playerSelect) && !Boolean.TryParse(playerSelect, out atPlayerSelect)) atPlayerSelect = false;
+                    if(!atPlayerSelect) screenManager.ChangeScreen(new OnlineLobby(screenManager, false));
                     else screenManager.ChangeScreen(new MenuScreen(screenManager, string.Empty, string.Empty, ""));
                 }
                 createdLobby = false;
