@@ -77,7 +77,7 @@ namespace GalriTro
 
         public void Initialize()
         {
-            foreach(Player player in EntityManager.GetEntitiesWithId(0))
+            foreach(Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
                 if (player != null)
                 {
@@ -117,7 +117,7 @@ namespace GalriTro
                     {
                         if (solidTiles.Contains(Map.Tiles[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x]) || disabledTiles.Contains(Map.Entities[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x]))
                         {
-                            if (!Tools.Scripts.PlaceMeetingPosition(x * 16 - 32, y * 16 - 32, 64, 64, EntityManager.GetEntitiesWithId(0), GetHashCode()))
+                            if (!Tools.Scripts.PlaceMeetingPosition(x * 16 - 32, y * 16 - 32, 64, 64, EntityManager.GetEntitiesWithId((int)EntityID.Player), GetHashCode()))
                             {
                                 possiblePositions.Add(new Point(x * 16, y * 16));
                             }
@@ -167,7 +167,7 @@ namespace GalriTro
                 else
                 {
                     int j = 0;
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null)
                         {
@@ -264,7 +264,7 @@ namespace GalriTro
                         timeTrigger = 0;
                     }
                 }
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -286,7 +286,7 @@ namespace GalriTro
                         NewRoundTimer.Stop();
                     }
                     winningNumber.Clear();
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null && player.PlayerState != Player.State.Knockback && player.PlayerState != Player.State.Dead)
                         {
@@ -298,7 +298,7 @@ namespace GalriTro
                     {
                         if (!SlowMotion && !NewRoundTimer.Running)
                         {
-                            foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                            foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                             {
                                 if (player != null)
                                 {
@@ -310,7 +310,7 @@ namespace GalriTro
                             }
                         }
                         winningNumber.Clear();
-                        foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                        foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                         {
                             if (player != null && player.Points >= GameSettings.Rounds)
                             {
@@ -340,7 +340,7 @@ namespace GalriTro
                         NewRoundTimer.Stop();
                     }
                     winningNumber.Clear();
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null && player.PlayerState != Player.State.Knockback && player.PlayerState != Player.State.Dead)
                         {
@@ -350,7 +350,7 @@ namespace GalriTro
                     if (winningNumber.Count <= 1)
                     {
                         winningNumber.Clear();
-                        foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                        foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                         {
                             if (player != null && player.Kills >= GameSettings.Rounds)
                             {
@@ -375,7 +375,7 @@ namespace GalriTro
                     break;
                 case Mode.NoChill:
                     winningNumber.Clear();
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null)
                         {
@@ -400,7 +400,7 @@ namespace GalriTro
             {
                 //Check for fire achievement
                 int maxKills = 0;
-                foreach(Player player in EntityManager.GetEntitiesWithId(0))
+                foreach(Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -516,7 +516,7 @@ namespace GalriTro
         {
             if (GameSettings.OneBullet && GameSettings.RandomSpawn)
             {
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -524,7 +524,7 @@ namespace GalriTro
                         player.SwitchState(Player.State.Default);
                     }
                 }
-                foreach (Entity entity in EntityManager.GetEntitiesWithId(3))
+                foreach (Entity entity in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     if (entity != null)
                     {
@@ -567,7 +567,7 @@ namespace GalriTro
                     round = 0;
                 }
                 int j = 0;
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -594,7 +594,7 @@ namespace GalriTro
                         player.SwitchState(Player.State.Default);
                     }
                 }
-                foreach (BulletPickup entity in EntityManager.GetEntitiesWithId(3))
+                foreach (BulletPickup entity in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     if (entity != null)
                     {
