@@ -15,7 +15,7 @@ namespace GalriTro
     {
         #region Fields and Properties
 
-        private readonly List<string> winningNumber;
+        private readonly List<string> winnerNames;
         private readonly List<ScanOutline> boxes;
         private readonly float[] expIncr = new float[Game1.Input.Length];
         private string lastText;
@@ -68,7 +68,7 @@ namespace GalriTro
             NewRoundTimer = new Timer(0);
             TotalPlayers = 0;
             rand = new Random(GetHashCode());
-            winningNumber = new List<string>();
+            winnerNames = new List<string>();
             boxes = new List<ScanOutline>();
             round = rand.Next(0, TotalPlayers+1);
             containers = new List<StatsContainer>();
@@ -285,16 +285,16 @@ namespace GalriTro
                     { StartNewRound(); 
                         NewRoundTimer.Stop();
                     }
-                    winningNumber.Clear();
+                    winnerNames.Clear();
                     foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null && player.PlayerState != Player.State.Knockback && player.PlayerState != Player.State.Dead)
                         {
-                            winningNumber.Add(player.playerName);
+                            winnerNames.Add(player.playerName);
                         }
                     }
 
-                    if (winningNumber.Count <= 1)
+                    if (winnerNames.Count <= 1)
                     {
                         if (!SlowMotion && !NewRoundTimer.Running)
                         {
@@ -302,23 +302,23 @@ namespace GalriTro
                             {
                                 if (player != null)
                                 {
-                                    if (winningNumber.Count > 0 && player.playerName == winningNumber[0])
+                                    if (winnerNames.Count > 0 && player.playerName == winnerNames[0])
                                     {
                                         player.Points+=1;
                                     }
                                 }
                             }
                         }
-                        winningNumber.Clear();
+                        winnerNames.Clear();
                         foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                         {
                             if (player != null && player.Points >= GameSettings.Rounds)
                             {
-                                winningNumber.Add(player.playerName);
+                                winnerNames.Add(player.playerName);
                                 color = player.PlayerColor;
                             }
                         }
-                        if (!winner && winningNumber.Count > 0)
+                        if (!winner && winnerNames.Count > 0)
                         {
                             winner = true;
                             SlowMotion = true;
@@ -339,26 +339,26 @@ namespace GalriTro
                         StartNewRound();
                         NewRoundTimer.Stop();
                     }
-                    winningNumber.Clear();
+                    winnerNames.Clear();
                     foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null && player.PlayerState != Player.State.Knockback && player.PlayerState != Player.State.Dead)
                         {
-                            winningNumber.Add(player.playerName);
+                            winnerNames.Add(player.playerName);
                         }
                     }
-                    if (winningNumber.Count <= 1)
+                    if (winnerNames.Count <= 1)
                     {
-                        winningNumber.Clear();
+                        winnerNames.Clear();
                         foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                         {
                             if (player != null && player.Kills >= GameSettings.Rounds)
                             {
-                                winningNumber.Add(player.playerName);
+                                winnerNames.Add(player.playerName);
                                 color = player.PlayerColor;
                             }
                         }
-                        if (!winner && winningNumber.Count > 0)
+                        if (!winner && winnerNames.Count > 0)
                         {
                             winner = true;
                             SlowMotion = true;
@@ -374,19 +374,19 @@ namespace GalriTro
                     }
                     break;
                 case Mode.NoChill:
-                    winningNumber.Clear();
+                    winnerNames.Clear();
                     foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null)
                         {
                             if (player.Kills == GameSettings.Rounds)
                             {
-                                winningNumber.Add(player.playerName);
+                                winnerNames.Add(player.playerName);
                                 color = player.PlayerColor;
                             }
                         }
                     }
-                    if (winningNumber.Count <= 1 && !winner && winningNumber.Count > 0)
+                    if (winnerNames.Count <= 1 && !winner && winnerNames.Count > 0)
                     {
                         winner = true;
                         SlowMotion = true;
@@ -450,7 +450,7 @@ namespace GalriTro
         {
             if (winner)
             {
-                string winningdude;
+                string winnerText;
                 if(boxes.Count > 0)
                 {
                     foreach(ScanOutline outline in boxes)
@@ -458,24 +458,24 @@ namespace GalriTro
                         outline.Draw(spriteBatch);
                     }
                 }
-                if (winningNumber.Count == 0)
+                if (winnerNames.Count == 0)
                 {
                     color = Color.Gray;
-                    winningdude = "COMPUTER WON!";
+                    winnerText = "COMPUTER WON!";
                 }
                 else
                 {
-                    winningdude = winningNumber[0].ToUpper() + " WON!";
-                    if (winningNumber.Count > 1)
+                    winnerText = winnerNames[0].ToUpper() + " WON!";
+                    if (winnerNames.Count > 1)
                     {
                         color = Color.Gray;
-                        winningdude = "ITS A DRAW!";
+                        winnerText = "ITS A DRAW!";
                     }
                 }
                 Sprite pixel = SpriteManager.GetSprite("Pixel");
                 bannerWidth = Math.Min(bannerWidth + (Game1.ScreenSize.X*0.1f), Game1.ScreenSize.X);
                 spriteBatch.Draw(pixel.Texture, new Vector2(0, Game1.ScreenSize.Y / 2 - 32), null, color * 0.5f, 0, Vector2.Zero, new Vector2(bannerWidth, 64), SpriteEffects.None, 0.95f);
-                spriteBatch.DrawString(Game1.SpriteFontBig, winningdude, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2), Color.White, 0, new Vector2((int)Game1.SpriteFontBig.MeasureString(winningdude).X / 2, (int)Game1.SpriteFontBig.MeasureString(winningdude).Y / 2), 1, SpriteEffects.None, 1);
+                spriteBatch.DrawString(Game1.SpriteFontBig, winnerText, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2), Color.White, 0, new Vector2((int)Game1.SpriteFontBig.MeasureString(winnerText).X / 2, (int)Game1.SpriteFontBig.MeasureString(winnerText).Y / 2), 1, SpriteEffects.None, 1);
                 if (addEffect == maxEffect)
                 {
                     string start = "Press start to continue!";
