@@ -490,7 +490,7 @@ namespace GalriTro
             Texture2D gradientTexture = new Texture2D(graphics.GraphicsDevice, graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
             Color[] gradientColors = new Color[graphics.PreferredBackBufferWidth * graphics.PreferredBackBufferHeight];
 
-            Vector2 textureSize = new Vector2((float)graphics.PreferredBackBufferWidth, (float)graphics.PreferredBackBufferHeight);
+            Vector2 textureSize = new Vector2(graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight);
             Vector2 gradientNormalizedOrigin = Vector2.Zero;
 
             // ranges -1 to 1
@@ -510,8 +510,8 @@ namespace GalriTro
             {
                 for (int x = 0; x < textureSize.X; x++)
                 {
-                    double point_X = ((float)x / textureSize.X) * 2 - 1;
-                    double point_Y = ((float)y / textureSize.Y) * 2 - 1;
+                    double point_X = (x / textureSize.X) * 2 - 1;
+                    double point_Y = (y / textureSize.Y) * 2 - 1;
 
                     double point = (point_X * cosAngle) + (point_Y * sinAngle);
 
