@@ -64,7 +64,7 @@ namespace GalriTro
 
         private static Vector2 cameraOffset;
 
-        private static double setFPS;
+        private static double frameMilliseconds;
         private static bool settingFPS;
 
         public static double Delta { get => delta * 60 * TimeScale; set => delta = value; }
@@ -535,7 +535,7 @@ namespace GalriTro
 
         public static void SetFPS(int fps)
         {
-            setFPS = (1.0 / fps) * 1000;
+            frameMilliseconds = (1.0 / fps) * 1000;
             settingFPS = true;
             Settings.RefreshRate = fps;
         }
@@ -581,7 +581,7 @@ namespace GalriTro
             
             if (settingFPS)
             {
-                TargetElapsedTime = TimeSpan.FromTicks((long)(setFPS * 10000.0));
+                TargetElapsedTime = TimeSpan.FromTicks((long)(frameMilliseconds * 10000.0));
                 settingFPS = false;
             }
 
