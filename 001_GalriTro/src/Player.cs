@@ -626,7 +626,7 @@ namespace GalriTro
                     {
                         k = 0;
                         spawnRectangle = new Rectangle(spawnRectangle.X, spawnRectangle.Y, (int)(spawnRectangle.Width * 0.75f), (int)(spawnRectangle.Width * 0.75f));
-                        spawnRectangle = new Rectangle((int)Math.Max((spawnRectangle.Width / 2) - (16 / 2), 0), (int)Math.Max((spawnRectangle.Height / 2) - (16 / 2), 0), spawnRectangle.Width, spawnRectangle.Height);
+                        spawnRectangle = new Rectangle(Math.Max((spawnRectangle.Width / 2) - (16 / 2), 0), Math.Max((spawnRectangle.Height / 2) - (16 / 2), 0), spawnRectangle.Width, spawnRectangle.Height);
                     }
                 }
             }
