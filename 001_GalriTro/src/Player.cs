@@ -710,11 +710,11 @@ namespace GalriTro
                 Position.X += Math.Sign(face) * 80;
                 CollisionRectangle = new Rectangle((int)Position.X, (int)Position.Y, CollisionRectangle.Width, CollisionRectangle.Height);
                 LoopPlayer();
-                Vector2 direction2 = new Vector2(Position.X + Sprite.Width / 2f, Position.Y + Sprite.Height / 2f);
-                EntityManager.AddEntity(new BlinkEffect(direction2, playerColor) { Alpha = 0.5f });
+                Vector2 destination = new Vector2(Position.X + Sprite.Width / 2f, Position.Y + Sprite.Height / 2f);
+                EntityManager.AddEntity(new BlinkEffect(destination, playerColor) { Alpha = 0.5f });
                 SoundEffectManager.PlaySound("Blink");
                 UseAbilityTimer();
-                return direction2;
+                return destination;
             }
             else if (!PlaceMeetingTiles(Math.Sign(face) * 24, 0))
             {
@@ -733,11 +733,11 @@ namespace GalriTro
 
                 LoopPlayer();
 
-                Vector2 direction2 = new Vector2(Position.X + Sprite.Width / 2f, Position.Y + Sprite.Height / 2f);
-                EntityManager.AddEntity(new BlinkEffect(direction2, playerColor) { Alpha = 0.5f });
+                Vector2 destination = new Vector2(Position.X + Sprite.Width / 2f, Position.Y + Sprite.Height / 2f);
+                EntityManager.AddEntity(new BlinkEffect(destination, playerColor) { Alpha = 0.5f });
                 SoundEffectManager.PlaySound("Blink");
                 UseAbilityTimer();
-                return direction2;
+                return destination;
             }
 
             return Vector2.Zero;
@@ -1136,17 +1136,17 @@ namespace GalriTro
                             tempAcc = AIR_ACCELERATION;
                             tempFric = AIR_FRICTION;
 
-                            var tiles = from x in InstanceMeetingTile(1, 0)
+                            var rightTiles = from x in InstanceMeetingTile(1, 0)
                                         select x into s
                                         select s;
 
-                            var tiles2 = InstanceMeetingTile(-1, 0).OrderBy(x => x.tileID).ToList();
+                            var leftTiles = InstanceMeetingTile(-1, 0).OrderBy(x => x.tileID).ToList();
 
-                            var tilesF = tiles.Union(tiles2);
+                            var sideTiles = rightTiles.Union(leftTiles);
 
                             bool foundSmoothColision = false;
 
-                            foreach (var t in tilesF)
+                            foreach (var t in sideTiles)
                             {
                                 if (t.sticky)
                                 {
@@ -1393,17 +1393,17 @@ namespace GalriTro
                         tempAcc = AIR_ACCELERATION;
                         tempFric = AIR_FRICTION;
 
-                        var tiles = from x in InstanceMeetingTile(1, 0)
+                        var rightTiles = from x in InstanceMeetingTile(1, 0)
                                     select x into s
                                     select s;
 
-                        var tiles2 = InstanceMeetingTile(-1, 0).OrderBy(x => x.tileID).ToList();
+                        var leftTiles = InstanceMeetingTile(-1, 0).OrderBy(x => x.tileID).ToList();
 
-                        var tilesF = tiles.Union(tiles2);
+                        var sideTiles = rightTiles.Union(leftTiles);
 
                         bool foundSmoothColision = false;
 
-                        foreach (var t in tilesF)
+                        foreach (var t in sideTiles)
                         {
                             if (t.sticky)
                             {
@@ -1824,17 +1824,17 @@ namespace GalriTro
                 tempAcc = AIR_ACCELERATION;
                 tempFric = AIR_FRICTION;
 
-                var tiles = from x in InstanceMeetingTile(1, 0)
+                var rightTiles = from x in InstanceMeetingTile(1, 0)
                             select x into s
                             select s;
 
-                var tiles2 = InstanceMeetingTile(-1, 0).OrderBy(x => x.tileID).ToList();
+                var leftTiles = InstanceMeetingTile(-1, 0).OrderBy(x => x.tileID).ToList();
 
-                var tilesF = tiles.Union(tiles2);
+                var sideTiles = rightTiles.Union(leftTiles);
 
                 bool foundSmoothColision = false;
 
-                foreach (var t in tilesF)
+                foreach (var t in sideTiles)
                 {
                     if (t.sticky)
                     {
@@ -2033,18 +2033,18 @@ namespace GalriTro
         /// <returns>whether the player is on a exclusive jumpthru platform</returns>
         private bool JumpThru(List<CollisionTiles> tiles, List<ExtraTiles> eTiles)
         {
-            bool condition = false;
-            bool conditionTwo = false;
+            bool foundOther = false;
+            bool foundOneway = false;
 
             foreach (CollisionTiles cTile in tiles)
             {
                 if (cTile.oneway)
                 {
-                    conditionTwo = true;
+                    foundOneway = true;
                 }
                 else
                 {
-                    condition = true;
+                    foundOther = true;
                 }
             }
 
@@ -2052,15 +2052,15 @@ namespace GalriTro
             {
                 if (eTile.oneway)
                 {
-                    conditionTwo = true;
+                    foundOneway = true;
                 }
                 else
                 {
-                    condition = true;
+                    foundOther = true;
                 }
             }
 
-            if (conditionTwo && !condition)
+            if (foundOneway && !foundOther)
             {
                 return true;
             }
@@ -2199,11 +2199,11 @@ namespace GalriTro
             CX -= vxNew;
             CY -= vyNew;
 
-            var eT = InstanceMeetingWater(0, 0);
+            var waterTile = InstanceMeetingWater(0, 0);
 
-            if (eT != null)
+            if (waterTile != null)
             {
-                if ((eT.fragile && eT.solid) || !eT.fragile)
+                if ((waterTile.fragile && waterTile.solid) || !waterTile.fragile)
                 {
                     if (PlayerState != State.Dashing)
                     {
@@ -2211,9 +2211,9 @@ namespace GalriTro
                         knockback.X -= (float)(knockback.X * 0.33f * Game1.Delta);
                         velocityPlatform.X -= (float)(velocityPlatform.X * 0.33f * Game1.Delta);
 
-                        if (!splash && !eT.InstanceMeetingWater(0, -1) && (eT.InstanceMeetingWater(0, 1) || eT.PlaceMeetingTiles(0, 1)))
+                        if (!splash && !waterTile.InstanceMeetingWater(0, -1) && (waterTile.InstanceMeetingWater(0, 1) || waterTile.PlaceMeetingTiles(0, 1)))
                         {
-                            EntityManager.AddEntity(new WaterSplash("WaterSplash", new Vector2(Position.X + 8, eT.collisionRectangle.Y), eT.color, eT.realAlpha) { Alpha = eT.realAlpha });
+                            EntityManager.AddEntity(new WaterSplash("WaterSplash", new Vector2(Position.X + 8, waterTile.collisionRectangle.Y), waterTile.color, waterTile.realAlpha) { Alpha = waterTile.realAlpha });
                             SoundEffectManager.PlaySound("Splash");
                             splash = true;
                         }
@@ -2287,9 +2287,9 @@ namespace GalriTro
 
             List<ExtraTiles> eTiles = InstanceMeetingFragile(0, 1);
 
-            foreach (ExtraTiles tiles in eTiles)
+            foreach (ExtraTiles tile in eTiles)
             {
-                tiles.StartFragile(this);
+                tile.StartFragile(this);
             }
 
 
@@ -2356,23 +2356,23 @@ namespace GalriTro
                 }
             }
 
-            foreach (ExtraTiles collisionTile in Map.ExtraTiles)
+            foreach (ExtraTiles extraTile in Map.ExtraTiles)
             {
-                if (collisionTile.solid)
+                if (extraTile.solid)
                 {
-                    if (!collisionTile.oneway)
+                    if (!extraTile.oneway)
                     {
-                        if (CollisionRectangle.Intersects(new Rectangle(collisionTile.collisionRectangle.X - xOffset, collisionTile.collisionRectangle.Y - yOffset, collisionTile.collisionRectangle.Width, collisionTile.collisionRectangle.Height)))
+                        if (CollisionRectangle.Intersects(new Rectangle(extraTile.collisionRectangle.X - xOffset, extraTile.collisionRectangle.Y - yOffset, extraTile.collisionRectangle.Width, extraTile.collisionRectangle.Height)))
                         {
                             return true;
                         }
                     }
                     else
                     {
-                        if (CollisionRectangle.Intersects(new Rectangle(collisionTile.collisionRectangle.X - xOffset, collisionTile.collisionRectangle.Y, collisionTile.collisionRectangle.Width, collisionTile.collisionRectangle.Height)))
+                        if (CollisionRectangle.Intersects(new Rectangle(extraTile.collisionRectangle.X - xOffset, extraTile.collisionRectangle.Y, extraTile.collisionRectangle.Width, extraTile.collisionRectangle.Height)))
                             insidePlatform = true;
                         if (velocity.Y >= 0 && !insidePlatform)
-                            if (CollisionRectangle.Intersects(new Rectangle(collisionTile.collisionRectangle.X - xOffset, collisionTile.collisionRectangle.Y - yOffset, collisionTile.collisionRectangle.Width, collisionTile.collisionRectangle.Height)))
+                            if (CollisionRectangle.Intersects(new Rectangle(extraTile.collisionRectangle.X - xOffset, extraTile.collisionRectangle.Y - yOffset, extraTile.collisionRectangle.Width, extraTile.collisionRectangle.Height)))
                             {
                                 return true;
                             }
