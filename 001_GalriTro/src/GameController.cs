@@ -15,7 +15,7 @@ namespace GalriTro
     {
         #region Fields and Properties
 
-        private readonly List<string> winningNumber;
+        private readonly List<string> winnerNames;
         private readonly List<ScanOutline> boxes;
         private readonly float[] expIncr = new float[Game1.Input.Length];
         private string lastText;
@@ -68,7 +68,7 @@ namespace GalriTro
             NewRoundTimer = new Timer(0);
             TotalPlayers = 0;
             rand = new Random(GetHashCode());
-            winningNumber = new List<string>();
+            winnerNames = new List<string>();
             boxes = new List<ScanOutline>();
             round = rand.Next(0, TotalPlayers+1);
             containers = new List<StatsContainer>();
@@ -77,7 +77,7 @@ namespace GalriTro
 
         public void Initialize()
         {
-            foreach(Player player in EntityManager.GetEntitiesWithId(0))
+            foreach(Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
                 if (player != null)
                 {
@@ -117,7 +117,7 @@ namespace GalriTro
                     {
                         if (solidTiles.Contains(Map.Tiles[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x]) || disabledTiles.Contains(Map.Entities[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x]))
                         {
-                            if (!Tools.Scripts.PlaceMeetingPosition(x * 16 - 32, y * 16 - 32, 64, 64, EntityManager.GetEntitiesWithId(0), GetHashCode()))
+                            if (!Tools.Scripts.PlaceMeetingPosition(x * 16 - 32, y * 16 - 32, 64, 64, EntityManager.GetEntitiesWithId((int)EntityID.Player), GetHashCode()))
                             {
                                 possiblePositions.Add(new Point(x * 16, y * 16));
                             }
@@ -167,7 +167,7 @@ namespace GalriTro
                 else
                 {
                     int j = 0;
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null)
                         {
@@ -264,7 +264,7 @@ namespace GalriTro
                         timeTrigger = 0;
                     }
                 }
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -285,40 +285,40 @@ namespace GalriTro
                     { StartNewRound(); 
                         NewRoundTimer.Stop();
                     }
-                    winningNumber.Clear();
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    winnerNames.Clear();
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null && player.PlayerState != Player.State.Knockback && player.PlayerState != Player.State.Dead)
                         {
-                            winningNumber.Add(player.playerName);
+                            winnerNames.Add(player.playerName);
                         }
                     }
 
-                    if (winningNumber.Count <= 1)
+                    if (winnerNames.Count <= 1)
                     {
                         if (!SlowMotion && !NewRoundTimer.Running)
                         {
-                            foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                            foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                             {
                                 if (player != null)
                                 {
-                                    if (winningNumber.Count > 0 && player.playerName == winningNumber[0])
+                                    if (winnerNames.Count > 0 && player.playerName == winnerNames[0])
                                     {
                                         player.Points+=1;
                                     }
                                 }
                             }
                         }
-                        winningNumber.Clear();
-                        foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                        winnerNames.Clear();
+                        foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                         {
                             if (player != null && player.Points >= GameSettings.Rounds)
                             {
-                                winningNumber.Add(player.playerName);
+                                winnerNames.Add(player.playerName);
                                 color = player.PlayerColor;
                             }
                         }
-                        if (!winner && winningNumber.Count > 0)
+                        if (!winner && winnerNames.Count > 0)
                         {
                             winner = true;
                             SlowMotion = true;
@@ -339,26 +339,26 @@ namespace GalriTro
                         StartNewRound();
                         NewRoundTimer.Stop();
                     }
-                    winningNumber.Clear();
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    winnerNames.Clear();
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null && player.PlayerState != Player.State.Knockback && player.PlayerState != Player.State.Dead)
                         {
-                            winningNumber.Add(player.playerName);
+                            winnerNames.Add(player.playerName);
                         }
                     }
-                    if (winningNumber.Count <= 1)
+                    if (winnerNames.Count <= 1)
                     {
-                        winningNumber.Clear();
-                        foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                        winnerNames.Clear();
+                        foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                         {
                             if (player != null && player.Kills >= GameSettings.Rounds)
                             {
-                                winningNumber.Add(player.playerName);
+                                winnerNames.Add(player.playerName);
                                 color = player.PlayerColor;
                             }
                         }
-                        if (!winner && winningNumber.Count > 0)
+                        if (!winner && winnerNames.Count > 0)
                         {
                             winner = true;
                             SlowMotion = true;
@@ -374,19 +374,19 @@ namespace GalriTro
                     }
                     break;
                 case Mode.NoChill:
-                    winningNumber.Clear();
-                    foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                    winnerNames.Clear();
+                    foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                     {
                         if (player != null)
                         {
                             if (player.Kills == GameSettings.Rounds)
                             {
-                                winningNumber.Add(player.playerName);
+                                winnerNames.Add(player.playerName);
                                 color = player.PlayerColor;
                             }
                         }
                     }
-                    if (winningNumber.Count <= 1 && !winner && winningNumber.Count > 0)
+                    if (winnerNames.Count <= 1 && !winner && winnerNames.Count > 0)
                     {
                         winner = true;
                         SlowMotion = true;
@@ -400,7 +400,7 @@ namespace GalriTro
             {
                 //Check for fire achievement
                 int maxKills = 0;
-                foreach(Player player in EntityManager.GetEntitiesWithId(0))
+                foreach(Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -450,7 +450,7 @@ namespace GalriTro
         {
             if (winner)
             {
-                string winningdude;
+                string winnerText;
                 if(boxes.Count > 0)
                 {
                     foreach(ScanOutline outline in boxes)
@@ -458,24 +458,24 @@ namespace GalriTro
                         outline.Draw(spriteBatch);
                     }
                 }
-                if (winningNumber.Count == 0)
+                if (winnerNames.Count == 0)
                 {
                     color = Color.Gray;
-                    winningdude = "COMPUTER WON!";
+                    winnerText = "COMPUTER WON!";
                 }
                 else
                 {
-                    winningdude = winningNumber[0].ToUpper() + " WON!";
-                    if (winningNumber.Count > 1)
+                    winnerText = winnerNames[0].ToUpper() + " WON!";
+                    if (winnerNames.Count > 1)
                     {
                         color = Color.Gray;
-                        winningdude = "ITS A DRAW!";
+                        winnerText = "ITS A DRAW!";
                     }
                 }
                 Sprite pixel = SpriteManager.GetSprite("Pixel");
                 bannerWidth = Math.Min(bannerWidth + (Game1.ScreenSize.X*0.1f), Game1.ScreenSize.X);
                 spriteBatch.Draw(pixel.Texture, new Vector2(0, Game1.ScreenSize.Y / 2 - 32), null, color * 0.5f, 0, Vector2.Zero, new Vector2(bannerWidth, 64), SpriteEffects.None, 0.95f);
-                spriteBatch.DrawString(Game1.SpriteFontBig, winningdude, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2), Color.White, 0, new Vector2((int)Game1.SpriteFontBig.MeasureString(winningdude).X / 2, (int)Game1.SpriteFontBig.MeasureString(winningdude).Y / 2), 1, SpriteEffects.None, 1);
+                spriteBatch.DrawString(Game1.SpriteFontBig, winnerText, new Vector2(Game1.ScreenSize.X / 2, Game1.ScreenSize.Y / 2), Color.White, 0, new Vector2((int)Game1.SpriteFontBig.MeasureString(winnerText).X / 2, (int)Game1.SpriteFontBig.MeasureString(winnerText).Y / 2), 1, SpriteEffects.None, 1);
                 if (addEffect == maxEffect)
                 {
                     string start = "Press start to continue!";
@@ -516,7 +516,7 @@ namespace GalriTro
         {
             if (GameSettings.OneBullet && GameSettings.RandomSpawn)
             {
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -524,7 +524,7 @@ namespace GalriTro
                         player.SwitchState(Player.State.Default);
                     }
                 }
-                foreach (Entity entity in EntityManager.GetEntitiesWithId(3))
+                foreach (Entity entity in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     if (entity != null)
                     {
@@ -567,7 +567,7 @@ namespace GalriTro
                     round = 0;
                 }
                 int j = 0;
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null)
                     {
@@ -594,7 +594,7 @@ namespace GalriTro
                         player.SwitchState(Player.State.Default);
                     }
                 }
-                foreach (BulletPickup entity in EntityManager.GetEntitiesWithId(3))
+                foreach (BulletPickup entity in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     if (entity != null)
                     {
