@@ -48,7 +48,7 @@ namespace GalriTro
         public float Y { set => position.Y = value; }
         public Color Color { get => color; set => color = value; }
         public List<Color> Colors { get => colors; set => colors = value; }
-        public List<Color> RemoveColors { get => removedColors; set => removedColors = value; }
+        public List<Color> RemovedColors { get => removedColors; set => removedColors = value; }
         public int Index { get => index; set => index = value; }
         public List<Color> OriginalColors { get => originalColors; set => originalColors = value; }
 

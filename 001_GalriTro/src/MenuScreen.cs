@@ -165,7 +165,7 @@ namespace GalriTro
                     {
                         Color picked = Flags[0].ColorSelect.OriginalColors[colorIndex];
                         Flags[0].ColorSelect.Colors.Remove(picked);
-                        Flags[0].ColorSelect.RemoveColors.Add(picked);
+                        Flags[0].ColorSelect.RemovedColors.Add(picked);
                         Flags[0].ColorSelect.UpdateColor();
                         color = picked;
                     }
@@ -203,9 +203,9 @@ namespace GalriTro
                     LobbyMember member = members.Find(item => item.id.m_SteamID == pCallback.m_ulSteamIDUserChanged);
                     members.Remove(member);
 
-                    Flags[0].ColorSelect.RemoveColors.Remove(member.color);
+                    Flags[0].ColorSelect.RemovedColors.Remove(member.color);
                     Flags[0].ColorSelect.Colors = new List<Color>(Flags[0].ColorSelect.OriginalColors);
-                    foreach (Color remove in Flags[0].ColorSelect.RemoveColors)
+                    foreach (Color remove in Flags[0].ColorSelect.RemovedColors)
                     {
                         Flags[0].ColorSelect.Colors.Remove(remove);
                     }
@@ -244,7 +244,7 @@ namespace GalriTro
                         if (picked != member.color)
                         {
                             Flags[0].ColorSelect.Colors.Remove(picked);
-                            Flags[0].ColorSelect.RemoveColors.Add(picked);
+                            Flags[0].ColorSelect.RemovedColors.Add(picked);
                             Flags[0].ColorSelect.Index = Flags[0].ColorSelect.Colors.IndexOf(Flags[0].ColorSelect.Color);
                             Flags[0].ColorSelect.UpdateColor();
                             member.color = picked;
@@ -252,11 +252,11 @@ namespace GalriTro
                     }
                     else if (colorIndex == -1)
                     {
-                        Flags[0].ColorSelect.RemoveColors.Remove(member.color);
+                        Flags[0].ColorSelect.RemovedColors.Remove(member.color);
                         member.color = Color.White;
 
                         Flags[0].ColorSelect.Colors = new List<Color>(Flags[0].ColorSelect.OriginalColors);
-                        foreach (Color remove in Flags[0].ColorSelect.RemoveColors)
+                        foreach (Color remove in Flags[0].ColorSelect.RemovedColors)
                         {
                             Flags[0].ColorSelect.Colors.Remove(remove);
                         }
