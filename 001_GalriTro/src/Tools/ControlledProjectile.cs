@@ -8,10 +8,8 @@ using GalriTro.Time;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x02000176 RID: 374
 	internal class ControlledProjectile : Projectile
 	{
-		// Token: 0x06000746 RID: 1862 RVA: 0x00066A58 File Offset: 0x00064C58
 		public ControlledProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId, Color color, int controllerIndex) : base("Bullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, color)
 		{
 			this.controllerIndex = controllerIndex;
@@ -20,7 +18,6 @@ namespace GalriTro.Tools
 			this.destroyTimer.Start();
 		}
 
-		// Token: 0x06000747 RID: 1863 RVA: 0x00012DF0 File Offset: 0x00010FF0
 		public override void Update(GameTime gameTime)
 		{
 			base.Update(gameTime);
@@ -45,7 +42,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000748 RID: 1864 RVA: 0x00066B2C File Offset: 0x00064D2C
 		public override void EntityCollision(Entity entity)
 		{
 			if (entity.ID == 0x00 || entity.ID == 0x2D)
@@ -123,7 +119,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000749 RID: 1865 RVA: 0x00012E4B File Offset: 0x0001104B
 		public override void TileCollision(Extras tile)
 		{
 			base.TileCollision(tile);
@@ -166,7 +161,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x0600074A RID: 1866 RVA: 0x00066E70 File Offset: 0x00065070
 		public override void DropBullet()
 		{
 			Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
@@ -185,13 +179,10 @@ namespace GalriTro.Tools
 			base.DropBullet();
 		}
 
-		// Token: 0x04000F34 RID: 3892
 		private int controllerIndex;
 
-		// Token: 0x04000F35 RID: 3893
 		private Timer destroyTimer;
 
-		// Token: 0x04000F36 RID: 3894
 		public Action<Vector2, Vector2> ChangedDirection;
 	}
 }

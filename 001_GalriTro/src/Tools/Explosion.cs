@@ -6,10 +6,8 @@ using GalriTro.Manager;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x02000178 RID: 376
 	internal class Explosion : Entity
 	{
-		// Token: 0x0600074E RID: 1870 RVA: 0x000671B8 File Offset: 0x000653B8
 		public Explosion(Vector2 position) : base("FlashBig", position, 0.8f, Rectangle.Empty)
 		{
 			this.ID = 28;
@@ -37,7 +35,6 @@ namespace GalriTro.Tools
 			SoundEffectManager.PlaySound("Explosion");
 		}
 
-		// Token: 0x0600074F RID: 1871 RVA: 0x00012E82 File Offset: 0x00011082
 		public override void Update(GameTime gameTime)
 		{
 			if (this.CurrentFrame == 0 && this.done)
@@ -53,13 +50,11 @@ namespace GalriTro.Tools
 			base.Update(gameTime);
 		}
 
-		// Token: 0x06000750 RID: 1872 RVA: 0x00065EB8 File Offset: 0x000640B8
 		public override void Draw(SpriteBatch spriteBatch)
 		{
 			spriteBatch.Draw(this.Sprite.Texture, this.Position, new Rectangle?(this.SourceRectangle), Color.White * 0.75f, base.Rotation, this.Sprite.Origin, 1f, this.SpriteEffect, this.Layer);
 		}
 
-		// Token: 0x04000F3C RID: 3900
 		private bool done;
 	}
 }

@@ -8,24 +8,20 @@ using GalriTro.Time;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x02000179 RID: 377
 	internal class ExplosiveProjectile : Projectile
 	{
-		// Token: 0x06000751 RID: 1873 RVA: 0x00067338 File Offset: 0x00065538
 		public ExplosiveProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId) : base("Bullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, new Color(52, 36, 64, 255))
 		{
 			this.ID = 27;
 			this.explodeTimer = new Timer(1500.0);
 		}
 
-		// Token: 0x06000752 RID: 1874 RVA: 0x00012EC1 File Offset: 0x000110C1
 		public override void Dispose()
 		{
 			base.Dispose();
 			this.explodeTimer.Dispose();
 		}
 
-		// Token: 0x06000753 RID: 1875 RVA: 0x000673BC File Offset: 0x000655BC
 		public override void EntityCollision(Entity entity)
 		{
 			if (this.target == null)
@@ -87,7 +83,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000754 RID: 1876 RVA: 0x00067648 File Offset: 0x00065848
 		private void Explode(bool kill)
 		{
 			int num = 0;
@@ -147,7 +142,6 @@ namespace GalriTro.Tools
 			EntityManager.AddEntity(new Explosion(this.Position));
 		}
 
-		// Token: 0x06000755 RID: 1877 RVA: 0x000679C4 File Offset: 0x00065BC4
 		public override void TileCollision(Extras tile)
 		{
 			base.TileCollision(tile);
@@ -171,7 +165,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000756 RID: 1878 RVA: 0x00067A94 File Offset: 0x00065C94
 		public override void Update(GameTime gameTime)
 		{
 			if (this.target == null)
@@ -196,7 +189,6 @@ namespace GalriTro.Tools
 			ParticleSystem.ImplosionEmitter(this.target, 1.5f, new Color(71, 255, 215), new Color(71, 139, 255), 40, 1.025f, base.Layer, 1, 1);
 		}
 
-		// Token: 0x06000757 RID: 1879 RVA: 0x00012ED9 File Offset: 0x000110D9
 		public override void Draw(SpriteBatch spriteBatch)
 		{
 			if (this.target == null)
@@ -205,7 +197,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000758 RID: 1880 RVA: 0x00012EED File Offset: 0x000110ED
 		public override void DropBullet()
 		{
 			if (!this.HasDropped)
@@ -214,10 +205,8 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x04000F3F RID: 3903
 		public Player target;
 
-		// Token: 0x04000F41 RID: 3905
 		private Timer explodeTimer;
 	}
 }

@@ -5,17 +5,14 @@ using GalriTro.Manager;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x0200017E RID: 382
 	internal class IceProjectile : Projectile
 	{
-		// Token: 0x06000765 RID: 1893 RVA: 0x00067D70 File Offset: 0x00065F70
 		public IceProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId, Color color) : base("IceBullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, color)
 		{
 			this.ID = 11;
 			this.Color = new Color(this.Color.R + (int)((255 - this.Color.R) * 0.5f), this.Color.G + (int)((255 - this.Color.G) * 0.6f), this.Color.B + (int)((255 - this.Color.B) * 0.75f));
 		}
 
-		// Token: 0x06000766 RID: 1894 RVA: 0x00067E28 File Offset: 0x00066028
 		public override void Update(GameTime gameTime)
 		{
 			base.Update(gameTime);
@@ -36,7 +33,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000767 RID: 1895 RVA: 0x00067ED0 File Offset: 0x000660D0
 		public override void EntityCollision(Entity entity)
 		{
 			if(entity.ID == 0x02)
@@ -98,7 +94,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000768 RID: 1896 RVA: 0x000680FC File Offset: 0x000662FC
 		public override void TileCollision(Extras tile)
 		{
 			base.TileCollision(tile);
@@ -123,7 +118,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000769 RID: 1897 RVA: 0x00013041 File Offset: 0x00011241
 		public override void DropBullet()
 		{
 			if (!this.HasDropped)

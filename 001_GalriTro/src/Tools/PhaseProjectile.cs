@@ -5,16 +5,13 @@ using GalriTro.Manager;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x0200017F RID: 383
 	internal class PhaseProjectile : Projectile
 	{
-		// Token: 0x0600076B RID: 1899 RVA: 0x0006819C File Offset: 0x0006639C
 		public PhaseProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId, Color color) : base("Bullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, color)
 		{
 			this.ID = 12;
 		}
 
-		// Token: 0x0600076C RID: 1900 RVA: 0x00068854 File Offset: 0x00066A54
 		public override void EntityCollision(Entity entity)
 		{
 			if (entity.ID == 0x00 || entity.ID == 0x2D)
@@ -93,7 +90,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x0600076D RID: 1901 RVA: 0x00013059 File Offset: 0x00011259
 		public override void Update(GameTime gameTime)
 		{
 			base.Update(gameTime);
@@ -110,7 +106,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x0600076E RID: 1902 RVA: 0x00068C00 File Offset: 0x00066E00
 		public override void TileCollision(Extras tile)
 		{
 			base.TileCollision(tile);
@@ -153,10 +148,8 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x04000F5A RID: 3930
 		private bool phased;
 
-		// Token: 0x04000F5B RID: 3931
 		private bool react;
 	}
 }

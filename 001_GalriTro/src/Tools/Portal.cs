@@ -4,10 +4,8 @@ using GalriTro.Manager;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x0200017A RID: 378
 	internal class Portal : Entity
 	{
-		// Token: 0x0600075E RID: 1886 RVA: 0x00067D34 File Offset: 0x00065F34
 		public Portal(Vector2 position, float layer, Color color, SpriteEffects spriteEffect, int creatorID)
 		: base("Portal", position, layer, new Rectangle((int)position.X + ((spriteEffect == SpriteEffects.FlipHorizontally) ? 22 : -1), (int)position.Y - 8, 1, 16))
 		{
@@ -54,7 +52,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x0600075F RID: 1887 RVA: 0x00067E70 File Offset: 0x00066070
 		public override void Update(GameTime gameTime)
 		{
 			if (this.disapear)
@@ -75,7 +72,6 @@ namespace GalriTro.Tools
 			base.Update(gameTime);
 		}
 
-		// Token: 0x06000760 RID: 1888 RVA: 0x00067ED0 File Offset: 0x000660D0
 		private void MoveOut()
 		{
 			Rectangle prepareTopMove = new Rectangle(this.CollisionRectangle.X, this.CollisionRectangle.Y, 1, 1);
@@ -110,22 +106,17 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000761 RID: 1889 RVA: 0x0006807C File Offset: 0x0006627C
 		public override void Draw(SpriteBatch spriteBatch)
 		{
 			spriteBatch.Draw(this.Sprite.Texture, this.Position, new Rectangle?(this.SourceRectangle), this.color * base.Alpha, base.Rotation, this.Sprite.Origin, new Vector2(1f, this.scale), this.SpriteEffect, this.Layer);
 		}
 
-		// Token: 0x04000F3F RID: 3903
 		private float scale;
 
-		// Token: 0x04000F40 RID: 3904
 		private Color color;
 
-		// Token: 0x04000F41 RID: 3905
 		public bool disapear;
 
-		// Token: 0x04000F42 RID: 3906
 		public int creatorID;
 	}
 }
