@@ -57,7 +57,7 @@ namespace GalriTro.Tools
                 {
                     Point p = validSpawns[ind];
                     CollisionRectangle = new Rectangle(p.X * 16, p.Y * 16, 16, 16);
-                    Entity[] otherEntities = EntityManager.GetEntitiesWithId(0);
+                    Entity[] otherEntities = EntityManager.GetEntitiesWithId((int)EntityID.Player);
                     Entity[] other2 = EntityManager.GetEntitiesWithId(50);
                     int size = otherEntities.Length;
                     Array.Resize<Entity>(ref otherEntities, size + other2.Length);
@@ -93,7 +93,7 @@ namespace GalriTro.Tools
             {
                 sineTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                 height = (float)(Math.Sin(sineTime / 500f) * 2f + 2f);
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null && player.CollisionRectangle.Intersects(CollisionRectangle))
                     {

@@ -19,7 +19,7 @@ namespace GalriTro.Tools
 
         public override void EntityCollision(Entity entity)
         {
-            if (entity.ID == 0 || entity.ID == 45)
+            if (entity.ID == (int)EntityID.Player || entity.ID == (int)EntityID.Frozen)
             {
                 if (GameController.SlowMotion == false)
                 {

@@ -193,7 +193,7 @@ namespace GalriTro.Tools
             if (unpickableTimer.Elapsed)
             {
 
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null && player.GetType() != typeof(NetworkPeer)
                         && player.PlayerState != Player.State.Dead && player.PlayerState != Player.State.Knockback

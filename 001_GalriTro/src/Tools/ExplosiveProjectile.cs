@@ -26,7 +26,7 @@ namespace GalriTro.Tools
 		{
 			if (this.target == null)
 			{
-				if (entity.ID == 0 || entity.ID == 0x2D)
+				if (entity.ID == (int)EntityID.Player || entity.ID == (int)EntityID.Frozen)
 				{
 					Player player = (Player)entity;
 					if (player.PlayerState != Player.State.Dashing)
@@ -39,12 +39,12 @@ namespace GalriTro.Tools
 						return;
 					}
 				}
-				else if (entity.ID == 0x3D)
+				else if (entity.ID == 61)
 				{
 					Portal portalEnter = (Portal)entity;
 					if (!portalEnter.disapear)
 					{
-						foreach (Portal portalExit in EntityManager.GetEntitiesWithId(0x3D))
+						foreach (Portal portalExit in EntityManager.GetEntitiesWithId(61))
 						{
 							if (portalExit != null && portalExit.CreatorId == entity.CreatorId && portalExit != entity && !portalExit.disapear)
 							{
@@ -89,7 +89,7 @@ namespace GalriTro.Tools
 
 			Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(base.CreatorId);
 
-			foreach (Player victim in EntityManager.GetEntitiesWithId(0))
+			foreach (Player victim in EntityManager.GetEntitiesWithId((int)EntityID.Player))
 			{
 				if (victim != null && victim.UniqueId != base.CreatorId)
 				{

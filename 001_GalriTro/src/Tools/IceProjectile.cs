@@ -35,7 +35,7 @@ namespace GalriTro.Tools
 
 		public override void EntityCollision(Entity entity)
 		{
-			if(entity.ID == 0x02)
+			if(entity.ID == 2)
 			{
 				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
 				base.Velocity *= -1f;
@@ -45,12 +45,12 @@ namespace GalriTro.Tools
 				Color = new Color(shieldUser.PlayerColor.R + (int)((255f - shieldUser.PlayerColor.R) * 0.5f), shieldUser.PlayerColor.G + (int)((255 - shieldUser.PlayerColor.G) * 0.6f), shieldUser.PlayerColor.B + (int)((255 - shieldUser.PlayerColor.B) * 0.75f));
 				CreatorId = entity.CreatorId;
 			}
-			else if (entity.ID == 0x3D)
+			else if (entity.ID == 61)
 			{
 				Portal portalEnter = (Portal)entity;
 				if (!portalEnter.disapear)
 				{
-					foreach (Portal portalExit in EntityManager.GetEntitiesWithId(0x3D))
+					foreach (Portal portalExit in EntityManager.GetEntitiesWithId(61))
 					{
 						if (portalExit != null && portalExit.CreatorId == entity.CreatorId && portalExit != entity && !portalExit.disapear)
 						{
@@ -85,7 +85,7 @@ namespace GalriTro.Tools
 			{
 				base.EntityCollision(entity);
 			}
-			if (entity.ID == 0 || entity.ID == 0x2D)
+			if (entity.ID == (int)EntityID.Player || entity.ID == (int)EntityID.Frozen)
 			{
 				Player victim = (Player)entity;
 				if(victim.PlayerState != Player.State.Dashing)

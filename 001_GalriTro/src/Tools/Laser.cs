@@ -118,7 +118,7 @@ namespace GalriTro.Tools
                 }
             }
 
-            foreach (Player e in EntityManager.GetEntitiesWithId(0))
+            foreach (Player e in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
                 if (e != null)
                 {

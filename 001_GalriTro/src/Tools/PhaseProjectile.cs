@@ -14,7 +14,7 @@ namespace GalriTro.Tools
 
 		public override void EntityCollision(Entity entity)
 		{
-			if (entity.ID == 0x00 || entity.ID == 0x2D)
+			if (entity.ID == (int)EntityID.Player || entity.ID == (int)EntityID.Frozen)
 			{
 				if (!GameController.SlowMotion)
 				{
@@ -36,7 +36,7 @@ namespace GalriTro.Tools
 					}
 				}
 			}
-			if (entity.ID == 0x02)
+			if (entity.ID == 2)
 			{
 				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
 				base.Velocity *= -1f;
@@ -48,12 +48,12 @@ namespace GalriTro.Tools
 				CreatorId = entity.CreatorId;
 				return;
 			}
-			if (entity.ID == 0x3D)
+			if (entity.ID == 61)
 			{
 				Portal portalEnter = (Portal)entity;
 				if (!portalEnter.disapear)
 				{
-					foreach (Portal portalExit in EntityManager.GetEntitiesWithId(0x3D))
+					foreach (Portal portalExit in EntityManager.GetEntitiesWithId(61))
 					{
 						if (portalExit != null && portalExit.CreatorId == entity.CreatorId && portalExit != entity && !portalExit.disapear)
 						{

@@ -499,7 +499,7 @@ namespace GalriTro.Tools
             if (this.spawnBullet)
             {
                 int alive = 0;
-                foreach (BulletPickup pickup in EntityManager.GetEntitiesWithId(3))
+                foreach (BulletPickup pickup in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     if (pickup != null)
                         alive++;
@@ -550,7 +550,7 @@ namespace GalriTro.Tools
 
         public override void EntityCollision(Entity entity)
         {
-            if (entity.ID == 0 || entity.ID == 45)
+            if (entity.ID == (int)EntityID.Player || entity.ID == (int)EntityID.Frozen)
             {
                 if (!GameController.SlowMotion)
                 {
