@@ -42,7 +42,7 @@ namespace GalriTro.Tools
                         {
                             if (Map.Tiles[Math.Max(y - 1, 0), x] == 0)
                             {
-                                if (Map.Tiles[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x] > 0 || solidTiles.Contains(Map.Entities[(int)Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), (int)x]))
+                                if (Map.Tiles[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x] > 0 || solidTiles.Contains(Map.Entities[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x]))
                                 {
                                     validSpawns.Add(new Point(x, y));
                                 }

@@ -460,7 +460,7 @@ namespace GalriTro.Tools
             }
             Sprite ammoGlowSprite = SpriteManager.GetSprite("AmmoGlow");
             spriteBatch.Draw(ammoGlowSprite.Texture, new Vector2(Position.X + Sprite.Width / 2.0f, Position.Y + Sprite.Height / 2.0f), null,
-                color * flameAlpha, Rotation, new Vector2((float)ammoGlowSprite.Width / 2.0f, (float)ammoGlowSprite.Height / 2.0f),
+                color * flameAlpha, Rotation, new Vector2(ammoGlowSprite.Width / 2.0f, ammoGlowSprite.Height / 2.0f),
                 scale, SpriteEffect, Layer + 0.1f);
         }
     }

@@ -43,7 +43,7 @@ namespace GalriTro.Tools
         {
             int width = Sprite.Width;
             int height = 7;
-            int row = (int)((float)CurrentFrame / (float)Sprite.Columns);
+            int row = (int)((float)CurrentFrame / Sprite.Columns);
             int column = CurrentFrame % Sprite.Columns;
 
             return new Rectangle(width * column, height * row, width, height);

@@ -70,8 +70,8 @@ namespace GalriTro.Tools
 			{
 				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
 				base.Velocity *= -1f;
-				base.VxNew = (int)((float)base.VxNew * -1.0);
-				base.VyNew = (int)((float)base.VyNew * -1.0);
+				base.VxNew = -base.VxNew;
+				base.VyNew = -base.VyNew;
 				SoundEffectManager.PlaySound("Reflect");
 				Color = shieldUser.PlayerColor;
 				CreatorId = entity.CreatorId;
@@ -89,8 +89,8 @@ namespace GalriTro.Tools
 							if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
 							{
 								this.Velocity *= -1f;
-								base.VxNew = (int)((float)base.VxNew * -1.0);
-								base.VyNew = (int)((float)base.VyNew * -1.0);
+								base.VxNew = -base.VxNew;
+								base.VyNew = -base.VyNew;
 							}
 
 							this.Position.X = portalExit.CollisionRectangle.X;
@@ -128,8 +128,8 @@ namespace GalriTro.Tools
 				{
 					this.HitAnimation();
 					this.Velocity *= -1f;
-					base.VxNew = (int)((float)base.VxNew * -1.0);
-					base.VyNew = (int)((float)base.VyNew * -1.0);
+					base.VxNew = -base.VxNew;
+					base.VyNew = -base.VyNew;
 					SoundEffectManager.PlaySound("Reflect");
 					return;
 				}

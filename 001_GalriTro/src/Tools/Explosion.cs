@@ -18,7 +18,7 @@ namespace GalriTro.Tools
 			int num = rnd.Next(5, 16);
 			for (int i = 0; i < num; i++)
 			{
-				Vector2 position2 = new Vector2((float)rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), (float)rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
+				Vector2 position2 = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
 				float angle = (float)Math.Atan2(position2.Y - this.Position.Y, position2.X - this.Position.X);
 				EntityManager.AddEntity(new Fragment(position2, new Vector2((float)(Math.Cos(angle) * 4.0), (float)(Math.Sin(angle) * 3.0)), (position2.Y > this.Position.Y) ? (base.Layer + 0.05f) : (base.Layer - 0.05f)));
 			}
@@ -26,7 +26,7 @@ namespace GalriTro.Tools
 			num = rnd.Next(8, 21);
 			for (int j = 0; j < num; j++)
 			{
-				Vector2 position3 = new Vector2((float)rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), (float)rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
+				Vector2 position3 = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
 				EntityManager.AddEntity(new Smoke(position3, (position3.Y > this.Position.Y) ? (this.Layer + 0.05f) : (this.Layer - 0.05f)));
 			}
 
@@ -52,7 +52,7 @@ namespace GalriTro.Tools
 
 		public override void Draw(SpriteBatch spriteBatch)
 		{
-			spriteBatch.Draw(this.Sprite.Texture, this.Position, new Rectangle?(this.SourceRectangle), Color.White * 0.75f, base.Rotation, this.Sprite.Origin, 1f, this.SpriteEffect, this.Layer);
+			spriteBatch.Draw(this.Sprite.Texture, this.Position, this.SourceRectangle, Color.White * 0.75f, base.Rotation, this.Sprite.Origin, 1f, this.SpriteEffect, this.Layer);
 		}
 
 		private bool done;

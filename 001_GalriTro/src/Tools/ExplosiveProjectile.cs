@@ -51,8 +51,8 @@ namespace GalriTro.Tools
 								if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
 								{
 									this.Velocity *= -1f;
-									base.VxNew = (int)((float)base.VxNew * -1.0);
-									base.VyNew = (int)((float)base.VyNew * -1.0);
+									base.VxNew = -base.VxNew;
+									base.VyNew = -base.VyNew;
 								}
 
 								this.Position.X = portalExit.CollisionRectangle.X;
@@ -151,8 +151,8 @@ namespace GalriTro.Tools
 				{
 					this.HitAnimation();
 					this.Velocity *= -1f;
-					base.VxNew = (int)((float)base.VxNew * -1.0);
-					base.VyNew = (int)((float)base.VyNew * -1.0);
+					base.VxNew = -base.VxNew;
+					base.VyNew = -base.VyNew;
 					return;
 				}
 				this.DropBullet();

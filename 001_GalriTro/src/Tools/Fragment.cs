@@ -33,7 +33,7 @@ namespace GalriTro.Tools
 
 		public override void Draw(SpriteBatch spriteBatch)
 		{
-			spriteBatch.Draw(this.Sprite.Texture, this.Position, new Rectangle?(this.SourceRectangle), Color.White * 0.5f, base.Rotation, this.Sprite.Origin, 1f, this.SpriteEffect, this.Layer);
+			spriteBatch.Draw(this.Sprite.Texture, this.Position, this.SourceRectangle, Color.White * 0.5f, base.Rotation, this.Sprite.Origin, 1f, this.SpriteEffect, this.Layer);
 		}
 
 		private Vector2 velocity;

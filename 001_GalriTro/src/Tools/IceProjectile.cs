@@ -39,8 +39,8 @@ namespace GalriTro.Tools
 			{
 				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
 				base.Velocity *= -1f;
-				base.VxNew = (int)((float)base.VxNew * -1.0);
-				base.VyNew = (int)((float)base.VyNew * -1.0);
+				base.VxNew = -base.VxNew;
+				base.VyNew = -base.VyNew;
 				SoundEffectManager.PlaySound("Reflect");
 				Color = new Color(shieldUser.PlayerColor.R + (int)((255f - shieldUser.PlayerColor.R) * 0.5f), shieldUser.PlayerColor.G + (int)((255 - shieldUser.PlayerColor.G) * 0.6f), shieldUser.PlayerColor.B + (int)((255 - shieldUser.PlayerColor.B) * 0.75f));
 				CreatorId = entity.CreatorId;
@@ -57,8 +57,8 @@ namespace GalriTro.Tools
 							if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
 							{
 								this.Velocity *= -1f;
-								base.VxNew = (int)((float)base.VxNew * -1.0);
-								base.VyNew = (int)((float)base.VyNew * -1.0);
+								base.VxNew = -base.VxNew;
+								base.VyNew = -base.VyNew;
 							}
 
 							this.Position.X = portalExit.CollisionRectangle.X;
@@ -104,8 +104,8 @@ namespace GalriTro.Tools
 					this.DropBullet();
 					this.HitAnimation();
 					this.Velocity *= -1f;
-					base.VxNew = (int)((float)base.VxNew * -1.0);
-					base.VyNew = (int)((float)base.VyNew * -1.0);
+					base.VxNew = -base.VxNew;
+					base.VyNew = -base.VyNew;
 					SoundEffectManager.PlaySound("Reflect");
 					return;
 				}

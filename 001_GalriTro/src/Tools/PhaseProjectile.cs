@@ -40,8 +40,8 @@ namespace GalriTro.Tools
 			{
 				Player shieldUser = (Player)EntityManager.GetEntityWithUniqueId(entity.CreatorId);
 				base.Velocity *= -1f;
-				base.VxNew = (int)((float)base.VxNew * -1.0);
-				base.VyNew = (int)((float)base.VyNew * -1.0);
+				base.VxNew = -base.VxNew;
+				base.VyNew = -base.VyNew;
 				SoundEffectManager.PlaySound("Reflect");
 				this.react = false;
 				Color = shieldUser.PlayerColor;
@@ -60,8 +60,8 @@ namespace GalriTro.Tools
 							if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
 							{
 								this.Velocity *= -1f;
-								base.VxNew = (int)((float)base.VxNew * -1.0);
-								base.VyNew = (int)((float)base.VyNew * -1.0);
+								base.VxNew = -base.VxNew;
+								base.VyNew = -base.VyNew;
 							}
 
 							this.Position.X = portalExit.CollisionRectangle.X;
@@ -117,8 +117,8 @@ namespace GalriTro.Tools
 					{
 						this.HitAnimation();
 						this.Velocity *= -1f;
-						base.VxNew = (int)((float)base.VxNew * -1.0);
-						base.VyNew = (int)((float)base.VyNew * -1.0);
+						base.VxNew = -base.VxNew;
+						base.VyNew = -base.VyNew;
 						SoundEffectManager.PlaySound("Reflect");
 						return;
 					}

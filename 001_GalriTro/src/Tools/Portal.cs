@@ -108,7 +108,7 @@ namespace GalriTro.Tools
 
 		public override void Draw(SpriteBatch spriteBatch)
 		{
-			spriteBatch.Draw(this.Sprite.Texture, this.Position, new Rectangle?(this.SourceRectangle), this.color * base.Alpha, base.Rotation, this.Sprite.Origin, new Vector2(1f, this.scale), this.SpriteEffect, this.Layer);
+			spriteBatch.Draw(this.Sprite.Texture, this.Position, this.SourceRectangle, this.color * base.Alpha, base.Rotation, this.Sprite.Origin, new Vector2(1f, this.scale), this.SpriteEffect, this.Layer);
 		}
 
 		private float scale;

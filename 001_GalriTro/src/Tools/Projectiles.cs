@@ -178,7 +178,7 @@ namespace GalriTro.Tools
             this.Position.X += this.vxNew;
             this.Position.Y += this.vyNew;
 
-            this.distans += (int)Math.Abs(this.vxNew) + (int)Math.Abs(this.vyNew);
+            this.distans += Math.Abs(this.vxNew) + Math.Abs(this.vyNew);
 
             this.CollisionRectangle = new Rectangle((int)(this.Position.X - this.offsets.X), (int)(this.Position.Y - this.offsets.Y), this.CollisionRectangle.Width, this.CollisionRectangle.Height);
 
@@ -355,7 +355,7 @@ namespace GalriTro.Tools
 
                 this.vyNew -= Math.Sign(this.vyNew);
                 this.vxNew -= Math.Sign(this.vxNew);
-                this.distans += Math.Sign((int)Math.Abs(this.vxNew)) + Math.Sign((int)Math.Abs(this.vyNew));
+                this.distans += Math.Sign(Math.Abs(this.vxNew)) + Math.Sign(Math.Abs(this.vyNew));
 
                 this.CollisionRectangle = new Rectangle((int)(this.Position.X - this.offsets.X), (int)(this.Position.Y - this.offsets.Y), this.CollisionRectangle.Width, this.CollisionRectangle.Height);
 
@@ -390,7 +390,7 @@ namespace GalriTro.Tools
 
                 this.vxNew -= Math.Sign(this.vxNew);
                 this.vyNew -= Math.Sign(this.vyNew);
-                this.distans += Math.Sign((int)Math.Abs(this.vxNew)) + Math.Sign((int)Math.Abs(this.vyNew));
+                this.distans += Math.Sign(Math.Abs(this.vxNew)) + Math.Sign(Math.Abs(this.vyNew));
 
                 this.CollisionRectangle = new Rectangle((int)(this.Position.X - this.offsets.X), (int)(this.Position.Y - this.offsets.Y), this.CollisionRectangle.Width, this.CollisionRectangle.Height);
 

@@ -59,7 +59,7 @@ namespace GalriTro.Tools
                 
                 if (player != null && player.GetType() == typeof(ClientPeer))
                 {
-                    ClientPeer c = (ClientPeer)(object)player;
+                    ClientPeer c = (ClientPeer)player;
                     c.DestroyShield();
                 }
             }
