@@ -59,8 +59,7 @@ namespace GalriTro.Tools
                 
                 if (player != null && player.GetType() == typeof(ClientPeer))
                 {
-                    ClientPeer c = (ClientPeer)player;
-                    c.DestroyShield();
+                    ((ClientPeer)player).DestroyShield();
                 }
             }
 
