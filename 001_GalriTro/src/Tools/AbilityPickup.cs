@@ -58,10 +58,10 @@ namespace GalriTro.Tools
                     Point p = validSpawns[ind];
                     CollisionRectangle = new Rectangle(p.X * 16, p.Y * 16, 16, 16);
                     Entity[] otherEntities = EntityManager.GetEntitiesWithId((int)EntityID.Player);
-                    Entity[] other2 = EntityManager.GetEntitiesWithId(50);
+                    Entity[] otherPickups = EntityManager.GetEntitiesWithId(50);
                     int size = otherEntities.Length;
-                    Array.Resize<Entity>(ref otherEntities, size + other2.Length);
-                    Array.Copy(other2, 0, otherEntities, size, other2.Length);
+                    Array.Resize<Entity>(ref otherEntities, size + otherPickups.Length);
+                    Array.Copy(otherPickups, 0, otherEntities, size, otherPickups.Length);
                     if (!Scripts.PlaceMeetingPosition(CollisionRectangle.X - spawnFillRange.X, CollisionRectangle.Y - spawnFillRange.Y, spawnFillRange.Width, spawnFillRange.Height, otherEntities, GetHashCode()))
                     {
                         if (PlaceMeetingTiles(0, 1) && !PlaceMeetingTiles(0, 0))

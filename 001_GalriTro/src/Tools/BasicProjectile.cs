@@ -24,23 +24,23 @@ namespace GalriTro.Tools
                 if (GameController.SlowMotion == false)
                 {
                     var player = (Player)entity;
-                    var player2 = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
-                    if (player2 != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing)
+                    var attacker = (Player)EntityManager.GetEntityWithUniqueId(CreatorId);
+                    if (attacker != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing)
                     {
                         if (GameSettings.Gamemode == Mode.NoChill)
                         {
-                            player2.VelocityMax += new Vector2(0.25f, 0f);
+                            attacker.VelocityMax += new Vector2(0.25f, 0f);
                         }
                     }
 
                     if (player.PlayerState != Player.State.Dashing)
                     {
-                        if (player2 != null)
-                            player2.Kills++;
+                        if (attacker != null)
+                            attacker.Kills++;
                         player.SwitchState(Player.State.Knockback);
 
-                        if (player2 != null)
-                            player.GotKilled?.Invoke(player2);
+                        if (attacker != null)
+                            player.GotKilled?.Invoke(attacker);
                     }
                 }
             }

@@ -39,14 +39,14 @@ namespace GalriTro.Tools
 
             if (PlaceMeetingTiles(0, 0))
             {
-                var st = Math.Max((float)(rand.NextDouble() * 0.1f), 0f);
-                size -= new Vector2(st, st) * (float)Game1.Delta;
+                var shrink = Math.Max((float)(rand.NextDouble() * 0.1f), 0f);
+                size -= new Vector2(shrink, shrink) * (float)Game1.Delta;
                 Alpha = Math.Min(Math.Max((((size.X + size.Y) / 2f) / baseSize) * 0.5f, 0f), 1f);
             }
             else
             {
-                var st = Math.Max((float)(rand.NextDouble() * 0.025f), 0f);
-                size -= new Vector2(st, st) * (float)Game1.Delta;
+                var shrink = Math.Max((float)(rand.NextDouble() * 0.025f), 0f);
+                size -= new Vector2(shrink, shrink) * (float)Game1.Delta;
                 Alpha = Math.Min(Math.Max((((size.X + size.Y) / 2f) / baseSize) * 0.5f, 0f), 1f);
             }
 

@@ -246,14 +246,14 @@ namespace GalriTro.Tools
 
         internal override PortalProjectile CreatePortal(Vector2 position, Vector2 direction)
         {
-            var bounce = base.CreatePortal(position, direction);
+            var portal = base.CreatePortal(position, direction);
             sbyte dir = (sbyte)(MathHelper.ToDegrees((float)Math.Atan2(direction.Y, direction.X)) / 90);
 
 
             networker.BroadcastPackage(new NetPackage.CreatePortalProjectile((short)(position.X + direction.X), (short)(position.Y + direction.Y), dir), EP2PSend.k_EP2PSendReliable);
 
 
-            return bounce;
+            return portal;
         }
 
         public override void SwitchState(State nextState)

@@ -15,19 +15,19 @@ namespace GalriTro.Tools
 
 			Random rnd = new Random(GetHashCode());
 
-			int num = rnd.Next(5, 16);
-			for (int i = 0; i < num; i++)
+			int count = rnd.Next(5, 16);
+			for (int i = 0; i < count; i++)
 			{
-				Vector2 position2 = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
-				float angle = (float)Math.Atan2(position2.Y - this.Position.Y, position2.X - this.Position.X);
-				EntityManager.AddEntity(new Fragment(position2, new Vector2((float)(Math.Cos(angle) * 4.0), (float)(Math.Sin(angle) * 3.0)), (position2.Y > this.Position.Y) ? (base.Layer + 0.05f) : (base.Layer - 0.05f)));
+				Vector2 fragmentPosition = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
+				float angle = (float)Math.Atan2(fragmentPosition.Y - this.Position.Y, fragmentPosition.X - this.Position.X);
+				EntityManager.AddEntity(new Fragment(fragmentPosition, new Vector2((float)(Math.Cos(angle) * 4.0), (float)(Math.Sin(angle) * 3.0)), (fragmentPosition.Y > this.Position.Y) ? (base.Layer + 0.05f) : (base.Layer - 0.05f)));
 			}
 
-			num = rnd.Next(8, 21);
-			for (int j = 0; j < num; j++)
+			count = rnd.Next(8, 21);
+			for (int j = 0; j < count; j++)
 			{
-				Vector2 position3 = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
-				EntityManager.AddEntity(new Smoke(position3, (position3.Y > this.Position.Y) ? (this.Layer + 0.05f) : (this.Layer - 0.05f)));
+				Vector2 smokePosition = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
+				EntityManager.AddEntity(new Smoke(smokePosition, (smokePosition.Y > this.Position.Y) ? (this.Layer + 0.05f) : (this.Layer - 0.05f)));
 			}
 
 			Game1.ShakeViewport(100, 10f);

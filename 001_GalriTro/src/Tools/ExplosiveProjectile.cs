@@ -85,7 +85,7 @@ namespace GalriTro.Tools
 
 		private void Explode(bool kill)
 		{
-			int num = 0;
+			int killCount = 0;
 
 			Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(base.CreatorId);
 
@@ -113,7 +113,7 @@ namespace GalriTro.Tools
 
 							if (projectileCreator != null)
 								projectileCreator.Kills++;
-							num++;
+							killCount++;
 							victim.SwitchState(Player.State.Knockback);
 							if (projectileCreator != null)
 								victim.GotKilled?.Invoke(projectileCreator);
@@ -126,15 +126,15 @@ namespace GalriTro.Tools
 			{
 				if (extra.fragile)
 				{
-					float length2 = Vector2.Distance(this.Position, new Vector2(extra.Position.X + 8f, extra.Position.Y + 8f));
-					if (length2 < 64f)
+					float distance = Vector2.Distance(this.Position, new Vector2(extra.Position.X + 8f, extra.Position.Y + 8f));
+					if (distance < 64f)
 					{
 						extra.StartFragile((Player)EntityManager.GetEntityWithUniqueId(CreatorId));
 					}
 				}
 			}
 
-			if (num > 0 && Game1.IsSteamRunning)
+			if (killCount > 0 && Game1.IsSteamRunning)
 			{
 				Game1.StatsAndAchievements.bomb = true;
 			}

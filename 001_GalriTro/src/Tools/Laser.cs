@@ -118,17 +118,17 @@ namespace GalriTro.Tools
                 }
             }
 
-            foreach (Player e in EntityManager.GetEntitiesWithId((int)EntityID.Player))
+            foreach (Player victim in EntityManager.GetEntitiesWithId((int)EntityID.Player))
             {
-                if (e != null)
+                if (victim != null)
                 {
-                    if (CollisionRectangle.Intersects(e.CollisionRectangle) || extraRect.Intersects(e.CollisionRectangle))
+                    if (CollisionRectangle.Intersects(victim.CollisionRectangle) || extraRect.Intersects(victim.CollisionRectangle))
                     {
                         var player = (Player) EntityManager.GetEntityWithUniqueId(CreatorId);
                         player.Kills++;
 
-                        e.SwitchState(Player.State.Knockback);
-                        e.GotKilled?.Invoke(player);
+                        victim.SwitchState(Player.State.Knockback);
+                        victim.GotKilled?.Invoke(player);
                     }
                 }
             }

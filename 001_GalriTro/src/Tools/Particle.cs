@@ -225,11 +225,11 @@ namespace GalriTro.Tools
         public virtual Rectangle AnimationRectangle()
         {
             Sprite s = SpriteManager.GetSprite(SpriteName);
-            int paddingX = s.Width;
-            int paddingY = s.Height;
-            int row2 = (int)((float)currentFrame / s.Columns);
+            int width = s.Width;
+            int height = s.Height;
+            int row = (int)((float)currentFrame / s.Columns);
             int column = currentFrame % s.Columns;
-            return new Rectangle(paddingX * column, paddingY * row2, paddingX, paddingY);
+            return new Rectangle(width * column, height * row, width, height);
         }
 
         public virtual void Draw(SpriteBatch spriteBatch)

@@ -14,7 +14,7 @@ namespace GalriTro.Tools
         private static float[] cPart = new float[3];
         private static int[] partNew = new int[3];
         public static Random rand = new Random(DateTime.Now.Ticks.GetHashCode());
-        private static DepthStencilState s2 = new DepthStencilState { StencilEnable = true, StencilFunction = CompareFunction.NotEqual, StencilPass = StencilOperation.Keep, ReferenceStencil = 1, DepthBufferEnable = false };
+        private static DepthStencilState stencilState = new DepthStencilState { StencilEnable = true, StencilFunction = CompareFunction.NotEqual, StencilPass = StencilOperation.Keep, ReferenceStencil = 1, DepthBufferEnable = false };
 
         private static AlphaTestEffect alphaTest = new AlphaTestEffect(Game1.Graphics.GraphicsDevice)
         {
@@ -57,11 +57,11 @@ namespace GalriTro.Tools
             }
         }
 
-        public static void DrawToTarget(SpriteBatch spriteBatch, Vector2 offset, AlphaTestEffect a = null, BlendState blendState = null, float preAlpha = 1)
+        public static void DrawToTarget(SpriteBatch spriteBatch, Vector2 offset, AlphaTestEffect alphaTestEffect = null, BlendState blendState = null, float preAlpha = 1)
         {
             if (Settings.Splatter)
             {
-                if (a == null) // Normal SpriteBatch
+                if (alphaTestEffect == null) // Normal SpriteBatch
                 {
                     spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, null, null);
                     for (int i = 0; i < bloodParticles.Count; i++)
@@ -75,13 +75,13 @@ namespace GalriTro.Tools
                 }
                 else
                 {
-                    spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, s2, null, a);
+                    spriteBatch.Begin(SpriteSortMode.Immediate, blendState, SamplerState.PointClamp, stencilState, null, alphaTestEffect);
                     for (int i = 0; i < bloodParticles.Count; i++)
                     {
                         if (i < bloodParticles.Count)
                         {
-                            a.DiffuseColor = bloodParticles[i].Color.ToVector3();
-                            a.Alpha = bloodParticles[i].Alpha * preAlpha;
+                            alphaTestEffect.DiffuseColor = bloodParticles[i].Color.ToVector3();
+                            alphaTestEffect.Alpha = bloodParticles[i].Alpha * preAlpha;
                             bloodParticles[i].DrawToTarget(spriteBatch, offset);
                         }
                     }
@@ -96,7 +96,7 @@ namespace GalriTro.Tools
             {
                 if (Settings.Splatter)
                 {
-                    spriteBatch.Begin(SpriteSortMode.Immediate, null, SamplerState.PointClamp, s2, null, alphaTest);
+                    spriteBatch.Begin(SpriteSortMode.Immediate, null, SamplerState.PointClamp, stencilState, null, alphaTest);
                     foreach (BloodPart p in bloodParticles)
                     {
                         alphaTest.DiffuseColor = p.Color.ToVector3();
@@ -157,18 +157,18 @@ namespace GalriTro.Tools
                 Vector2 pos = new Vector2(rand.Next(Game1.ScreenSize.X, Game1.ScreenSize.X + 64), rand.Next(-256, Game1.ScreenSize.Y));
                 float s = Math.Max(0.1f, speed + (rand.Next((int)-randomSpeed, (int)randomSpeed + 1) * 0.1f));
                 int size = rand.Next(1, 3);
-                float a;
+                float layer;
                 if (size == 1)
                 {
-                    a = 0.05f;
+                    layer = 0.05f;
                 }
                 else
                 {
-                    a = 0.9f;
+                    layer = 0.9f;
                 }
 
                 Vector2 velocity = new Vector2(s * (float)Math.Cos(MathHelper.ToRadians(direction)), s * (float)Math.Sin(MathHelper.ToRadians(direction)));
-                particles.Add(new SnowParticle(pos, velocity, a, 1f, a == 0.9f ? new Color(245, 255, 255) : new Color(235, 245, 255), size));
+                particles.Add(new SnowParticle(pos, velocity, layer, 1f, layer == 0.9f ? new Color(245, 255, 255) : new Color(235, 245, 255), size));
             }
         }
 

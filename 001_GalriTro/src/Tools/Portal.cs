@@ -24,30 +24,30 @@ namespace GalriTro.Tools
 
 			if (this.IsActive)
 			{
-				int num = 0;
-				int num2 = 0;
-				Portal max = null;
+				int count = 0;
+				int lowestUniqueId = 0;
+				Portal oldest = null;
 				foreach (Portal portal in EntityManager.GetEntitiesWithId(this.ID))
 				{
 					if (portal != null && portal.creatorID == this.creatorID && !portal.disapear)
 					{
-						if (num2 == 0)
+						if (lowestUniqueId == 0)
 						{
-							max = portal;
-							num2 = portal.UniqueId;
+							oldest = portal;
+							lowestUniqueId = portal.UniqueId;
 						}
-						else if (num2 > portal.UniqueId)
+						else if (lowestUniqueId > portal.UniqueId)
 						{
-							max = portal;
-							num2 = portal.UniqueId;
+							oldest = portal;
+							lowestUniqueId = portal.UniqueId;
 						}
-						num++;
+						count++;
 					}
 				}
 
-				if (num > 1)
+				if (count > 1)
 				{
-					max.disapear = true;
+					oldest.disapear = true;
 				}
 			}
 		}

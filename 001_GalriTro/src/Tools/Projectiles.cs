@@ -275,17 +275,17 @@ namespace GalriTro.Tools
                 }
             }
 
-            float f = 1000;
+            float lowestOffset = 1000;
             Entity lowestEntity = null;
 
             if (collidableEntities.Count > 0)
             {
                 foreach (Entity e in collidableEntities)
                 {
-                    if (Math.Abs(e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2)) - (x + y)) < Math.Abs(f))
+                    if (Math.Abs(e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2)) - (x + y)) < Math.Abs(lowestOffset))
                     {
                         lowestEntity = e;
-                        f = (e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2))) - (x + y);
+                        lowestOffset = (e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2))) - (x + y);
                     }
                 }
             }
@@ -555,18 +555,18 @@ namespace GalriTro.Tools
                 if (!GameController.SlowMotion)
                 {
                     Player player = (Player)entity;
-                    Player changeSpeed = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
-                    if (changeSpeed != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
+                    Player attacker = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
+                    if (attacker != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
                     {
-                        changeSpeed.VelocityMax += new Vector2(0.25f, 0);
+                        attacker.VelocityMax += new Vector2(0.25f, 0);
                     }
                     if (player.PlayerState != Player.State.Dashing)
                     {
-                        if (changeSpeed != null)
-                            changeSpeed.Kills++;
+                        if (attacker != null)
+                            attacker.Kills++;
                         player.SwitchState(Player.State.Knockback);
-                        if (changeSpeed != null)
-                            player.GotKilled?.Invoke(changeSpeed);
+                        if (attacker != null)
+                            player.GotKilled?.Invoke(attacker);
                     }
                 }
             }

@@ -15,12 +15,12 @@ namespace GalriTro.Tools
             ID = 31;
             MillisecondsPerFrame = 50;
             this.color = color;
-            var num = InstanceMeetingWater(0, 1);
-            if (num >= 12)
+            var overhang = InstanceMeetingWater(0, 1);
+            if (overhang >= 12)
                 IsActive = false;
             else
             {
-                Position.X -= num;
+                Position.X -= overhang;
                 if (spriteName == "WaterSplash")
                 {
                     EntityManager.AddEntity(new WaterWave("WaterWave", new Vector2(Position.X, position.Y), false, new Rectangle((int)Position.X, (int)position.Y - 1, 16, 1), color) { Alpha = alpha });
