@@ -42,7 +42,7 @@ namespace GalriTro.Tools
                         {
                             if (Map.Tiles[Math.Max(y - 1, 0), x] == 0)
                             {
-                                if (Map.Tiles[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x] > 0 || solidTiles.Contains(Map.Entities[(int)Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), (int)x]))
+                                if (Map.Tiles[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x] > 0 || solidTiles.Contains(Map.Entities[Math.Min(y + 1, Map.Tiles.GetLength(0) - 1), x]))
                                 {
                                     validSpawns.Add(new Point(x, y));
                                 }
@@ -57,11 +57,11 @@ namespace GalriTro.Tools
                 {
                     Point p = validSpawns[ind];
                     CollisionRectangle = new Rectangle(p.X * 16, p.Y * 16, 16, 16);
-                    Entity[] otherEntities = EntityManager.GetEntitiesWithId(0);
-                    Entity[] other2 = EntityManager.GetEntitiesWithId(50);
+                    Entity[] otherEntities = EntityManager.GetEntitiesWithId((int)EntityID.Player);
+                    Entity[] otherPickups = EntityManager.GetEntitiesWithId(50);
                     int size = otherEntities.Length;
-                    Array.Resize<Entity>(ref otherEntities, size + other2.Length);
-                    Array.Copy(other2, 0, otherEntities, size, other2.Length);
+                    Array.Resize<Entity>(ref otherEntities, size + otherPickups.Length);
+                    Array.Copy(otherPickups, 0, otherEntities, size, otherPickups.Length);
                     if (!Scripts.PlaceMeetingPosition(CollisionRectangle.X - spawnFillRange.X, CollisionRectangle.Y - spawnFillRange.Y, spawnFillRange.Width, spawnFillRange.Height, otherEntities, GetHashCode()))
                     {
                         if (PlaceMeetingTiles(0, 1) && !PlaceMeetingTiles(0, 0))
@@ -93,7 +93,7 @@ namespace GalriTro.Tools
             {
                 sineTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                 height = (float)(Math.Sin(sineTime / 500f) * 2f + 2f);
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null && player.CollisionRectangle.Intersects(CollisionRectangle))
                     {

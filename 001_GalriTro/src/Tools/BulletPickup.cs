@@ -193,7 +193,7 @@ namespace GalriTro.Tools
             if (unpickableTimer.Elapsed)
             {
 
-                foreach (Player player in EntityManager.GetEntitiesWithId(0))
+                foreach (Player player in EntityManager.GetEntitiesWithId((int)EntityID.Player))
                 {
                     if (player != null && player.GetType() != typeof(NetworkPeer)
                         && player.PlayerState != Player.State.Dead && player.PlayerState != Player.State.Knockback
@@ -460,7 +460,7 @@ namespace GalriTro.Tools
             }
             Sprite ammoGlowSprite = SpriteManager.GetSprite("AmmoGlow");
             spriteBatch.Draw(ammoGlowSprite.Texture, new Vector2(Position.X + Sprite.Width / 2.0f, Position.Y + Sprite.Height / 2.0f), null,
-                color * flameAlpha, Rotation, new Vector2((float)ammoGlowSprite.Width / 2.0f, (float)ammoGlowSprite.Height / 2.0f),
+                color * flameAlpha, Rotation, new Vector2(ammoGlowSprite.Width / 2.0f, ammoGlowSprite.Height / 2.0f),
                 scale, SpriteEffect, Layer + 0.1f);
         }
     }

@@ -6,10 +6,8 @@ using GalriTro.Manager;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x02000178 RID: 376
 	internal class Explosion : Entity
 	{
-		// Token: 0x0600074E RID: 1870 RVA: 0x000671B8 File Offset: 0x000653B8
 		public Explosion(Vector2 position) : base("FlashBig", position, 0.8f, Rectangle.Empty)
 		{
 			this.ID = 28;
@@ -17,19 +15,19 @@ namespace GalriTro.Tools
 
 			Random rnd = new Random(GetHashCode());
 
-			int num = rnd.Next(5, 16);
-			for (int i = 0; i < num; i++)
+			int count = rnd.Next(5, 16);
+			for (int i = 0; i < count; i++)
 			{
-				Vector2 position2 = new Vector2((float)rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), (float)rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
-				float angle = (float)Math.Atan2(position2.Y - this.Position.Y, position2.X - this.Position.X);
-				EntityManager.AddEntity(new Fragment(position2, new Vector2((float)(Math.Cos(angle) * 4.0), (float)(Math.Sin(angle) * 3.0)), (position2.Y > this.Position.Y) ? (base.Layer + 0.05f) : (base.Layer - 0.05f)));
+				Vector2 fragmentPosition = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
+				float angle = (float)Math.Atan2(fragmentPosition.Y - this.Position.Y, fragmentPosition.X - this.Position.X);
+				EntityManager.AddEntity(new Fragment(fragmentPosition, new Vector2((float)(Math.Cos(angle) * 4.0), (float)(Math.Sin(angle) * 3.0)), (fragmentPosition.Y > this.Position.Y) ? (base.Layer + 0.05f) : (base.Layer - 0.05f)));
 			}
 
-			num = rnd.Next(8, 21);
-			for (int j = 0; j < num; j++)
+			count = rnd.Next(8, 21);
+			for (int j = 0; j < count; j++)
 			{
-				Vector2 position3 = new Vector2((float)rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), (float)rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
-				EntityManager.AddEntity(new Smoke(position3, (position3.Y > this.Position.Y) ? (this.Layer + 0.05f) : (this.Layer - 0.05f)));
+				Vector2 smokePosition = new Vector2(rnd.Next((int)this.Position.X - 64, (int)this.Position.X + 64), rnd.Next((int)this.Position.Y - 64, (int)this.Position.Y + 64));
+				EntityManager.AddEntity(new Smoke(smokePosition, (smokePosition.Y > this.Position.Y) ? (this.Layer + 0.05f) : (this.Layer - 0.05f)));
 			}
 
 			Game1.ShakeViewport(100, 10f);
@@ -37,7 +35,6 @@ namespace GalriTro.Tools
 			SoundEffectManager.PlaySound("Explosion");
 		}
 
-		// Token: 0x0600074F RID: 1871 RVA: 0x00012E82 File Offset: 0x00011082
 		public override void Update(GameTime gameTime)
 		{
 			if (this.CurrentFrame == 0 && this.done)
@@ -53,13 +50,11 @@ namespace GalriTro.Tools
 			base.Update(gameTime);
 		}
 
-		// Token: 0x06000750 RID: 1872 RVA: 0x00065EB8 File Offset: 0x000640B8
 		public override void Draw(SpriteBatch spriteBatch)
 		{
-			spriteBatch.Draw(this.Sprite.Texture, this.Position, new Rectangle?(this.SourceRectangle), Color.White * 0.75f, base.Rotation, this.Sprite.Origin, 1f, this.SpriteEffect, this.Layer);
+			spriteBatch.Draw(this.Sprite.Texture, this.Position, this.SourceRectangle, Color.White * 0.75f, base.Rotation, this.Sprite.Origin, 1f, this.SpriteEffect, this.Layer);
 		}
 
-		// Token: 0x04000F3C RID: 3900
 		private bool done;
 	}
 }

@@ -8,29 +8,25 @@ using GalriTro.Time;
 
 namespace GalriTro.Tools
 {
-	// Token: 0x02000179 RID: 377
 	internal class ExplosiveProjectile : Projectile
 	{
-		// Token: 0x06000751 RID: 1873 RVA: 0x00067338 File Offset: 0x00065538
 		public ExplosiveProjectile(Vector2 position, float layer, Vector2 velocity, int creatorId) : base("Bullet", position, layer, new Rectangle((int)position.X, (int)position.Y, 3, 3), velocity, creatorId, new Color(52, 36, 64, 255))
 		{
 			this.ID = 27;
 			this.explodeTimer = new Timer(1500.0);
 		}
 
-		// Token: 0x06000752 RID: 1874 RVA: 0x00012EC1 File Offset: 0x000110C1
 		public override void Dispose()
 		{
 			base.Dispose();
 			this.explodeTimer.Dispose();
 		}
 
-		// Token: 0x06000753 RID: 1875 RVA: 0x000673BC File Offset: 0x000655BC
 		public override void EntityCollision(Entity entity)
 		{
 			if (this.target == null)
 			{
-				if (entity.ID == 0 || entity.ID == 0x2D)
+				if (entity.ID == (int)EntityID.Player || entity.ID == (int)EntityID.Frozen)
 				{
 					Player player = (Player)entity;
 					if (player.PlayerState != Player.State.Dashing)
@@ -43,20 +39,20 @@ namespace GalriTro.Tools
 						return;
 					}
 				}
-				else if (entity.ID == 0x3D)
+				else if (entity.ID == 61)
 				{
 					Portal portalEnter = (Portal)entity;
 					if (!portalEnter.disapear)
 					{
-						foreach (Portal portalExit in EntityManager.GetEntitiesWithId(0x3D))
+						foreach (Portal portalExit in EntityManager.GetEntitiesWithId(61))
 						{
 							if (portalExit != null && portalExit.CreatorId == entity.CreatorId && portalExit != entity && !portalExit.disapear)
 							{
 								if ((portalExit.SpriteEffect == SpriteEffects.FlipHorizontally && this.Velocity.X > 0f) || (portalExit.SpriteEffect == SpriteEffects.None && this.Velocity.X < 0f))
 								{
 									this.Velocity *= -1f;
-									base.VxNew = (int)((float)base.VxNew * -1.0);
-									base.VyNew = (int)((float)base.VyNew * -1.0);
+									base.VxNew = -base.VxNew;
+									base.VyNew = -base.VyNew;
 								}
 
 								this.Position.X = portalExit.CollisionRectangle.X;
@@ -87,14 +83,13 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000754 RID: 1876 RVA: 0x00067648 File Offset: 0x00065848
 		private void Explode(bool kill)
 		{
-			int num = 0;
+			int killCount = 0;
 
 			Player projectileCreator = (Player)EntityManager.GetEntityWithUniqueId(base.CreatorId);
 
-			foreach (Player victim in EntityManager.GetEntitiesWithId(0))
+			foreach (Player victim in EntityManager.GetEntitiesWithId((int)EntityID.Player))
 			{
 				if (victim != null && victim.UniqueId != base.CreatorId)
 				{
@@ -118,7 +113,7 @@ namespace GalriTro.Tools
 
 							if (projectileCreator != null)
 								projectileCreator.Kills++;
-							num++;
+							killCount++;
 							victim.SwitchState(Player.State.Knockback);
 							if (projectileCreator != null)
 								victim.GotKilled?.Invoke(projectileCreator);
@@ -131,15 +126,15 @@ namespace GalriTro.Tools
 			{
 				if (extra.fragile)
 				{
-					float length2 = Vector2.Distance(this.Position, new Vector2(extra.Position.X + 8f, extra.Position.Y + 8f));
-					if (length2 < 64f)
+					float distance = Vector2.Distance(this.Position, new Vector2(extra.Position.X + 8f, extra.Position.Y + 8f));
+					if (distance < 64f)
 					{
 						extra.StartFragile((Player)EntityManager.GetEntityWithUniqueId(CreatorId));
 					}
 				}
 			}
 
-			if (num > 0 && Game1.IsSteamRunning)
+			if (killCount > 0 && Game1.IsSteamRunning)
 			{
 				Game1.StatsAndAchievements.bomb = true;
 			}
@@ -147,7 +142,6 @@ namespace GalriTro.Tools
 			EntityManager.AddEntity(new Explosion(this.Position));
 		}
 
-		// Token: 0x06000755 RID: 1877 RVA: 0x000679C4 File Offset: 0x00065BC4
 		public override void TileCollision(Extras tile)
 		{
 			base.TileCollision(tile);
@@ -157,8 +151,8 @@ namespace GalriTro.Tools
 				{
 					this.HitAnimation();
 					this.Velocity *= -1f;
-					base.VxNew = (int)((float)base.VxNew * -1.0);
-					base.VyNew = (int)((float)base.VyNew * -1.0);
+					base.VxNew = -base.VxNew;
+					base.VyNew = -base.VyNew;
 					return;
 				}
 				this.DropBullet();
@@ -171,7 +165,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000756 RID: 1878 RVA: 0x00067A94 File Offset: 0x00065C94
 		public override void Update(GameTime gameTime)
 		{
 			if (this.target == null)
@@ -196,7 +189,6 @@ namespace GalriTro.Tools
 			ParticleSystem.ImplosionEmitter(this.target, 1.5f, new Color(71, 255, 215), new Color(71, 139, 255), 40, 1.025f, base.Layer, 1, 1);
 		}
 
-		// Token: 0x06000757 RID: 1879 RVA: 0x00012ED9 File Offset: 0x000110D9
 		public override void Draw(SpriteBatch spriteBatch)
 		{
 			if (this.target == null)
@@ -205,7 +197,6 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x06000758 RID: 1880 RVA: 0x00012EED File Offset: 0x000110ED
 		public override void DropBullet()
 		{
 			if (!this.HasDropped)
@@ -214,10 +205,8 @@ namespace GalriTro.Tools
 			}
 		}
 
-		// Token: 0x04000F3F RID: 3903
 		public Player target;
 
-		// Token: 0x04000F41 RID: 3905
 		private Timer explodeTimer;
 	}
 }

@@ -178,7 +178,7 @@ namespace GalriTro.Tools
             this.Position.X += this.vxNew;
             this.Position.Y += this.vyNew;
 
-            this.distans += (int)Math.Abs(this.vxNew) + (int)Math.Abs(this.vyNew);
+            this.distans += Math.Abs(this.vxNew) + Math.Abs(this.vyNew);
 
             this.CollisionRectangle = new Rectangle((int)(this.Position.X - this.offsets.X), (int)(this.Position.Y - this.offsets.Y), this.CollisionRectangle.Width, this.CollisionRectangle.Height);
 
@@ -275,17 +275,17 @@ namespace GalriTro.Tools
                 }
             }
 
-            float f = 1000;
+            float lowestOffset = 1000;
             Entity lowestEntity = null;
 
             if (collidableEntities.Count > 0)
             {
                 foreach (Entity e in collidableEntities)
                 {
-                    if (Math.Abs(e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2)) - (x + y)) < Math.Abs(f))
+                    if (Math.Abs(e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2)) - (x + y)) < Math.Abs(lowestOffset))
                     {
                         lowestEntity = e;
-                        f = (e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2))) - (x + y);
+                        lowestOffset = (e.CollisionRectangle.X + (e.CollisionRectangle.Width / 2) + (e.CollisionRectangle.Y + (e.CollisionRectangle.Height / 2))) - (x + y);
                     }
                 }
             }
@@ -355,7 +355,7 @@ namespace GalriTro.Tools
 
                 this.vyNew -= Math.Sign(this.vyNew);
                 this.vxNew -= Math.Sign(this.vxNew);
-                this.distans += Math.Sign((int)Math.Abs(this.vxNew)) + Math.Sign((int)Math.Abs(this.vyNew));
+                this.distans += Math.Sign(Math.Abs(this.vxNew)) + Math.Sign(Math.Abs(this.vyNew));
 
                 this.CollisionRectangle = new Rectangle((int)(this.Position.X - this.offsets.X), (int)(this.Position.Y - this.offsets.Y), this.CollisionRectangle.Width, this.CollisionRectangle.Height);
 
@@ -390,7 +390,7 @@ namespace GalriTro.Tools
 
                 this.vxNew -= Math.Sign(this.vxNew);
                 this.vyNew -= Math.Sign(this.vyNew);
-                this.distans += Math.Sign((int)Math.Abs(this.vxNew)) + Math.Sign((int)Math.Abs(this.vyNew));
+                this.distans += Math.Sign(Math.Abs(this.vxNew)) + Math.Sign(Math.Abs(this.vyNew));
 
                 this.CollisionRectangle = new Rectangle((int)(this.Position.X - this.offsets.X), (int)(this.Position.Y - this.offsets.Y), this.CollisionRectangle.Width, this.CollisionRectangle.Height);
 
@@ -499,7 +499,7 @@ namespace GalriTro.Tools
             if (this.spawnBullet)
             {
                 int alive = 0;
-                foreach (BulletPickup pickup in EntityManager.GetEntitiesWithId(3))
+                foreach (BulletPickup pickup in EntityManager.GetEntitiesWithId((int)EntityID.Bullet))
                 {
                     if (pickup != null)
                         alive++;
@@ -550,23 +550,23 @@ namespace GalriTro.Tools
 
         public override void EntityCollision(Entity entity)
         {
-            if (entity.ID == 0 || entity.ID == 45)
+            if (entity.ID == (int)EntityID.Player || entity.ID == (int)EntityID.Frozen)
             {
                 if (!GameController.SlowMotion)
                 {
                     Player player = (Player)entity;
-                    Player changeSpeed = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
-                    if (changeSpeed != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
+                    Player attacker = (Player)EntityManager.GetEntityWithUniqueId(this.CreatorId);
+                    if (attacker != null && GameSettings.Gamemode != Mode.LastManStanding && player.PlayerState != Player.State.Dashing && GameSettings.Gamemode == Mode.NoChill)
                     {
-                        changeSpeed.VelocityMax += new Vector2(0.25f, 0);
+                        attacker.VelocityMax += new Vector2(0.25f, 0);
                     }
                     if (player.PlayerState != Player.State.Dashing)
                     {
-                        if (changeSpeed != null)
-                            changeSpeed.Kills++;
+                        if (attacker != null)
+                            attacker.Kills++;
                         player.SwitchState(Player.State.Knockback);
-                        if (changeSpeed != null)
-                            player.GotKilled?.Invoke(changeSpeed);
+                        if (attacker != null)
+                            player.GotKilled?.Invoke(attacker);
                     }
                 }
             }
