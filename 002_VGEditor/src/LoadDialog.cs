@@ -222,9 +222,9 @@ namespace VGEditor
                         {
                             if (extra)
                             {
-                                int num;
-                                Int32.TryParse(split[0], out num);
-                                ExtraInfo info = new ExtraInfo(num);
+                                int tileID;
+                                Int32.TryParse(split[0], out tileID);
+                                ExtraInfo info = new ExtraInfo(tileID);
 
                                 for (int i = 1; i < split.Length; i++)
                                 {
@@ -318,9 +318,9 @@ namespace VGEditor
                             }
                             else
                             {
-                                int num;
-                                Int32.TryParse(split[0], out num);
-                                TileInfo info = new TileInfo(num);
+                                int tileID;
+                                Int32.TryParse(split[0], out tileID);
+                                TileInfo info = new TileInfo(tileID);
 
                                 for (int i = 1; i < split.Length; i++)
                                 {

@@ -198,7 +198,7 @@ namespace VGEditor
 				{
 					string line = "";
 					string[] extraLine = null;
-					int num = 0;
+					int lineCount = 0;
 					while ((line = stringReader.ReadLine()) != null)
 					{
 						extraLine = line.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
@@ -327,7 +327,7 @@ namespace VGEditor
 							}
 							CustomOptions.TileOptions.Add(tileInfo);
 						}
-						num++;
+						lineCount++;
 					}
 				}
 			}
@@ -393,18 +393,18 @@ namespace VGEditor
 						}
 						if (foreground)
 						{
-							int num = int.Parse(layerLine[i]);
-							if (num > 0)
+							int extraID = int.Parse(layerLine[i]);
+							if (extraID > 0)
 							{
-								extraTiles[i, j - 23] = new ExtraTile(new Vector2(i * 16, (j - 23) * 16), num);
+								extraTiles[i, j - 23] = new ExtraTile(new Vector2(i * 16, (j - 23) * 16), extraID);
 							}
 						}
 						else
 						{
-							int num2 = int.Parse(layerLine[i]);
-							if (num2 > 0)
+							int tileID = int.Parse(layerLine[i]);
+							if (tileID > 0)
 							{
-								tiles[i, j] = new Tile(new Vector2(i * 16, j * 16), num2);
+								tiles[i, j] = new Tile(new Vector2(i * 16, j * 16), tileID);
 							}
 						}
 					}
