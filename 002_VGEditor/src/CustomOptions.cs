@@ -33,14 +33,14 @@ namespace VGEditor
             extraOptions = new List<ExtraInfo>();
             this.collisionRect = collisionRect;
 
-            var tex = SpriteManager.GetSprite("Custom");
-            for (int i = 1; i < (tex.Texture.Width * tex.Texture.Height) / 256; i++)
+            var sprite = SpriteManager.GetSprite("Custom");
+            for (int i = 1; i < (sprite.Texture.Width * sprite.Texture.Height) / 256; i++)
             {
                 tileOptions.Add(new TileInfo(i));
             }
 
-            tex = SpriteManager.GetSprite("CustomExtra");
-            for (int i = 1; i < (tex.Texture.Width * tex.Texture.Height) / 256; i++)
+            sprite = SpriteManager.GetSprite("CustomExtra");
+            for (int i = 1; i < (sprite.Texture.Width * sprite.Texture.Height) / 256; i++)
             {
                 extraOptions.Add(new ExtraInfo(i));
             }
@@ -388,14 +388,14 @@ namespace VGEditor
                         }
                         else
                         {
-                            int val = 15;
+                            int maxX = 15;
                             if (extraOptions[Game1.TileID - 1].smashTexture != null)
                             {
-                                val = extraOptions[Game1.TileID - 1].smashTexture.Width - 1;
+                                maxX = extraOptions[Game1.TileID - 1].smashTexture.Width - 1;
                             }
-                            extraOptions[Game1.TileID - 1].collisionRect.X = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.X + 1, val);
-                            extraOptions[Game1.TileID - 1].collisionRect.Width = extraOptions[Game1.TileID - 1].collisionRect.Width + extraOptions[Game1.TileID - 1].collisionRect.X > val + 1
-                                ? val + 1 - extraOptions[Game1.TileID - 1].collisionRect.X
+                            extraOptions[Game1.TileID - 1].collisionRect.X = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.X + 1, maxX);
+                            extraOptions[Game1.TileID - 1].collisionRect.Width = extraOptions[Game1.TileID - 1].collisionRect.Width + extraOptions[Game1.TileID - 1].collisionRect.X > maxX + 1
+                                ? maxX + 1 - extraOptions[Game1.TileID - 1].collisionRect.X
                                 : extraOptions[Game1.TileID - 1].collisionRect.Width;
                         }
                     }
@@ -421,14 +421,14 @@ namespace VGEditor
                         }
                         else
                         {
-                            int val = 15;
+                            int maxY = 15;
                             if (extraOptions[Game1.TileID - 1].smashTexture != null)
                             {
-                                val = extraOptions[Game1.TileID - 1].smashTexture.Height - 1;
+                                maxY = extraOptions[Game1.TileID - 1].smashTexture.Height - 1;
                             }
-                            extraOptions[Game1.TileID - 1].collisionRect.Y = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.Y + 1, val);
-                            extraOptions[Game1.TileID - 1].collisionRect.Height = extraOptions[Game1.TileID - 1].collisionRect.Height + extraOptions[Game1.TileID - 1].collisionRect.Y > val + 1
-                                ? val + 1 - extraOptions[Game1.TileID - 1].collisionRect.Y
+                            extraOptions[Game1.TileID - 1].collisionRect.Y = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.Y + 1, maxY);
+                            extraOptions[Game1.TileID - 1].collisionRect.Height = extraOptions[Game1.TileID - 1].collisionRect.Height + extraOptions[Game1.TileID - 1].collisionRect.Y > maxY + 1
+                                ? maxY + 1 - extraOptions[Game1.TileID - 1].collisionRect.Y
                                 : extraOptions[Game1.TileID - 1].collisionRect.Height;
                         }
                     }
@@ -451,12 +451,12 @@ namespace VGEditor
                         }
                         else
                         {
-                            int val = 16;
+                            int tileWidth = 16;
                             if (extraOptions[Game1.TileID - 1].smashTexture != null)
                             {
-                                val = extraOptions[Game1.TileID - 1].smashTexture.Width;
+                                tileWidth = extraOptions[Game1.TileID - 1].smashTexture.Width;
                             }
-                            extraOptions[Game1.TileID - 1].collisionRect.Width = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.Width + 1, val - extraOptions[Game1.TileID - 1].collisionRect.X);
+                            extraOptions[Game1.TileID - 1].collisionRect.Width = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.Width + 1, tileWidth - extraOptions[Game1.TileID - 1].collisionRect.X);
                         }
                     }
                     if (collisionWidthDown.Pressed)
@@ -478,12 +478,12 @@ namespace VGEditor
                         }
                         else
                         {
-                            int val = 16;
+                            int tileHeight = 16;
                             if (extraOptions[Game1.TileID - 1].smashTexture != null)
                             {
-                                val = extraOptions[Game1.TileID - 1].smashTexture.Height;
+                                tileHeight = extraOptions[Game1.TileID - 1].smashTexture.Height;
                             }
-                            extraOptions[Game1.TileID - 1].collisionRect.Height = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.Height + 1, val - extraOptions[Game1.TileID - 1].collisionRect.Y);
+                            extraOptions[Game1.TileID - 1].collisionRect.Height = Math.Min(extraOptions[Game1.TileID - 1].collisionRect.Height + 1, tileHeight - extraOptions[Game1.TileID - 1].collisionRect.Y);
                         }
                     }
                     if (collisionHeightUp.Pressed)
