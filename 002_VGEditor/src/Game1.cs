@@ -138,7 +138,7 @@ namespace VGEditor
         }
 
         List<Tile[,]> undoList;
-        List<ExtraTile[,]> undoList2;
+        List<ExtraTile[,]> extraUndoList;
 
         Button saveButton;
         Button loadButton;
@@ -186,7 +186,7 @@ namespace VGEditor
             scale = (int)Math.Floor(graphics.PreferredBackBufferWidth / 640d);
             
             undoList = new List<Tile[,]>();
-            undoList2 = new List<ExtraTile[,]>();
+            extraUndoList = new List<ExtraTile[,]>();
 
             showTiles = true;
             showExtra = true;
@@ -582,11 +582,9 @@ namespace VGEditor
 
                 if (clear.Pressed || clearMap)
                 {
-                    Tile[,] temp = (Tile[,])tiles.Clone();
-                    undoList.Add(temp);
+                    undoList.Add((Tile[,])tiles.Clone());
 
-                    ExtraTile[,] temp2 = (ExtraTile[,])extraTiles.Clone();
-                    undoList2.Add(temp2);
+                    extraUndoList.Add((ExtraTile[,])extraTiles.Clone());
 
                     tiles = new Tile[40, 23];
                     extraTiles = new ExtraTile[40, 23];
@@ -677,11 +675,9 @@ namespace VGEditor
                     {
                         if (Keyboard.GetState().IsKeyDown(Keys.R) && lastKeyboardState.IsKeyUp(Keys.R))
                         {
-                            Tile[,] temp = (Tile[,])tiles.Clone();
-                            undoList.Add(temp);
+                            undoList.Add((Tile[,])tiles.Clone());
 
-                            ExtraTile[,] temp2 = (ExtraTile[,])extraTiles.Clone();
-                            undoList2.Add(temp2);
+                            extraUndoList.Add((ExtraTile[,])extraTiles.Clone());
 
                             tiles = new Tile[40, 23];
                             extraTiles = new ExtraTile[40, 23];
@@ -697,11 +693,9 @@ namespace VGEditor
                     if (Keyboard.GetState().IsKeyDown(Keys.F) && lastKeyboardState.IsKeyUp(Keys.F))
                         if (!extraTilesSelected)
                         {
-                            Tile[,] temp = (Tile[,])tiles.Clone();
-                            undoList.Add(temp);
+                            undoList.Add((Tile[,])tiles.Clone());
 
-                            ExtraTile[,] temp2 = (ExtraTile[,])extraTiles.Clone();
-                            undoList2.Add(temp2);
+                            extraUndoList.Add((ExtraTile[,])extraTiles.Clone());
 
                             extraTiles = new ExtraTile[40, 23];
 
@@ -731,8 +725,7 @@ namespace VGEditor
                                         {
                                             if (addTiles)
                                             {
-                                                ExtraTile[,] temp = (ExtraTile[,])extraTiles.Clone();
-                                                undoList2.Add(temp);
+                                                extraUndoList.Add((ExtraTile[,])extraTiles.Clone());
 
                                                 undoList.Add(null);
 
@@ -751,10 +744,9 @@ namespace VGEditor
                                         {
                                             if (addTiles)
                                             {
-                                                Tile[,] temp = (Tile[,])tiles.Clone();
-                                                undoList.Add(temp);
+                                                undoList.Add((Tile[,])tiles.Clone());
 
-                                                undoList2.Add(null);
+                                                extraUndoList.Add(null);
                                                 
                                                 addTiles = false;
                                             }
@@ -807,11 +799,11 @@ namespace VGEditor
                             if (undoList[undoList.Count - 1] != null)
                                 tiles = undoList[undoList.Count - 1];
 
-                            if (undoList2[undoList2.Count - 1] != null)
-                                extraTiles = undoList2[undoList2.Count - 1];
+                            if (extraUndoList[extraUndoList.Count - 1] != null)
+                                extraTiles = extraUndoList[extraUndoList.Count - 1];
 
                             undoList.RemoveAt(undoList.Count - 1);
-                            undoList2.RemoveAt(undoList2.Count - 1);
+                            extraUndoList.RemoveAt(extraUndoList.Count - 1);
                         }
                     }
 
@@ -823,8 +815,7 @@ namespace VGEditor
                             {
                                 if (addTiles)
                                 {
-                                    ExtraTile[,] temp = (ExtraTile[,])extraTiles.Clone();
-                                    undoList2.Add(temp);
+                                    extraUndoList.Add((ExtraTile[,])extraTiles.Clone());
 
                                     undoList.Add(null);
 
@@ -840,10 +831,9 @@ namespace VGEditor
                             {
                                 if (addTiles)
                                 {
-                                    Tile[,] temp = (Tile[,])tiles.Clone();
-                                    undoList.Add(temp);
+                                    undoList.Add((Tile[,])tiles.Clone());
 
-                                    undoList2.Add(null);
+                                    extraUndoList.Add(null);
 
                                     addTiles = false;
                                 }
