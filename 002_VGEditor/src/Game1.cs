@@ -407,40 +407,40 @@ namespace VGEditor
 
             customLoad = new CustomsLoad(new Rectangle(graphics.PreferredBackBufferWidth / scale - 12, 112, 38, graphics.PreferredBackBufferHeight / scale));
 
-            foreach (string dir in Directory.GetFiles("Custom" + Path.DirectorySeparatorChar + "Tileset"))
+            foreach (string file in Directory.GetFiles("Custom" + Path.DirectorySeparatorChar + "Tileset"))
             {
-                if (dir.Contains(".png"))
+                if (file.Contains(".png"))
                 {
-                    customLoad.tilePath = dir;
-                    customLoad.lastTileTime = File.GetLastWriteTime(dir);
+                    customLoad.tilePath = file;
+                    customLoad.lastTileTime = File.GetLastWriteTime(file);
 
-                    using (var stream = new FileStream(dir, FileMode.Open))
+                    using (var stream = new FileStream(file, FileMode.Open))
                         SpriteManager.SetTexture("Custom", Texture2D.FromStream(GraphicsDevice, stream));
                     break;
                 }
             }
 
-            foreach (string dir in Directory.GetFiles("Custom" + Path.DirectorySeparatorChar + "ExtraTiles"))
+            foreach (string file in Directory.GetFiles("Custom" + Path.DirectorySeparatorChar + "ExtraTiles"))
             {
-                if (dir.Contains(".png"))
+                if (file.Contains(".png"))
                 {
-                    customLoad.extraPath = dir;
-                    customLoad.lastExtraTime = File.GetLastWriteTime(dir);
+                    customLoad.extraPath = file;
+                    customLoad.lastExtraTime = File.GetLastWriteTime(file);
 
-                    using (var stream = new FileStream(dir, FileMode.Open))
+                    using (var stream = new FileStream(file, FileMode.Open))
                         SpriteManager.SetTexture("CustomExtra", Texture2D.FromStream(GraphicsDevice, stream));
                     break;
                 }
             }
 
-            foreach (string dir in Directory.GetFiles("Custom" + Path.DirectorySeparatorChar + "Background"))
+            foreach (string file in Directory.GetFiles("Custom" + Path.DirectorySeparatorChar + "Background"))
             {
-                if (dir.Contains(".png"))
+                if (file.Contains(".png"))
                 {
-                    customLoad.backgroundPath = dir;
-                    customLoad.lastBackgroundTime = File.GetLastWriteTime(dir);
+                    customLoad.backgroundPath = file;
+                    customLoad.lastBackgroundTime = File.GetLastWriteTime(file);
 
-                    using (var stream = new FileStream(dir, FileMode.Open))
+                    using (var stream = new FileStream(file, FileMode.Open))
                         SpriteManager.SetTexture("CustomBG", Texture2D.FromStream(GraphicsDevice, stream));
                     break;
                 }
@@ -1034,8 +1034,8 @@ namespace VGEditor
 
                         outZip.PutNextEntry(dataZip);
                         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(levelData);
-                        MemoryStream stream1 = new MemoryStream(bytes);
-                        StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
+                        MemoryStream entryStream = new MemoryStream(bytes);
+                        StreamUtils.Copy(entryStream, outZip, new byte[entryStream.Capacity]);
                         outZip.CloseEntry();
 
                         if(settingsData != string.Empty)
@@ -1045,8 +1045,8 @@ namespace VGEditor
 
                             outZip.PutNextEntry(dataZip);
                             bytes = System.Text.Encoding.UTF8.GetBytes(settingsData);
-                            stream1 = new MemoryStream(bytes);
-                            StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
+                            entryStream = new MemoryStream(bytes);
+                            StreamUtils.Copy(entryStream, outZip, new byte[entryStream.Capacity]);
                             outZip.CloseEntry();
                         }
 
@@ -1061,12 +1061,12 @@ namespace VGEditor
 
                         outZip.PutNextEntry(dataZip);
 
-                        stream1 = new MemoryStream();
+                        entryStream = new MemoryStream();
 
-                        texture.SaveAsPng(stream1, texture.Width, texture.Height);
+                        texture.SaveAsPng(entryStream, texture.Width, texture.Height);
 
-                        stream1.Position = 0;
-                        StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
+                        entryStream.Position = 0;
+                        StreamUtils.Copy(entryStream, outZip, new byte[entryStream.Capacity]);
 
                         outZip.CloseEntry();
 
@@ -1079,14 +1079,14 @@ namespace VGEditor
 
                             outZip.PutNextEntry(dataZip);
 
-                            stream1 = new MemoryStream();
+                            entryStream = new MemoryStream();
 
                             var tileSet = SpriteManager.GetSprite("Custom");
 
-                            tileSet.Texture.SaveAsPng(stream1, tileSet.Width, tileSet.Height);
+                            tileSet.Texture.SaveAsPng(entryStream, tileSet.Width, tileSet.Height);
 
-                            stream1.Position = 0;
-                            StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
+                            entryStream.Position = 0;
+                            StreamUtils.Copy(entryStream, outZip, new byte[entryStream.Capacity]);
 
                             outZip.CloseEntry();
 
@@ -1095,14 +1095,14 @@ namespace VGEditor
 
                             outZip.PutNextEntry(dataZip);
 
-                            stream1 = new MemoryStream();
+                            entryStream = new MemoryStream();
 
                             var extraSet = SpriteManager.GetSprite("CustomExtra");
 
-                            extraSet.Texture.SaveAsPng(stream1, extraSet.Width, extraSet.Height);
+                            extraSet.Texture.SaveAsPng(entryStream, extraSet.Width, extraSet.Height);
 
-                            stream1.Position = 0;
-                            StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
+                            entryStream.Position = 0;
+                            StreamUtils.Copy(entryStream, outZip, new byte[entryStream.Capacity]);
 
                             outZip.CloseEntry();
 
@@ -1112,14 +1112,14 @@ namespace VGEditor
 
                             outZip.PutNextEntry(dataZip);
 
-                            stream1 = new MemoryStream();
+                            entryStream = new MemoryStream();
 
                             var bgSet = SpriteManager.GetSprite("CustomBG");
 
-                            bgSet.Texture.SaveAsPng(stream1, bgSet.Width, bgSet.Height);
+                            bgSet.Texture.SaveAsPng(entryStream, bgSet.Width, bgSet.Height);
 
-                            stream1.Position = 0;
-                            StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
+                            entryStream.Position = 0;
+                            StreamUtils.Copy(entryStream, outZip, new byte[entryStream.Capacity]);
 
                             outZip.CloseEntry();
 
@@ -1130,12 +1130,12 @@ namespace VGEditor
 
                                 outZip.PutNextEntry(dataZip);
 
-                                stream1 = new MemoryStream();
+                                entryStream = new MemoryStream();
 
-                                smash.Value.SaveAsPng(stream1, smash.Value.Width, smash.Value.Height);
+                                smash.Value.SaveAsPng(entryStream, smash.Value.Width, smash.Value.Height);
 
-                                stream1.Position = 0;
-                                StreamUtils.Copy(stream1, outZip, new byte[stream1.Capacity]);
+                                entryStream.Position = 0;
+                                StreamUtils.Copy(entryStream, outZip, new byte[entryStream.Capacity]);
 
                                 outZip.CloseEntry();
                             }
@@ -1192,7 +1192,7 @@ namespace VGEditor
             extraTiles = new ExtraTile[40, 23];
 
 
-            bool extraTA = false;
+            bool readingExtraTiles = false;
 
             using (StringReader reader = new StringReader(item.levelData))
             {
@@ -1208,7 +1208,7 @@ namespace VGEditor
                     {
                         if (numbers[x] == "e")
                         {
-                            extraTA = true;
+                            readingExtraTiles = true;
 
                             for (int i = 0; i < numbers.Length; i++)
                             {
@@ -1219,7 +1219,7 @@ namespace VGEditor
                             }
                         }
 
-                        if (extraTA)
+                        if (readingExtraTiles)
                         {
                             int id = int.Parse(numbers[x]);
 
@@ -1312,8 +1312,8 @@ namespace VGEditor
                                         }
                                     }
 
-                                    string about = settings[a].Remove(0, 5);
-                                    int.TryParse(about, out int result);
+                                    string number = settings[a].Remove(0, 5);
+                                    int.TryParse(number, out int result);
 
                                     info.smash = true;
                                     info.index = result;
@@ -1406,16 +1406,16 @@ namespace VGEditor
             openFileDialog.Filter = "All files (*.*)|*.*";
             openFileDialog.RestoreDirectory = true;
 
-            string dir = "";
+            string path = "";
 
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
-                dir = openFileDialog.FileName;
+                path = openFileDialog.FileName;
             }
 
-            if(File.Exists(dir))
+            if(File.Exists(path))
             {
-                WorkshopItem item = new WorkshopItem(dir, string.Empty, 0);
+                WorkshopItem item = new WorkshopItem(path, string.Empty, 0);
 
                 item.UpdateItem();
 
