@@ -864,7 +864,7 @@ namespace VGEditor
                     }
                     if ((Keyboard.GetState().IsKeyDown(Keys.Right) && lastKeyboardState.IsKeyUp(Keys.Right)) || rightBiome.Pressed)
                     {
-                        if ((int)CurrentBiome < 4)
+                        if ((int)CurrentBiome < (int)Biome.Custom)
                         {
                             CurrentBiome = (Biome)((int)CurrentBiome +1);
                         }
@@ -1578,7 +1578,7 @@ namespace VGEditor
 
             var selectBox = SpriteManager.GetSprite("SelectBox");
 
-            spriteBatch.Draw(selectBox.Texture, new Vector2(tileID % (int)Math.Max(tilesheet.Width / 16, 1) * 16, (tileID / (int)Math.Max(tilesheet.Width / 16, 1) * 16) + (extraTilesSelected? tilesheet.Height + 24 : 0)), null, Color.White, 0F, selectBox.Origin, Vector2.One, SpriteEffects.None, 1);
+            spriteBatch.Draw(selectBox.Texture, new Vector2(tileID % Math.Max(tilesheet.Width / 16, 1) * 16, (tileID / Math.Max(tilesheet.Width / 16, 1) * 16) + (extraTilesSelected? tilesheet.Height + 24 : 0)), null, Color.White, 0F, selectBox.Origin, Vector2.One, SpriteEffects.None, 1);
             
             string name = "Extras";
 
