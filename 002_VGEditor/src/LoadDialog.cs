@@ -222,9 +222,9 @@ namespace VGEditor
                         {
                             if (extra)
                             {
-                                int num;
-                                Int32.TryParse(split[0], out num);
-                                ExtraInfo info = new ExtraInfo(num);
+                                int tileID;
+                                Int32.TryParse(split[0], out tileID);
+                                ExtraInfo info = new ExtraInfo(tileID);
 
                                 for (int i = 1; i < split.Length; i++)
                                 {
@@ -318,9 +318,9 @@ namespace VGEditor
                             }
                             else
                             {
-                                int num;
-                                Int32.TryParse(split[0], out num);
-                                TileInfo info = new TileInfo(num);
+                                int tileID;
+                                Int32.TryParse(split[0], out tileID);
+                                TileInfo info = new TileInfo(tileID);
 
                                 for (int i = 1; i < split.Length; i++)
                                 {
@@ -384,20 +384,20 @@ namespace VGEditor
         }
         public static string ParseString(string text, int width)
         {
-            string strPoints = string.Empty, tempStrPoints = string.Empty;
-            string[] arrayPoints = text.Split(Path.DirectorySeparatorChar);
+            string line = string.Empty, wrapped = string.Empty;
+            string[] parts = text.Split(Path.DirectorySeparatorChar);
 
-            foreach (string strPoint in arrayPoints)
+            foreach (string part in parts)
             {
-                if (Game1.Font.MeasureString(strPoints + strPoint).Length() > width)
+                if (Game1.Font.MeasureString(line + part).Length() > width)
                 {
-                    tempStrPoints += strPoints + "\n";
-                    strPoints = string.Empty;
+                    wrapped += line + "\n";
+                    line = string.Empty;
                 }
-                strPoints += strPoint + Path.DirectorySeparatorChar;
+                line += part + Path.DirectorySeparatorChar;
             }
 
-            return tempStrPoints + strPoints;
+            return wrapped + line;
         }
     }
 }
