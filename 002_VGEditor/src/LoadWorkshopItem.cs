@@ -197,25 +197,25 @@ namespace VGEditor
 				using (StringReader stringReader = new StringReader(tileData))
 				{
 					string line = "";
-					string[] extraLine = null;
-					int num = 0;
+					string[] settings = null;
+					int lineNumber = 0;
 					while ((line = stringReader.ReadLine()) != null)
 					{
-						extraLine = line.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-						if (extraLine[0] == "@")
+						settings = line.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+						if (settings[0] == "@")
 						{
 							extra = true;
 						}
 						else if (extra)
 						{
 							int tileID;
-							int.TryParse(extraLine[0], out tileID);
+							int.TryParse(settings[0], out tileID);
 
 							ExtraInfo extraInfo = new ExtraInfo(tileID);
 
-							for (int j = 1; j < extraLine.Length; j++)
+							for (int j = 1; j < settings.Length; j++)
 							{
-								switch (extraLine[j])
+								switch (settings[j])
 								{
 									case "solid":
 										extraInfo.solid = true;
@@ -242,7 +242,7 @@ namespace VGEditor
 										extraInfo.jumpThru = true;
 										break;
 								}
-								if (extraLine[j].Contains("smash"))
+								if (settings[j].Contains("smash"))
 								{
 									foreach (SmashTexture texture in Workshop.getContent()[index].smashTextures)
 									{
@@ -251,30 +251,30 @@ namespace VGEditor
 											extraInfo.smashTexture = texture.texture;
 										}
 									}
-									string smash = extraLine[j].Remove(0, 5);
-									int i;
-									int.TryParse(smash, out i);
+									string number = settings[j].Remove(0, 5);
+									int smashIndex;
+									int.TryParse(number, out smashIndex);
 									extraInfo.smash = true;
-									extraInfo.index = i;
+									extraInfo.index = smashIndex;
 								}
-								if (extraLine[j].Contains("layer"))
+								if (settings[j].Contains("layer"))
 								{
-									string l = extraLine[j].Remove(0, 5);
-									float f;
-									float.TryParse(l, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out f);
-									extraInfo.layer = f;
+									string number = settings[j].Remove(0, 5);
+									float layer;
+									float.TryParse(number, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out layer);
+									extraInfo.layer = layer;
 								}
-								if (extraLine[j].Contains("alpha"))
+								if (settings[j].Contains("alpha"))
 								{
-									string a = extraLine[j].Remove(0, 5);
-									float f;
-									float.TryParse(a, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out f);
-									extraInfo.alpha = f;
+									string number = settings[j].Remove(0, 5);
+									float alpha;
+									float.TryParse(number, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out alpha);
+									extraInfo.alpha = alpha;
 								}
-								if (extraLine[j].Contains("collision"))
+								if (settings[j].Contains("collision"))
 								{
-									string c = extraLine[j].Remove(0, 9);
-									string[] colNums = c.Split(',');
+									string collision = settings[j].Remove(0, 9);
+									string[] colNums = collision.Split(',');
 									int[] col = new int[4];
 									for (int i = 0; i < colNums.Length; i++)
 									{
@@ -282,21 +282,21 @@ namespace VGEditor
 									}
 									extraInfo.collisionRect = new Rectangle(col[0], col[1], col[2], col[3]);
 								}
-								if (extraLine[j].Contains("sticky"))
+								if (settings[j].Contains("sticky"))
 								{
-									string s = extraLine[j].Remove(0, 6);
-									int i;
-									int.TryParse(s, out i);
+									string number = settings[j].Remove(0, 6);
+									int offsetX;
+									int.TryParse(number, out offsetX);
 									extraInfo.sticky = true;
-									extraInfo.offsetX = i;
+									extraInfo.offsetX = offsetX;
 								}
-								if (extraLine[j].Contains("spike"))
+								if (settings[j].Contains("spike"))
 								{
-									string s = extraLine[j].Remove(0, 5);
-									int i;
-									int.TryParse(s, out i);
+									string number = settings[j].Remove(0, 5);
+									int spikeDir;
+									int.TryParse(number, out spikeDir);
 									extraInfo.spike = true;
-									extraInfo.spikeDir = i;
+									extraInfo.spikeDir = spikeDir;
 								}
 							}
 							CustomOptions.ExtraOptions.Add(extraInfo);
@@ -304,11 +304,11 @@ namespace VGEditor
 						else
 						{
 							int tileID;
-							int.TryParse(extraLine[0], out tileID);
+							int.TryParse(settings[0], out tileID);
 							TileInfo tileInfo = new TileInfo(tileID);
-							for (int j = 1; j < extraLine.Length; j++)
+							for (int j = 1; j < settings.Length; j++)
 							{
-								switch (extraLine[j])
+								switch (settings[j])
 								{
 									case "solid":
 										tileInfo.solid = true;
@@ -317,17 +317,17 @@ namespace VGEditor
 										tileInfo.splashable = true;
 										break;
 								}
-								if (extraLine[j].Contains("layer"))
+								if (settings[j].Contains("layer"))
 								{
-									string l = extraLine[j].Remove(0, 5);
-									float f;
-									float.TryParse(l, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out f);
-									tileInfo.layer = f;
+									string number = settings[j].Remove(0, 5);
+									float layer;
+									float.TryParse(number, NumberStyles.Any, CultureInfo.GetCultureInfo("sv-SE"), out layer);
+									tileInfo.layer = layer;
 								}
 							}
 							CustomOptions.TileOptions.Add(tileInfo);
 						}
-						num++;
+						lineNumber++;
 					}
 				}
 			}
@@ -393,18 +393,18 @@ namespace VGEditor
 						}
 						if (foreground)
 						{
-							int num = int.Parse(layerLine[i]);
-							if (num > 0)
+							int id = int.Parse(layerLine[i]);
+							if (id > 0)
 							{
-								extraTiles[i, j - 23] = new ExtraTile(new Vector2(i * 16, (j - 23) * 16), num);
+								extraTiles[i, j - 23] = new ExtraTile(new Vector2(i * 16, (j - 23) * 16), id);
 							}
 						}
 						else
 						{
-							int num2 = int.Parse(layerLine[i]);
-							if (num2 > 0)
+							int id = int.Parse(layerLine[i]);
+							if (id > 0)
 							{
-								tiles[i, j] = new Tile(new Vector2(i * 16, j * 16), num2);
+								tiles[i, j] = new Tile(new Vector2(i * 16, j * 16), id);
 							}
 						}
 					}
@@ -440,12 +440,12 @@ namespace VGEditor
 
 				for (int i = 0; i < Math.Min(13, Workshop.getContent().Count); i++)
 				{
-					int extra = 0;
+					int start = 0;
 					if (index > 12)
 					{
-						extra = index - 12;
+						start = index - 12;
 					}
-					spriteBatch.DrawString(Game1.Font, Workshop.getContent()[i + extra].name, new Vector2(position.X - 112, position.Y - 112 + i * 16), Color.White * ((i + extra) == index ? 1 : 0.5f), 0, Vector2.Zero, 1, 0, 1);
+					spriteBatch.DrawString(Game1.Font, Workshop.getContent()[i + start].name, new Vector2(position.X - 112, position.Y - 112 + i * 16), Color.White * ((i + start) == index ? 1 : 0.5f), 0, Vector2.Zero, 1, 0, 1);
 				}
 				spriteBatch.Draw(Game1.Rectangle, new Rectangle(position.X - 112, position.Y - 112 - 1 + MathHelper.Min(index, 12) * 16, (int)lineWidth, (int)Game1.Font.MeasureString(Workshop.getContent()[index].name).Y + 1), null, Color.CornflowerBlue * 0.6f, 0, Vector2.Zero, 0, 0.99f);
 			}
