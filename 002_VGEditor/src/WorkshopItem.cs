@@ -52,8 +52,8 @@ namespace VGEditor
                     if (entry.Name.Equals("tileSet.png"))
                     {
                         Texture2D t = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, zip.GetInputStream(entry));
-                        RenderTarget2D target2 = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
-                        Game1.Graphics.GraphicsDevice.SetRenderTarget(target2);
+                        RenderTarget2D renderTarget = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
+                        Game1.Graphics.GraphicsDevice.SetRenderTarget(renderTarget);
                         Game1.Graphics.GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
                         BlendState blendState = new BlendState()
                         {
@@ -67,7 +67,7 @@ namespace VGEditor
                         sb.Begin(SpriteSortMode.Immediate, blendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
-                        BlendState blendState2 = new BlendState()
+                        BlendState alphaBlendState = new BlendState()
                         {
                             ColorWriteChannels = ColorWriteChannels.Alpha,
                             AlphaDestinationBlend = Blend.Zero,
@@ -75,20 +75,20 @@ namespace VGEditor
                             AlphaSourceBlend = Blend.One,
                             ColorSourceBlend = Blend.One
                         };
-                        sb.Begin(SpriteSortMode.Immediate, blendState2);
+                        sb.Begin(SpriteSortMode.Immediate, alphaBlendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
                         t.Dispose();
                         sb.Dispose();
-                        t = target2;
+                        t = renderTarget;
                         tiles = t;
                     }
                     if (entry.Name.Equals("extraSet.png"))
                     {
                         Texture2D t = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, zip.GetInputStream(entry));
-                        RenderTarget2D target2 = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
-                        Game1.Graphics.GraphicsDevice.SetRenderTarget(target2);
+                        RenderTarget2D renderTarget = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
+                        Game1.Graphics.GraphicsDevice.SetRenderTarget(renderTarget);
                         Game1.Graphics.GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
                         BlendState blendState = new BlendState()
                         {
@@ -102,7 +102,7 @@ namespace VGEditor
                         sb.Begin(SpriteSortMode.Immediate, blendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
-                        BlendState blendState2 = new BlendState()
+                        BlendState alphaBlendState = new BlendState()
                         {
                             ColorWriteChannels = ColorWriteChannels.Alpha,
                             AlphaDestinationBlend = Blend.Zero,
@@ -110,20 +110,20 @@ namespace VGEditor
                             AlphaSourceBlend = Blend.One,
                             ColorSourceBlend = Blend.One
                         };
-                        sb.Begin(SpriteSortMode.Immediate, blendState2);
+                        sb.Begin(SpriteSortMode.Immediate, alphaBlendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
                         t.Dispose();
                         sb.Dispose();
-                        t = target2;
+                        t = renderTarget;
                         extraTiles = t;
                     }
                     if (entry.Name.Equals("background.png"))
                     {
                         Texture2D t = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, zip.GetInputStream(entry));
-                        RenderTarget2D target2 = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
-                        Game1.Graphics.GraphicsDevice.SetRenderTarget(target2);
+                        RenderTarget2D renderTarget = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
+                        Game1.Graphics.GraphicsDevice.SetRenderTarget(renderTarget);
                         Game1.Graphics.GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
                         BlendState blendState = new BlendState()
                         {
@@ -137,7 +137,7 @@ namespace VGEditor
                         sb.Begin(SpriteSortMode.Immediate, blendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
-                        BlendState blendState2 = new BlendState()
+                        BlendState alphaBlendState = new BlendState()
                         {
                             ColorWriteChannels = ColorWriteChannels.Alpha,
                             AlphaDestinationBlend = Blend.Zero,
@@ -145,20 +145,20 @@ namespace VGEditor
                             AlphaSourceBlend = Blend.One,
                             ColorSourceBlend = Blend.One
                         };
-                        sb.Begin(SpriteSortMode.Immediate, blendState2);
+                        sb.Begin(SpriteSortMode.Immediate, alphaBlendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
                         t.Dispose();
                         sb.Dispose();
-                        t = target2;
+                        t = renderTarget;
                         background = t;
                     }
                     if (entry.Name.Contains("smash"))
                     {
                         Texture2D t = Texture2D.FromStream(Game1.Graphics.GraphicsDevice, zip.GetInputStream(entry));
-                        RenderTarget2D target2 = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
-                        Game1.Graphics.GraphicsDevice.SetRenderTarget(target2);
+                        RenderTarget2D renderTarget = new RenderTarget2D(Game1.Graphics.GraphicsDevice, t.Width, t.Height);
+                        Game1.Graphics.GraphicsDevice.SetRenderTarget(renderTarget);
                         Game1.Graphics.GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
                         BlendState blendState = new BlendState()
                         {
@@ -172,7 +172,7 @@ namespace VGEditor
                         sb.Begin(SpriteSortMode.Immediate, blendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
-                        BlendState blendState2 = new BlendState()
+                        BlendState alphaBlendState = new BlendState()
                         {
                             ColorWriteChannels = ColorWriteChannels.Alpha,
                             AlphaDestinationBlend = Blend.Zero,
@@ -180,13 +180,13 @@ namespace VGEditor
                             AlphaSourceBlend = Blend.One,
                             ColorSourceBlend = Blend.One
                         };
-                        sb.Begin(SpriteSortMode.Immediate, blendState2);
+                        sb.Begin(SpriteSortMode.Immediate, alphaBlendState);
                         sb.Draw(t, t.Bounds, Microsoft.Xna.Framework.Color.White);
                         sb.End();
                         Game1.Graphics.GraphicsDevice.SetRenderTarget(null);
                         t.Dispose();
                         sb.Dispose();
-                        t = target2;
+                        t = renderTarget;
                         smashTextures.Add(new SmashTexture(t, entry.Name.Remove(0, 5).Split('.')[0]));
                     }
                 }
