@@ -23,7 +23,7 @@ namespace VGEditor
         public ExtraTile(Vector2 position, int id)
         {
             this.id = id;
-            row = (int)Math.Floor((float)(id / (SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture.Width / 16)));
+            row = (int)Math.Floor((float)(id / (SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture.Width / width)));
             this.position = position;
 
             realAlpha = 1.0f;
@@ -109,7 +109,7 @@ namespace VGEditor
                 spriteBatch.Draw(texture, position, null, Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer + 0.05f);
             }
 
-            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture, position + new Vector2(offsetX, 0), new Rectangle(width * (id - row * (SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture.Width / 16)), row * height, width, height), Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
+            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture, position + new Vector2(offsetX, 0), new Rectangle(width * (id - row * (SpriteManager.GetSprite(Game1.CurrentBiome == Game1.Biome.Custom ? "CustomExtra" : "ExtraTiles").Texture.Width / width)), row * height, width, height), Color.White * alpha * realAlpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace VGEditor
         public Tile(Vector2 position, int id)
         {
             this.id = id;
-            row = (int)Math.Floor((float)(id / (SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture.Width / 16)));
+            row = (int)Math.Floor((float)(id / (SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture.Width / width)));
             this.position = position;
             layer = 0.5f;
         }
@@ -35,7 +35,7 @@ namespace VGEditor
                 }
             }
 
-            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture, position, new Rectangle(width * (id - row * (SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture.Width / 16)), row * height, width, height), Color.White * alpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
+            spriteBatch.Draw(SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture, position, new Rectangle(width * (id - row * (SpriteManager.GetSprite(Game1.CurrentBiome.ToString()).Texture.Width / width)), row * height, width, height), Color.White * alpha, 0, Vector2.Zero, 1f, SpriteEffects.None, layer);
         }
     }
 }
