@@ -95,7 +95,7 @@ namespace VGEditor
             alphaDown = new Button(new Rectangle(collisionRect.X + 60, collisionRect.Y + 78, 10, 5), Color.White, "Arrow", "", false, 0, false, true, SpriteEffects.FlipVertically);
         }
 
-        public void ClearTileList(int entries)
+        public void ResizeTileList(int entries)
         {
             int oldEntries = tileOptions.Count;
             if (entries > tileOptions.Count)
@@ -113,7 +113,7 @@ namespace VGEditor
                 }
             }
         }
-        public void ClearExtraList(int entries)
+        public void ResizeExtraList(int entries)
         {
             int oldEntries = extraOptions.Count;
             if (entries > extraOptions.Count)

@@ -509,10 +509,10 @@ namespace VGEditor
                     customOptions.Update();
 
                     if (SpriteManager.GetSprite("Custom").Texture.Bounds != lastCustomTextureBounds)
-                        customOptions.ClearTileList(SpriteManager.GetSprite("Custom").Texture.Height / 16 * 6);
+                        customOptions.ResizeTileList(SpriteManager.GetSprite("Custom").Texture.Height / 16 * 6);
 
                     if (SpriteManager.GetSprite("CustomExtra").Texture.Bounds != lastCustomExtraBounds)
-                        customOptions.ClearExtraList(SpriteManager.GetSprite("CustomExtra").Texture.Height / 16 * 6);
+                        customOptions.ResizeExtraList(SpriteManager.GetSprite("CustomExtra").Texture.Height / 16 * 6);
 
                     lastCustomExtraBounds = SpriteManager.GetSprite("CustomExtra").Texture.Bounds;
                     lastCustomTextureBounds = SpriteManager.GetSprite("Custom").Texture.Bounds;
@@ -647,8 +647,8 @@ namespace VGEditor
 
                 if(editButton.Pressed)
                 {
-                    customOptions.ClearTileList(SpriteManager.GetSprite("Custom").Texture.Height / 16 * 6);
-                    customOptions.ClearExtraList(SpriteManager.GetSprite("CustomExtra").Texture.Height / 16 * 6);
+                    customOptions.ResizeTileList(SpriteManager.GetSprite("Custom").Texture.Height / 16 * 6);
+                    customOptions.ResizeExtraList(SpriteManager.GetSprite("CustomExtra").Texture.Height / 16 * 6);
 
                     if (loadWorkshopItem == null)
                         loadWorkshopItem = new LoadWorkshopItem(new Point(graphics.PreferredBackBufferWidth / 2 / scale, graphics.PreferredBackBufferHeight / 2 / scale));
