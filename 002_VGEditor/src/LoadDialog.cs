@@ -384,20 +384,20 @@ namespace VGEditor
         }
         public static string ParseString(string text, int width)
         {
-            string strPoints = string.Empty, tempStrPoints = string.Empty;
-            string[] arrayPoints = text.Split(Path.DirectorySeparatorChar);
+            string line = string.Empty, wrapped = string.Empty;
+            string[] parts = text.Split(Path.DirectorySeparatorChar);
 
-            foreach (string strPoint in arrayPoints)
+            foreach (string part in parts)
             {
-                if (Game1.Font.MeasureString(strPoints + strPoint).Length() > width)
+                if (Game1.Font.MeasureString(line + part).Length() > width)
                 {
-                    tempStrPoints += strPoints + "\n";
-                    strPoints = string.Empty;
+                    wrapped += line + "\n";
+                    line = string.Empty;
                 }
-                strPoints += strPoint + Path.DirectorySeparatorChar;
+                line += part + Path.DirectorySeparatorChar;
             }
 
-            return tempStrPoints + strPoints;
+            return wrapped + line;
         }
     }
 }
